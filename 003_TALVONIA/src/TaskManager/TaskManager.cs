@@ -1,0 +1,13 @@
+using ZalreLin.Enumerations;
+using ZalreLin.Packets;
+
+namespace TALVONIA.TaskManager
+{
+    /// <summary>
+    /// No members, so it has no behaviour yet.
+    /// </summary>
+    class TaskManager
+    {
+        
+    }
+}

@@ -1,0 +1,28 @@
+using Sentry;
+using Service.Sdk.Tools;
+
+namespace Service.Sdk.Interface;
+
+/// <summary>
+/// In SentryTransactionTools, Dispose also calls Finish and pops the scope.
+/// </summary>
+public interface ISentryTransactionTools: IDisposable
+{
+    string Name { get; }
+    
+    [PublicAPI]
+    ISpan StartChild(string name, string operation);
+
+    [PublicAPI]
+    void AddBreadcrumb(Dictionary<string, string> dict, string message, BreadcrumbType type,
+        string category, BreadcrumbLevel level);
+
+    [PublicAPI]
+    void CaptureMessage(string message);
+    
+    [PublicAPI]
+    void CaptureException(Exception ex);
+    
+    [PublicAPI]
+    void Finish();
+}

@@ -1,0 +1,12 @@
+namespace ServiceApp.Models.Enums
+{
+    /// <summary>
+    /// Broad category used to group software entries.
+    /// </summary>
+    public enum SoftwareClass
+    {
+        Module,
+        Utility,
+        Software
+    }
+}

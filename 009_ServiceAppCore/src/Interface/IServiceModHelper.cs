@@ -1,0 +1,10 @@
+namespace ServiceApp.Core.Interface
+{
+    public interface IServiceModHelper
+    {
+        /// <summary>
+        /// Releases the connection, shared by every helper type.
+        /// </summary>
+        void Dispose();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ServiceApp.Core.Model
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class ServiceLibCommData
+    {
+    }
+}
