@@ -2,7 +2,6 @@ using DatasetReadWrite;
 using Microsoft.Win32;
 using System.CodeDom;
 using System.CodeDom.Compiler;
-using System.Runtime.Remoting.Messaging;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using ZalreLin.Common;

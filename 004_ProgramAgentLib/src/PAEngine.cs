@@ -472,7 +472,7 @@ namespace ProgramAgentLib
                             // Both outcomes lead to a speed change; a non-success reply only
                             // passes through SPEED_ANALYSIS first. If no info reply ever arrived,
                             // Max_Speed_Fbd keeps its default of B9600.
-                            if (Cmd_Status_Fbd == IAPPacket.CMD_STATUS.CMD_STATUS_SUCCESS)
+                            if (Cmd_Status_Fbd == IAPPacket.CMD_STATUS.CMD_STATUS_ACK)
                             {
                                 MsgRetry_Count = 0;
                                 Handler_Status = PA_STATE_TYPE.PA_STATE_SPEED_CHANGE;
@@ -540,7 +540,7 @@ namespace ProgramAgentLib
                         _logger?.Info($"PA_Status {PA_STATE_TYPE.PA_STATE_WATCH_SENT_CMD_REPLY.ToString()}");
                         if (RxStatus.WaitOne(msgtimeout))
                         {
-                            if (Cmd_Status_Fbd == IAPPacket.CMD_STATUS.CMD_STATUS_SUCCESS)
+                            if (Cmd_Status_Fbd == IAPPacket.CMD_STATUS.CMD_STATUS_ACK)
                             {
                                 // While the node reports it is still writing, the engine polls its
                                 // status instead of advancing the cursor. The same command stays

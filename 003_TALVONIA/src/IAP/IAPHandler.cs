@@ -84,7 +84,7 @@ namespace TALVONIA.IAP
             // 200 ms per attempt.
             int infoTimeout = timeout / maxRetries;
 
-            IAPPacket requestMessage = this.BuildIAPPacket(IAPPacket.CMD_ID.CMD_NODE_INFO, target, null);
+            IAPPacket requestMessage = this.BuildIAPPacket(IAPPacket.CMD_ID.NODE_INFO_REQUEST, target, null);
 
             List<IIAPData> results = new List<IIAPData>();
             IAPNodeInfo result = new IAPNodeInfo(messageId);
@@ -207,7 +207,7 @@ namespace TALVONIA.IAP
                 /* Set Service Parameter */
                 /*************************/
 
-                agentEngine.SetCCBBaud((IAPPacket.SPEED)IAPPacket.SPEED._115200_bps);
+                agentEngine.SetCCBBaud((IAPPacket.SPEED)IAPPacket.SPEED.B115200);
 
                 agentEngine.Destn_Node = target;
                 agentEngine.PacketSize = 130;
@@ -235,7 +235,7 @@ namespace TALVONIA.IAP
                 /* Set Service Parameter */
                 /*************************/
 
-                agentEngine.SetCCBBaud(IAPPacket.SPEED._115200_bps);
+                agentEngine.SetCCBBaud(IAPPacket.SPEED.B115200);
 
                 agentEngine.Destn_Node = target;
 
@@ -303,7 +303,7 @@ namespace TALVONIA.IAP
                    if (!device.SendMessage(0x0F, RevealPacket.SAP, packet.ToMessagePayload()))
                    {
                        // ERROR
-                       progress.Report(new PAEngineProgressArgs(100, "Failed sending the API009 message", elapsedTime, PAEngine.PA_STATE_TYPE.ENGINE_PROCESS_SRC_DATA_FAIL));
+                       progress.Report(new PAEngineProgressArgs(100, "Failed sending the API009 message", elapsedTime, PAEngine.PA_STATE_TYPE.PA_STATE_ERROR));
                    }
 
                    SetFlashProgramming(target).Wait();

@@ -18,7 +18,7 @@ namespace TALVONIA.IAP
         public WaitableIAPMessage GetIAPNodeInfoWaitableMessage(String id, byte count)
         {
             WaitableIAPMessage message = new WaitableIAPMessage(id);
-            message.CmdID = IAPPacket.CMD_ID.CMD_NODE_INFO;
+            message.CmdID = IAPPacket.CMD_ID.NODE_INFO_REQUEST;
             message.Fbd_Status = true;
             message.Payload = new List<byte>(new byte[] { });
             message.IgnoreLength = true;

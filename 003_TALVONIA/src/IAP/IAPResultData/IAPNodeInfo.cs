@@ -40,7 +40,7 @@ namespace TALVONIA.IAP.IAPResultData
 
             foreach (IAPPacket incomingMessage in incomingMessages)
             {
-                if(incomingMessage.Cmd_Id == IAPPacket.CMD_ID.CMD_NODE_INFO)
+                if(incomingMessage.Cmd_Id == IAPPacket.CMD_ID.NODE_INFO_REQUEST)
                 {
                     Cmd_Status_Fbd = (IAPPacket.CMD_STATUS)incomingMessage.Payload[0];
                     Engine_Status_Fbd = (IAPPacket.ENGINE_STATUS)incomingMessage.Payload[1];
