@@ -1,9 +1,4 @@
 using TALVONIA.NKMParser;
-using TALVONIA.RevealReceivedPackets;
-using TALVONIA.ReveilSendMessages;
-using TALVONIA.ReveilSendMessages.API001;
-using TALVONIA.ReveilSendMessages.API004;
-using TALVONIA.Statistics;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,8 +1,6 @@
 using TALVONIA.NKMParser;
 using TALVONIA.OpcodesResultData;
 using TALVONIA.Reveal;
-using TALVONIA.RevealReceivedPackets;
-using TALVONIA.ReveilSendMessages;
 using System;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using TALVONIA.Reveal;
-using TALVONIA.WaitableMessages;
 using TALVONIA.OpcodesResultData;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Threading.Tasks;
 using ZalreLin.Packets;
 using ZalreLin.Utilities.Logger;
 using ZalreLin;
-using TALVONIA.Opcodes.RequestData.GI;
 
 namespace TALVONIA
 {

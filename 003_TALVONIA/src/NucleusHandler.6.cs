@@ -19,13 +19,6 @@ namespace TALVONIA
 
     public partial class NucleusHandler : IDisposable, ZalreLin.IMessageHandler
     {
-        API001WaitableMessages api001WaitableMessages;
-        API010WaitableMessages api010WaitableMessages;
-        API221WaitableMessages api221WaitableMessages;
-        API220WaitableMessages api220WaitableMessages;
-        API017WaitableMessages api017WaitableMessages;
-        RevealHandler revealHandler;
-        int idCount;
 
         /// <summary>
         /// Every request builds its message id from the method name plus idCount, so the waitable
@@ -497,7 +490,7 @@ namespace TALVONIA
         public async Task<RevealAck> SetupVariableStream(byte target, VariableInfo[] variableStreamInfo, SetExtractionMethod method, bool onChangeBehavior, bool isPeriodic, ushort milliSecondPeriod)
         {
             RevealAck cmdResult = await DeselectAllVariables(target);
-            if(cmdResult.RequestResult != Request.RequestResultCode.Success)
+            if(cmdResult.RequestResult != RequestDataResult.READY)
             {
                 return cmdResult;
             }
@@ -505,13 +498,13 @@ namespace TALVONIA
             // Each VariableInfo.Index is cast to byte, so an index above 255 wraps to its low
             // byte.
             cmdResult = await SelectSpecificVariables(target, variableStreamInfo.Select(i => (byte)i.Index).ToArray());
-            if (cmdResult.RequestResult != Request.RequestResultCode.Success)
+            if (cmdResult.RequestResult != RequestDataResult.READY)
             {
                 return cmdResult;
             }
 
             cmdResult = await SetupPeriodicPublication(target, method, milliSecondPeriod);
-            if (cmdResult.RequestResult != Request.RequestResultCode.Success)
+            if (cmdResult.RequestResult != RequestDataResult.READY)
             {
                 return cmdResult;
             }

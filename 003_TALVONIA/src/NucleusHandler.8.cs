@@ -5,13 +5,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using TALVONIA.Reveal;
-using TALVONIA.Reveal.Communication;
 using TALVONIA.OpcodesResultData;
-using TALVONIA.StaticObjects;
 using ProgramAgentLib;
 using ZalreLin;
 using ZalreLin.Packets;
-using ZalreLin.Responses;
 using ZalreLin.Utilities;
 using TALVONIA.API0141WaitableMessages;
 using TALVONIA.API0221WaitableMessages;
@@ -384,7 +381,7 @@ namespace TALVONIA
             // The chunk size depends on what the target reports it can receive, so it is queried
             // before the token is split.
             var getPackageSizeResult = await GetMaxPackageSize(target, timeout);
-            if (getPackageSizeResult.RequestResult != OpcodesResultData.RevealAck.ResultType.Ok)
+            if (getPackageSizeResult.RequestResult != RequestDataResult.READY)
             {
                 // On a failed size query, an ACK is built from the query's result type, and API
                 // 0x01 / opcode 0x11 are reported.
@@ -415,7 +412,7 @@ namespace TALVONIA
             foreach (var packet in revealPackets)
             {
                 await revealHandler.RequestData(results, packet, waitableMessageQueue, timeout);
-                if (results[0].RequestResult != OpcodesResultData.RevealAck.ResultType.Ok)
+                if (results[0].RequestResult != RequestDataResult.READY)
                 {
                     break;
                 }

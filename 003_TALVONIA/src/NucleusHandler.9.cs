@@ -350,7 +350,7 @@ namespace TALVONIA
 
                             GetMaxMessageSize getMaxSizeResult = await GetMaxPackageSize(target, 2000);
 
-                            if (getMaxSizeResult.RequestResult != RequestDataResult.OK)
+                            if (getMaxSizeResult.RequestResult != RequestDataResult.READY)
                             {
                                 retries++;
                                 progress.Report(new SettingFileProgressArgs(current_progress, String.Format("{0}:{1}, Retry#:{2} ", downloadState.ToString(), getMaxSizeResult.RequestResult.ToString(), retries), elapsedTime, downloadState));
@@ -379,7 +379,7 @@ namespace TALVONIA
 
                             var sfInfoResult = await GetSettingFileInfo(target, 2000);
                             settingsFileInfo = sfInfoResult;
-                            if (settingsFileInfo.RequestResult != RequestDataResult.OK)
+                            if (settingsFileInfo.RequestResult != RequestDataResult.READY)
                             {
                                 retries++;
                                 progress.Report(new SettingFileProgressArgs(current_progress, String.Format("{0}:{1}, Retry#:{2} ", downloadState.ToString(), settingsFileInfo.RequestResult.ToString(), retries), elapsedTime, downloadState));
@@ -405,7 +405,7 @@ namespace TALVONIA
                             // because that is what a board needing a new file reports.
                             RevealAck ackResult = await SetSystemMode(target, EnumModeType.MODE_PROGRAMMING, EnumSubModeType.SUBMODE_NORMAL_INITIALIZE, 2000);
                             var modeResult = await GetSystemMode(target, 2000);
-                            if (modeResult.RequestResult != RequestDataResult.OK)
+                            if (modeResult.RequestResult != RequestDataResult.READY)
                             {
                                 downloadState = SFDownloadState.DOWNLOAD_ERROR;
                                 progress.Report(new SettingFileProgressArgs(current_progress, downloadState.ToString() + ":" + ackResult.RequestResult.ToString(), elapsedTime, downloadState));
@@ -424,7 +424,7 @@ namespace TALVONIA
                         case SFDownloadState.REQUEST_FLASH_ALIGNMENT:
 
                             var flashAlignResult = await GetSettingFileFlashAlignment(target, 2000);
-                            if (flashAlignResult.RequestResult != RequestDataResult.OK)
+                            if (flashAlignResult.RequestResult != RequestDataResult.READY)
                             {
                                 downloadState = SFDownloadState.DOWNLOAD_ERROR;
                                 progress.Report(new SettingFileProgressArgs(current_progress, downloadState.ToString() + ":" + flashAlignResult.RequestResult.ToString(), elapsedTime, downloadState));
@@ -469,7 +469,7 @@ namespace TALVONIA
                             lastBytes.AddRange(FromBitConverterToRevealBytes(BitConverter.GetBytes(startAddress)));
 
                             var setEraseResult = await SetEraseFlash(target, lastBytes.ToArray(), 2000);
-                            if (setEraseResult.RequestResult != RequestDataResult.OK)
+                            if (setEraseResult.RequestResult != RequestDataResult.READY)
                             {
                                 downloadState = SFDownloadState.DOWNLOAD_ERROR;
                             }
@@ -512,7 +512,7 @@ namespace TALVONIA
                                 done = true;
                                 progress.Report(new SettingFileProgressArgs(current_progress, downloadState.ToString() + ":Sent Reset", elapsedTime, downloadState));
                             }
-                            else if (forceResetResult.RequestResult != RequestDataResult.OK)
+                            else if (forceResetResult.RequestResult != RequestDataResult.READY)
                             {
                                 downloadState = SFDownloadState.DOWNLOAD_ERROR;
                                 progress.Report(new SettingFileProgressArgs(current_progress, downloadState.ToString() + ":Force Reset Timeout", elapsedTime, downloadState));
@@ -521,7 +521,7 @@ namespace TALVONIA
                             {
                                 var getSysRes = await GetSystemMode(target, 5000);
 
-                                if (getSysRes.RequestResult != RequestDataResult.OK || getSysRes.Mode != EnumModeType.MODE_RUNNING)
+                                if (getSysRes.RequestResult != RequestDataResult.READY || getSysRes.Mode != EnumModeType.MODE_NORMAL)
                                 {
                                     downloadState = SFDownloadState.DOWNLOAD_ERROR;
                                     progress.Report(new SettingFileProgressArgs(current_progress, downloadState.ToString() + ":Wrong System Mode", elapsedTime, downloadState));
@@ -617,7 +617,7 @@ namespace TALVONIA
                 }
 
                 var setWriteResult = await SetWriteFlash(target, lastBytes.ToArray(), timeout);
-                if (setWriteResult.RequestResult != RequestDataResult.OK)
+                if (setWriteResult.RequestResult != RequestDataResult.READY)
                 {
                     downloadState = SFDownloadState.DOWNLOAD_ERROR;
                 }
@@ -661,7 +661,7 @@ namespace TALVONIA
 
                     var setWriteResult = await SetWriteFlash(target, crcBytes.ToArray(), timeout);
 
-                    if (setWriteResult.RequestResult != RequestDataResult.OK)
+                    if (setWriteResult.RequestResult != RequestDataResult.READY)
                     {
                         downloadState = SFDownloadState.DOWNLOAD_ERROR;
                     }
@@ -698,7 +698,7 @@ namespace TALVONIA
 
             // Failed reads are recorded in the result but do not stop the method, which still goes
             // on to use the response data.
-            if (regulationsResponse.RequestResult != RequestDataResult.OK)
+            if (regulationsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 4;
@@ -708,7 +708,7 @@ namespace TALVONIA
 
             var functionIdsResponse = await GetFunctionsId(target, 2000);
 
-            if (functionIdsResponse.RequestResult != RequestDataResult.OK)
+            if (functionIdsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 12;
@@ -729,7 +729,7 @@ namespace TALVONIA
             regulations[functionIndex] = 2;
             var startCycleResult = await SetRegulations(target, productType, regulations, timeout);
 
-            if (startCycleResult.RequestResult != RequestDataResult.OK)
+            if (startCycleResult.RequestResult != RequestDataResult.READY)
             {
                 result = startCycleResult;
             }
@@ -748,7 +748,7 @@ namespace TALVONIA
 
             var startCycleResult = await SetRegulations(target, productType, regulations, timeout);
 
-            if (startCycleResult.RequestResult != RequestDataResult.OK)
+            if (startCycleResult.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 5;
@@ -758,7 +758,7 @@ namespace TALVONIA
             {
                 var cycleNamesResult = await GetCycleNames(target, compartment, timeout);
 
-                if (cycleNamesResult.RequestResult != RequestDataResult.OK)
+                if (cycleNamesResult.RequestResult != RequestDataResult.READY)
                 {
                     result.API = 11;
                     result.Opcode = 13;
@@ -792,7 +792,7 @@ namespace TALVONIA
 
             var regulationsResponse = await GetRegulationsData(target, 2000);
 
-            if (regulationsResponse.RequestResult != RequestDataResult.OK)
+            if (regulationsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 4;
@@ -803,7 +803,7 @@ namespace TALVONIA
 
             var functionIdsResponse = await GetFunctionsId(target, 2000);
 
-            if (functionIdsResponse.RequestResult != RequestDataResult.OK)
+            if (functionIdsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 12;
@@ -817,7 +817,7 @@ namespace TALVONIA
             regulations[functionIndex] = 4;
             var pauseCycleResult = await SetRegulations(target, 0, regulations, timeout);
 
-            if (pauseCycleResult.RequestResult != RequestDataResult.OK)
+            if (pauseCycleResult.RequestResult != RequestDataResult.READY)
             {
                 result = pauseCycleResult;
             }
@@ -841,7 +841,7 @@ namespace TALVONIA
 
             var regulationsResponse = await GetRegulationsData(target, 2000);
 
-            if (regulationsResponse.RequestResult != RequestDataResult.OK)
+            if (regulationsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 4;
@@ -852,7 +852,7 @@ namespace TALVONIA
 
             var functionIdsResponse = await GetFunctionsId(target, 2000);
 
-            if (functionIdsResponse.RequestResult != RequestDataResult.OK)
+            if (functionIdsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 12;
@@ -866,7 +866,7 @@ namespace TALVONIA
             regulations[functionIndex] = 3;
             var resetCycleResult = await SetRegulations(target, 0, regulations, timeout);
 
-            if (resetCycleResult.RequestResult != RequestDataResult.OK)
+            if (resetCycleResult.RequestResult != RequestDataResult.READY)
             {
                 result = resetCycleResult;
             }

@@ -11,18 +11,13 @@ using ProgramAgentLib;
 using ZalreLin.Utilities.Logger;
 using TALVONIA.Reveal;
 using System.Threading;
-using TALVONIA.Agent;
-using TALVONIA.LogHandler;
 using TALVONIA.IAP;
 using TALVONIA.DeviceMessages;
 using TALVONIA.APIWaitableMessages;
 using TALVONIA.API0141WaitableMessages;
 using TALVONIA.API17WaitableMessages;
-using TALVONIA.API003WaitableMessages;
 using TALVONIA.API03WaitableMessages;
-using TALVONIA.API011WaitableMessages;
 using TALVONIA.API11WaitableMessages;
-using TALVONIA.API018WaitableMessages;
 using TALVONIA.API18WaitableMessages;
 using TALVONIA.API0221WaitableMessages;
 using TALVONIA.API19Type5V0WaitableMessages;
@@ -521,7 +516,7 @@ namespace TALVONIA
             LLIData lliData = new LLIData();
 
             AllGIConfig result =await this.GetAllGIConfiguration(target, timeout);
-            if (result.RequestResult != RequestDataResult.OK)
+            if (result.RequestResult != RequestDataResult.READY)
             {
                 lliData.RequestResult = result.RequestResult ;
             }

@@ -180,7 +180,7 @@ namespace TALVONIA
         {
             AllFixedVariableMetadata allVarMetadata = await nucleusHandler.RequestAllFixedVariableMetadata(target, timeout);
 
-            if (allVarMetadata.RequestResult == RevealAck.Result.OK)
+            if (allVarMetadata.RequestResult == RequestDataResult.READY)
             {
                 if (machineFixedVariableMetadata.ContainsKey(target))
                 {
@@ -339,7 +339,7 @@ namespace TALVONIA
             if (enable)
             {
                 NumberOfVariables numOfVars = await nucleusHandler.RequestNumberOfVariables(target, timeout);
-                if (numOfVars.RequestResult != RevealAck.Result.OK)
+                if (numOfVars.RequestResult != RequestDataResult.READY)
                 {
                     result.RequestResult = numOfVars.RequestResult;
                     return result;
@@ -359,7 +359,7 @@ namespace TALVONIA
 
                 foreach (VariableData item in distinctMachineVars)
                 {
-                    if (result.RequestResult != RevealAck.Result.OK)
+                    if (result.RequestResult != RequestDataResult.READY)
                     {
                         return result;
                     }
@@ -371,7 +371,7 @@ namespace TALVONIA
                     result = await nucleusHandler.DefineMemoryMappedVariable(target, (byte)item.VariableInfo.Index, varCount,
                                                                                 (int)item.VariableInfo.MemoryAddress.Value, timeout);
 
-                    if (result.RequestResult != RevealAck.Result.OK)
+                    if (result.RequestResult != RequestDataResult.READY)
                     {
                         return result;
                     }
@@ -395,7 +395,7 @@ namespace TALVONIA
             // Memory-mapped variables are renumbered to follow straight after the fixed ones; with
             // 20 fixed variables, the selected mapped indexes become 21, 22, 23 in ascending order
             // of their old index.
-            uint start = numOfVars.NumberOfFixedVariables + 1;
+            uint start = numOfVars.NumberOfFixedVariables + 1u;
 
             foreach (uint item in diffOffsets.Select(i => i.VariableInfo.Index))
             {
@@ -503,7 +503,7 @@ namespace TALVONIA
             ushort offset = 0;
             RevealAck result = new RevealAck();
 
-            RevealPacket revealPkg = new RevealPacket(10, 4, 0, 15, true);
+            RevealPacket revealPkg = new RevealPacket(10, 4, 0, 15, true, new byte[0]);
 
             int numberOfPackages = varStream.Count / maxPackageSize;
             // Rounds up to whole packages and gives zero packages for an empty stream. The counter
@@ -524,7 +524,7 @@ namespace TALVONIA
 
                 result = await revealHandler.SendMessage(revealPkg, 2000);
 
-                if (result.RequestResult != RevealAck.Result.OK)
+                if (result.RequestResult != RequestDataResult.READY)
                 {
                     return result;
                 }
@@ -549,7 +549,7 @@ namespace TALVONIA
         public async Task<RevealAck> PublishDeviceVariablesMetadata(byte variableId, ushort maxPackageSize = 128)
         {
             RevealAck result = new RevealAck();
-            RevealPacket revealPkg = new RevealPacket(10, 14, 0, 15, true);
+            RevealPacket revealPkg = new RevealPacket(10, 14, 0, 15, true, new byte[0]);
 
             List<byte> payload = new List<byte>();
 
@@ -594,7 +594,7 @@ namespace TALVONIA
             {
                 revealAck = await revealHandler.SendMessage(revealPackageAux, 2000);
 
-                if (revealAck.RequestResult != RevealAck.Result.OK)
+                if (revealAck.RequestResult != RequestDataResult.READY)
                 {
                     break;
                 }

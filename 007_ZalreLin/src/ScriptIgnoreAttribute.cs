@@ -3,9 +3,8 @@ using System;
 namespace ZalreLin
 {
     /// <summary>
-    /// Marks a member that script serializers leave out.
+    /// Marks a member that script serializers and callers leave out.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class ScriptIgnoreAttribute : Attribute
     {
     }

@@ -107,7 +107,7 @@ namespace ServiceModuleLibrary
                 ApplianceSerialNumber = "5487956D3M0",
                 MessageId = "1",
                 NumberOfBoards = 0,
-                RequestResult = TALVONIA.Reveal.RequestDataResult.eSuccess
+                RequestResult = TALVONIA.Reveal.RequestDataResult.READY
             };
             return applianceData;
         }
@@ -131,10 +131,10 @@ namespace ServiceModuleLibrary
             // Built locally and always successful, so this method always returns true.
             var response = new RevealAck
             {
-                RequestResult = TALVONIA.Reveal.RequestDataResult.eSuccess
+                RequestResult = TALVONIA.Reveal.RequestDataResult.READY
             };
             AppFactory.Resolve<ILoggerService>().LogInfo("EnablePCControl Response - RequestStatus : " + response.RequestResult);
-            if (response.RequestResult == TALVONIA.Reveal.RequestDataResult.eSuccess)
+            if (response.RequestResult == TALVONIA.Reveal.RequestDataResult.READY)
             {
                 return true;
             }
@@ -148,10 +148,10 @@ namespace ServiceModuleLibrary
             // Built locally and always successful, so this method always returns true.
             var response = new RevealAck
             {
-                RequestResult = TALVONIA.Reveal.RequestDataResult.eSuccess
+                RequestResult = TALVONIA.Reveal.RequestDataResult.READY
             };
             AppFactory.Resolve<ILoggerService>().LogInfo("DisablePCControl Response - RequestStatus : " + response.RequestResult);
-            if (response.RequestResult == TALVONIA.Reveal.RequestDataResult.eSuccess)
+            if (response.RequestResult == TALVONIA.Reveal.RequestDataResult.READY)
             {
                 return true;
             }

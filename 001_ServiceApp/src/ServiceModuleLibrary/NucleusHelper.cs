@@ -208,7 +208,7 @@ namespace ServiceModuleLibrary
                 return false;
             }
             AppFactory.Resolve<ILoggerService>().LogInfo($"SetApplianceData Request Result : {responseData.RequestResult}");
-            if (responseData.RequestResult == RequestDataResult.Succeeded)
+            if (responseData.RequestResult == RequestDataResult.READY)
                 return true;
             else
                 return false;
@@ -239,7 +239,7 @@ namespace ServiceModuleLibrary
             // dereferenced without a null check.
             var responseData = await _nucleusHandler.EnablePCControl(target, 1000, 2000);
             AppFactory.Resolve<ILoggerService>().LogInfo($"EnablePCControl Response - RequestStatus : {responseData.RequestResult}");
-            if (responseData.RequestResult == RequestDataResult.Succeeded)
+            if (responseData.RequestResult == RequestDataResult.READY)
                 return true;
             else
                 return false;
@@ -258,7 +258,7 @@ namespace ServiceModuleLibrary
             // As with enabling, the reply is read without a null check.
             var responseData = await _nucleusHandler.DisablePCControl(target, 2000);
             AppFactory.Resolve<ILoggerService>().LogInfo($"DisablePCControl Response - RequestStatus : {responseData.RequestResult}");
-            if (responseData.RequestResult == RequestDataResult.Succeeded)
+            if (responseData.RequestResult == RequestDataResult.READY)
                 return true;
             else
                 return false;
@@ -290,7 +290,7 @@ namespace ServiceModuleLibrary
             {
                 var responseData = await _nucleusHandler.SetLoad(target, loadId, loadData, timeout);
                 AppFactory.Resolve<ILoggerService>().LogInfo($"SetLoad Response - RequestStatus : {responseData.RequestResult}");
-                if (responseData.RequestResult == RequestDataResult.Succeeded)
+                if (responseData.RequestResult == RequestDataResult.READY)
                 {
                     result.Api = responseData.API;
                     result.OpCode = responseData.Opcode;
@@ -328,7 +328,7 @@ namespace ServiceModuleLibrary
             NucleusSpecificVariableResponse nucSpecVarResp = new NucleusSpecificVariableResponse();
             // Fields are copied only on success; otherwise an empty response with
             // IsResponseSuccess false is returned.
-            if (specificVariableresponse.RequestResult == RequestDataResult.Succeeded)
+            if (specificVariableresponse.RequestResult == RequestDataResult.READY)
             {
                 nucSpecVarResp.Bytes = specificVariableresponse.Bytes;
                 nucSpecVarResp.DataSize = specificVariableresponse.DataSize;

@@ -46,7 +46,7 @@ namespace ServiceModuleLibrary
                 // Waits up to 2000 ms for the acknowledgement; only the ack is awaited, not a
                 // reply payload.
                 var ackResult = await _revealHandler.SendMessage(revPacket, 2000);
-                if (ackResult.RequestResult == RequestDataResult.Succeeded)
+                if (ackResult.RequestResult == RequestDataResult.READY)
                 {
                     responseData.Api = ackResult.API;
                     responseData.OpCode = ackResult.Opcode;
@@ -74,7 +74,7 @@ namespace ServiceModuleLibrary
                 // Single throws if no entry or more than one carries that id, which the catch
                 // turns into a failed result.
                 var revealData = (await _revealHandler.RequestData(revRequestPacket, responseMesgQueue, reqData.ResponseTimeout *1000, null)).Single(r => r.MessageId == "Response");
-                if (revealData.RequestResult == RequestDataResult.Succeeded)
+                if (revealData.RequestResult == RequestDataResult.READY)
                 {
                     responseData.Api = revealData.API;
                     responseData.IsFeedback = revealData.IsFeedback;
@@ -140,7 +140,7 @@ namespace ServiceModuleLibrary
                 // Waits up to 2000 ms for any bus message with the given API and opcode; a timeout
                 // or missing entry yields a failed result.
                 var revealData = (await _revealHandler.WaitMessage(_revealMessageQueue, 2000)).Single(r => r.MessageId == "WINBusData");
-                if (revealData.RequestResult == RequestDataResult.Succeeded)
+                if (revealData.RequestResult == RequestDataResult.READY)
                 {
                     responseData.Api = revealData.API;
                     responseData.IsFeedback = revealData.IsFeedback;

@@ -76,6 +76,20 @@ namespace TALVONIA.API0221WaitableMessages
     /// </summary>
     public class API221WaitableMessages
     {
+        public static class OpCodes
+        {
+            public const byte TRANSMISSION_STATUS_MESSAGE = (byte)API_NUMBER.API221;
+        }
+
+        public static class TransmissionStatusOpcodes
+        {
+            public const byte FAILURE_FLAGS = (byte)OPCODES_API221.FAILURE_FLAGS;
+            public const byte EVENT = (byte)OPCODES_API221.PUBLISH_EVENT;
+            public const byte MOTOR_STATUS = (byte)OPCODES_API221.MOTOR_STATUS;
+            public const byte ANALOG_DATA = (byte)OPCODES_API221.ANALOG_DATA;
+            public const byte PERIODIC_DATA_STATUS = (byte)OPCODES_API221.PERIODIC_DATA_STATUS;
+        }
+
         public WaitableRevealMessage GetFailureFlagsWaitableMessage(string id, byte motorIndex)
         {
             return new WaitableRevealMessage(id)

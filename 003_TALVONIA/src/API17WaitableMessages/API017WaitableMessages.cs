@@ -9,6 +9,16 @@ namespace TALVONIA.API17WaitableMessages
     /// </summary>
     public class API017WaitableMessages
     {
+        public static class OpCodes
+        {
+            public const byte BROADCAST_TAGID = (byte)API_NUMBER.API017;
+        }
+
+        public static class TagBroadcastOpCodes
+        {
+            public const byte SET_TAG_BROADCASTING = (byte)OPCODES_API017.REQUEST_TOUCH_DATA;
+        }
+
         public WaitableRevealMessage GetTouchData(string id, byte deviceId, byte requestKeyId, byte target)
         {
 

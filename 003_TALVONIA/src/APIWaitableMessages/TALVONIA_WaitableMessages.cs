@@ -8,6 +8,16 @@ namespace TALVONIA.APIWaitableMessages
     /// </summary>
     public class API001WaitableMessages
     {
+        /// <summary>
+        /// APIs of the requests acknowledged under API 1.
+        /// </summary>
+        public static class OpCodes
+        {
+            public const byte SYSTEM_ACTIVATE = (byte)API_NUMBER.API009;
+            public const byte RUNTIME_SETTINGS_MANAGER = (byte)API_NUMBER.API010;
+            public const byte REMOTE_SERVICES = (byte)API_NUMBER.API018;
+        }
+
         //Get config.rev max package reveal message
         public WaitableRevealMessage GetMaxPackage(string id)
         {
@@ -97,6 +107,21 @@ namespace TALVONIA.APIWaitableMessages
 
     public class API220WaitableMessages
     {
+        public static class OpCodes
+        {
+            public const byte GENERIC_MOTOR_CONTROL = (byte)API_NUMBER.API220;
+        }
+
+        public static class GenericMotorCtrlOpCodes
+        {
+            public const byte FVT_CTRL = (byte)OPCODES_API220.FVT_COMMAND;
+        }
+
+        public static class MotorFVTCtrlOpCodes
+        {
+            public const byte FVT_COMMAND_ENABLED = (byte)FVTCommands.START_FVT;
+        }
+
         /// <summary>
         /// Matches an FVT reply only when both the command byte and the motor index equal the ones
         /// given.

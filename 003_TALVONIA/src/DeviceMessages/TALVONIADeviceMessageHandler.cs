@@ -122,11 +122,11 @@ namespace TALVONIA.DeviceMessages
                     messageMatch.Message = message.MessageMatch;
                     // A release caused by RequestCancellation also counts as matched, so the
                     // cancel flag is checked to tell the two cases apart.
-                    messageMatch.RequestResult = cancelAllWaits.IsCancellationRequested ? DeviceMessageRequestResult.MISC : DeviceMessageRequestResult.ACK;
+                    messageMatch.RequestResult = cancelAllWaits.IsCancellationRequested ? DeviceMessageRequestResult.CANCELLED : DeviceMessageRequestResult.ACK;
                 }
                 else
                 {
-                    messageMatch.RequestResult = cancelAllWaits.IsCancellationRequested ? DeviceMessageRequestResult.MISC : DeviceMessageRequestResult.TIMEOUT;
+                    messageMatch.RequestResult = cancelAllWaits.IsCancellationRequested ? DeviceMessageRequestResult.CANCELLED : DeviceMessageRequestResult.TIMEOUT;
                 }
                 waitableMessageQueueQueue.Remove(queue);
                 //Reset Cancellation Token

@@ -54,7 +54,7 @@ namespace TALVONIA.OpcodesResultData
                     //the name are in two bytes
                     cycleNames2Soap.AddRange(bytes);
                     // For example, bytes 0x34 0x12 decode to 0x1234 (4660).
-                    bytes = bytes.FixEndianess(isBigIndeian: false);
+                    bytes = bytes.FixEndianess(isLittleEndian: false);
                     UInt16 name = BitConverter.ToUInt16(bytes, 0);
                     cycleNames.Add(name);
                 }

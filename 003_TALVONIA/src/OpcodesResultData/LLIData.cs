@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using TALVONIA.Core;
 using TALVONIA.Reveal;
 using System.Collections.Generic;
 using ZalreLin.Common;

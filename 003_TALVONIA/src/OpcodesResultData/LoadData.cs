@@ -1,5 +1,4 @@
 using System.Linq;
-using TALVONIA.Core;
 using TALVONIA.Reveal;
 using System.Collections.Generic;
 using ZalreLin.Common;

@@ -116,6 +116,8 @@ namespace TALVONIA.OpcodesResultData
     /// </summary>
     public enum ProductType
     {
+        AncillaryModule = 0x05,
+        DishWasher  = 0x0B,
         NotDefined  = 0xFF
     }
 

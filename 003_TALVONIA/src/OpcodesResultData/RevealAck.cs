@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using ZalreLin.Attribute;
 using ZalreLin.Packets;
 using System.Xml.Serialization;
 using TALVONIA.Reveal;

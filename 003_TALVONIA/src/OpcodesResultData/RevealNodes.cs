@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using TALVONIA.Core;
 using TALVONIA.Reveal;
 using ProgramAgentLib;
 using ZalreLin.Packets;

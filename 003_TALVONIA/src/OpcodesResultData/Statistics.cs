@@ -35,7 +35,7 @@ namespace TALVONIA.OpcodesResultData
                 RequestedSection = item.PayLoad[0];
                 OffsetsToBuffer = item.PayLoad.Skip(1).Take(2).ToArray();
                 // The offset is little-endian and signed. For example, 0x10 0x00 gives 16.
-                Offset = BitConverter.ToInt16(OffsetsToBuffer.FixEndianess(isBigIndeian: false), 0);
+                Offset = BitConverter.ToInt16(OffsetsToBuffer.FixEndianess(isLittleEndian: false), 0);
                 requestedAreaData.AddRange(item.PayLoad.Skip(3).ToArray());
             }
             RequestedSectionsData = requestedAreaData.ToArray();

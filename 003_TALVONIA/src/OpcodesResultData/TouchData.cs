@@ -46,13 +46,13 @@ namespace TALVONIA.OpcodesResultData
                 RequestKeyId = packet.PayLoad[1];
                 // convert little endian to big endian
                 byte[] rawBytes = new byte[]{ packet.PayLoad[2],packet.PayLoad[3] };                
-                rawBytes = rawBytes.FixEndianess(isBigIndeian: false);
+                rawBytes = rawBytes.FixEndianess(isLittleEndian: false);
                 Raw = BitConverter.ToUInt16(rawBytes, 0);
                 var refBytes = new byte[] { packet.PayLoad[4], packet.PayLoad[5] };
-                refBytes = refBytes.FixEndianess(isBigIndeian: false);
+                refBytes = refBytes.FixEndianess(isLittleEndian: false);
                 Reference = BitConverter.ToUInt16(refBytes, 0);
                 var threBytes = new byte[] { packet.PayLoad[6], packet.PayLoad[7]};
-                threBytes = threBytes.FixEndianess(isBigIndeian: false);
+                threBytes = threBytes.FixEndianess(isLittleEndian: false);
                 Threshold = BitConverter.ToUInt16(threBytes, 0);
                 // Byte 8 is skipped. Any nonzero byte at index 9 counts as pressed.
                 KeyStatus = packet.PayLoad[9] > 0;
@@ -60,7 +60,7 @@ namespace TALVONIA.OpcodesResultData
                 var lowbyte = packet.PayLoad.Length > 12 ? packet.PayLoad[12] : packet.PayLoad[11];
                 var highbyte = packet.PayLoad.Length > 12 ? packet.PayLoad[11] : (byte)0;
                 byte[] deltaBytes = new byte[] { highbyte, lowbyte };
-                deltaBytes = deltaBytes.FixEndianess(isBigIndeian: false);
+                deltaBytes = deltaBytes.FixEndianess(isLittleEndian: false);
                 // Byte order here is high, low, so the decode reads big-endian despite the flag
                 // name. For example, 0xFF 0xFE gives -2.
                 Delta = BitConverter.ToInt16(deltaBytes, 0);

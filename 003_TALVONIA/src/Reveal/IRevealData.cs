@@ -28,7 +28,8 @@ namespace TALVONIA.Reveal
         UNABLE_TO_PARSE = 14,
         APPLICATION_ERROR = 15,
         INVALID = 16,
-        CANCELLED = 17
+        CANCELLED = 17,
+        UNREACHABLE = 18
     }
 
     public interface IRevealData

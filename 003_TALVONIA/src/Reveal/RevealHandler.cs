@@ -13,6 +13,23 @@ namespace TALVONIA.Reveal
 {
     public class RevealHandler : IDisposable, IMessageHandler
     {
+        public const byte PublishWakeupAckOpcode = (byte)OPCODES_API001.PUBLISH_ACK_WAKEUP;
+        public const byte SetLoadOpcode = (byte)OPCODES_API005.SET_LOAD;
+        public const byte CallDebbugFunctionOpcode = (byte)OPCODES_API005.CALL_DEBUG_FUNCTION;
+        public const byte DebugLabelOpcode = (byte)OPCODES_API005.DEBUG_LABEL;
+        public const byte DebugVariableOpcode = (byte)OPCODES_API005.SET_DEBUG_VARIABLE;
+        public const byte HmiTouchObjectSetOpcode = (byte)OPCODES_API005.HMI_SET_OBJECT;
+        public const byte HmiPlaySoundOpcode = (byte)OPCODES_API005.HMI_PLAY_SOUND;
+        public const byte TestStorageOpcode = (byte)OPCODES_API005.SET_TEST_STORAGE;
+        public const byte EngageTestCycleOpcode = (byte)OPCODES_API005.ENGAGE_TEST_CYCLE;
+        public const byte PhaseTestCycleOpcode = (byte)OPCODES_API005.PHASE_TEST_CYCLE;
+        public const byte ExtractLoadOpcode = (byte)OPCODES_API005.EXTRACT_LOADS;
+        public const byte ExtractGIsOpcode = (byte)OPCODES_API005.EXTRACT_GIS;
+        public const byte JumpToStep = (byte)OPCODES_API005.JUMP_STEP;
+        public const byte SetConfigurationOpcode = (byte)OPCODES_API011.SET_REGULATIONS;
+        public const byte SetApplicationMode = (byte)OPCODES_API011.SET_MODE;
+        public const byte HeartbeatOpcode = (byte)OPCODES_API011.MODE_HEARTBEAT;
+
         private IDevice device;
         private CancellationTokenSource cancelGetMessages;
         private bool isRunning;

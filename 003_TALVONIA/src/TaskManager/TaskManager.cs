@@ -1,4 +1,3 @@
-using ZalreLin.Enumerations;
 using ZalreLin.Packets;
 
 namespace TALVONIA.TaskManager

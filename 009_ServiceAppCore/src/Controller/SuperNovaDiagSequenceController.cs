@@ -731,7 +731,7 @@ namespace ServiceApp.Core.Controller
             AppFactory.Resolve<ILoggerService>().LogInfo("Test script data type : DataType - " + type);
 
             // Data types not listed below fall back to UInteger8 after logging.
-            VariableDataTypes varType = VariableDataTypes.UInteger8;
+            VariableDataTypes varType = VariableDataTypes.Byte;
 
             // Matching ignores case, so "uint16" and "UINT16" map to the same type.
             type = type.ToUpperInvariant();
@@ -739,43 +739,43 @@ namespace ServiceApp.Core.Controller
             {
                 case "UINT8":
                     {
-                        varType = VariableDataTypes.UInteger8;
+                        varType = VariableDataTypes.Byte;
                         break;
                     }
 
                 case "UINT16":
                     {
-                        varType = VariableDataTypes.UInteger16;
+                        varType = VariableDataTypes.UInt16;
                         break;
                     }
 
                 case "UINT32":
                     {
-                        varType = VariableDataTypes.UInteger32;
+                        varType = VariableDataTypes.UInt32;
                         break;
                     }
 
                 case "UINT64":
                     {
-                        varType = VariableDataTypes.UInteger64;
+                        varType = VariableDataTypes.UInt64;
                         break;
                     }
 
                 case "SINT16":
                     {
-                        varType = VariableDataTypes.Integer16;
+                        varType = VariableDataTypes.Int16;
                         break;
                     }
 
                 case "SINT32":
                     {
-                        varType = VariableDataTypes.Integer32;
+                        varType = VariableDataTypes.Int32;
                         break;
                     }
 
                 case "SINT64":
                     {
-                        varType = VariableDataTypes.Integer64;
+                        varType = VariableDataTypes.Int64;
                         break;
                     }
 

@@ -326,7 +326,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
             var result = settingFileDownloadData.SFDownloadState;
             // Either a completed write or a successful erase counts as success; every other state
             // is reported with its enum name.
-            if (result == SFDownloadState.WRITE_COMPLETED || result == SFDownloadState.ERASE_SUCCESSFUL)
+            if (result == SFDownloadState.WRITE_DATA_COMPLETE || result == SFDownloadState.DOWNLOAD_COMPLETE)
             {
                 UpdateSuccess();
             }
@@ -375,7 +375,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
 
                 await service.FirmwareDownloadViaHTTP(_updateProcessCallback, baseUrl,
                     firmwareUpdateRecord.CRC32, Constants.NucleusPlatformACUTarget,
-                    OpcodesResultData.EraseTypes.ValidApplication,
+                    OpcodesResultData.EraseTypes.BlockErase,
                     firmwareUpdateRecord.StartAddress, 1024);
 
                 AppFactory.Resolve<ILoggerService>().LogInfo("Firmware Update Completed");
