@@ -19,7 +19,6 @@ using Service.Sdk;
 using Service.Sdk.Data;
 using Service.Sdk.Interface;
 using Service.Sdk.Interface.EventBus;
-using Service.Sdk.Interface.Models;
 using Service.Sdk.Models;
 using Service.Sdk.Models.Events;
 using System;

@@ -7,7 +7,7 @@ public interface ILoggerService
     /// <summary>
     /// Member name, file path and line are filled in at the call site. Callers leave them unset.
     /// </summary>
-    void Info(string data, LogStatuses status = LogStatuses.Info,
+    void Info(string message, LogStatuses status = LogStatuses.Info,
         [System.Runtime.CompilerServices.CallerMemberName] string memberName = "",
         [System.Runtime.CompilerServices.CallerFilePath] string sourceFilePath = "",
         [System.Runtime.CompilerServices.CallerLineNumber] int sourceLineNumber = 0);
@@ -15,7 +15,7 @@ public interface ILoggerService
     /// <summary>
     /// Error requires the exception as well as a message.
     /// </summary>
-    void Error(string message, Exception ex, LogStatuses status = LogStatuses.Error,
+    void Error(string message, Exception exception, LogStatuses status = LogStatuses.Error,
         [System.Runtime.CompilerServices.CallerMemberName] string memberName = "",
         [System.Runtime.CompilerServices.CallerFilePath] string sourceFilePath = "",
         [System.Runtime.CompilerServices.CallerLineNumber] int sourceLineNumber = 0);

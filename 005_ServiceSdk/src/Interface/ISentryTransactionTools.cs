@@ -14,8 +14,8 @@ public interface ISentryTransactionTools: IDisposable
     ISpan StartChild(string name, string operation);
 
     [PublicAPI]
-    void AddBreadcrumb(Dictionary<string, string> dict, string message, BreadcrumbType type,
-        string category, BreadcrumbLevel level);
+    void AddBreadcrumb(Dictionary<string, string> data, string message, BreadcrumbType category,
+        string type, BreadcrumbLevel level = BreadcrumbLevel.Info);
 
     [PublicAPI]
     void CaptureMessage(string message);

@@ -31,9 +31,9 @@ public class SentryTransactionTools : ISentryTransactionTools
     public ISpan StartChild(string name, string operation) => _transaction.StartChild(name, operation);
 
     [PublicAPI]
-    public void AddBreadcrumb(Dictionary<string, string> dict, string message, BreadcrumbType type, string category, BreadcrumbLevel level)
+    public void AddBreadcrumb(Dictionary<string, string> data, string message, BreadcrumbType category, string type, BreadcrumbLevel level = BreadcrumbLevel.Info)
     {
-        _service.AddBreadCrumbs(dict, message, type, category, level);
+        _service.AddBreadCrumbs(data, message, category, type, level);
     }
 
     [PublicAPI]

@@ -145,7 +145,7 @@ namespace ServiceApp.Services
         /// and not this assembly.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Info(string data, LogStatuses status = LogStatuses.Success, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Info(string data, LogStatuses status = LogStatuses.Info, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
             if (data == null)
                 return;
@@ -166,7 +166,7 @@ namespace ServiceApp.Services
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void MeasureTime(string data, LogStatuses status = LogStatuses.Measurement, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void MeasureTime(string data, LogStatuses status = LogStatuses.MeasureTime, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
         {
             if (string.IsNullOrEmpty(data))
                 return;

@@ -1,6 +1,5 @@
 using Service.Sdk.Interface;
 using Service.Sdk.Models;
-using Service.Sdk.Templates;
 using System.Net.Http.Headers;
 using System.Text;
 

@@ -149,7 +149,7 @@ public class ServiceSystemManager : IServiceSystemManager
 
             // A successful response without a task is not treated as final, and polling goes on
             // until the deadline.
-            if (status.Task != null && status.Task.Status is not (TaskStatus.Queued or TaskStatus.Running))
+            if (status.Task != null && status.Task.Status is not (TaskStatus.Pending or TaskStatus.Running))
                 return status;
 
             // Cancellation during the delay throws rather than returning a failed response.
@@ -212,7 +212,7 @@ public class ServiceSystemManager : IServiceSystemManager
     {
         var request = new ServiceRequest
         {
-            RequestType = RequestType.GetResultList,
+            RequestType = RequestType.GetClientResults,
             ClientId = clientId,
             SinceUtc = sinceUtc
         };

@@ -27,7 +27,7 @@ public class BootstrapLogger : ILoggerService
     
     public void Info(
         string data,
-        LogStatuses status = LogStatuses.PROCESS,
+        LogStatuses status = LogStatuses.Info,
         string memberName = "",
         string sourceFilePath = "",
         int sourceLineNumber = 0
@@ -46,7 +46,7 @@ public class BootstrapLogger : ILoggerService
     public void Error(
         string message,
         Exception ex,
-        LogStatuses status = LogStatuses.ERROR,
+        LogStatuses status = LogStatuses.Error,
         string memberName = "",
         string sourceFilePath = "",
         int sourceLineNumber = 0
@@ -60,7 +60,7 @@ public class BootstrapLogger : ILoggerService
     
     public void MeasureTime(
         string data,
-        LogStatuses status = LogStatuses.MEASURE_TIME,
+        LogStatuses status = LogStatuses.MeasureTime,
         string memberName = "",
         string sourceFilePath = "",
         int sourceLineNumber = 0

@@ -195,7 +195,7 @@ public class ScaleTools
             );
 
             var response = await _updater.CheckForUpdates(application);
-            if (response.Status.Equals(ResponseStatus.SUCCESS))
+            if (response.Status.Equals(ResponseStatus.Success))
             {
                 isInstalled = true;
             }

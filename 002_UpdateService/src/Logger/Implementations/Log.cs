@@ -13,7 +13,7 @@ namespace UpdateService.Logger.Implementations
     {
         public Log(string fileName)
         {
-            _fileName = FileDirectory + "\\" + fileName;
+            _fileName = Path.Combine(FileDirectory, fileName);
             if (!Directory.Exists(FileDirectory)) Directory.CreateDirectory(FileDirectory);
         }
 
@@ -25,7 +25,7 @@ namespace UpdateService.Logger.Implementations
         private readonly string _fileName;
 
         private static readonly string FileDirectory =
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\PrivoRio\\Logs\\UpdateService";
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio", "Logs", "UpdateService");
 
         public void LogData(object data, LogStatus logStatus = LogStatus.Info)
         {
@@ -59,7 +59,7 @@ namespace UpdateService.Logger.Implementations
             try
             {
                 using var fs =
-                    new FileStream($"{FileDirectory}\\UpdateServiceLogs-{DateTime.Now:yyyy-MM-dd}.zip",
+                    new FileStream(Path.Combine(FileDirectory, $"UpdateServiceLogs-{DateTime.Now:yyyy-MM-dd}.zip"),
                         FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
 
                 using var archive = new ZipArchive(fs, ZipArchiveMode.Update);

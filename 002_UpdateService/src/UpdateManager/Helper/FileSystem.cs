@@ -48,7 +48,7 @@ namespace UpdateService.UpdateManager.Helper
             log.LogData("Moving busy files to subdirectory", LogStatus.Info);
             // The folder name carries the current version, e.g. "Plugin-1.2.0", so each installed
             // version gets its own folder.
-            var subDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio\\OldVersionLibs", applicationInfo.ApplicationName,
+            var subDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio", "OldVersionLibs", applicationInfo.ApplicationName,
                 $"{applicationInfo.ApplicationName}-{applicationInfo.ApplicationCurrentVersion}");
             if (!Directory.Exists(subDirectory))
             {
@@ -90,9 +90,9 @@ namespace UpdateService.UpdateManager.Helper
             log.LogData("Downloading file " + applicationInfo.ApplicationName + " from " + uri, LogStatus.Info);
 
             var locationFile = !string.IsNullOrWhiteSpace(applicationInfo.License) 
-                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio\\NewVersionLibs", applicationInfo.ApplicationName, applicationInfo.License,
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio", "NewVersionLibs", applicationInfo.ApplicationName, applicationInfo.License,
                     $"{applicationInfo.ApplicationName}-{applicationInfo.ApplicationLastAvailableVersion}") 
-                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio\\NewVersionLibs", applicationInfo.ApplicationName,
+                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio", "NewVersionLibs", applicationInfo.ApplicationName,
                 $"{applicationInfo.ApplicationName}-{applicationInfo.ApplicationLastAvailableVersion}");
             
             if (!Directory.Exists(locationFile)) Directory.CreateDirectory(locationFile);
@@ -176,9 +176,9 @@ namespace UpdateService.UpdateManager.Helper
         {
             log.LogData("Extracting archive for " + applicationInfo.ApplicationName, LogStatus.Info);
             var unzipDirectory = Path.Combine(!string.IsNullOrWhiteSpace(applicationInfo.License)
-                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio\\NewVersionLibs", applicationInfo.ApplicationName, applicationInfo.License,
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio", "NewVersionLibs", applicationInfo.ApplicationName, applicationInfo.License,
                     $"{applicationInfo.ApplicationName}-{applicationInfo.ApplicationLastAvailableVersion}")
-                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio\\NewVersionLibs", applicationInfo.ApplicationName,
+                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRio", "NewVersionLibs", applicationInfo.ApplicationName,
                 $"{applicationInfo.ApplicationName}-{applicationInfo.ApplicationLastAvailableVersion}"), "unzip");
             
             if (Directory.Exists(unzipDirectory)) Directory.Delete(unzipDirectory, true);

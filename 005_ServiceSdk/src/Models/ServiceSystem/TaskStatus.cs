@@ -10,5 +10,6 @@ public enum TaskStatus
     Succeeded = 2,
     Failed = 3,
     Canceled = 4,
-    Delivered = 5
+    Delivered = 5,
+    TimedOut = 6
 }

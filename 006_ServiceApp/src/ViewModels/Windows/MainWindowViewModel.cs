@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using Service.Sdk.ModuleContext.Interfaces;
 
 using ServiceApp.Models;
 using ServiceApp.Views.Pages;
@@ -67,7 +66,7 @@ namespace ServiceApp.ViewModels.Windows
             // The main plugin and the plugin items must already be in MenuItems here, because a
             // status event may be replayed on subscription and is matched against existing items
             // by Uid.
-            App.Services.GetRequiredService<IModuleContext>().EventSubscriber.SubscribeWithLast<Service.Sdk.Models.Events.ModuleStatusChangedEvent>(OnModuleEventReceived);
+            Service.Sdk.ModuleContext.EventSubscriber.SubscribeWithLast<Service.Sdk.Models.Events.ModuleStatusChangedEvent>(OnModuleEventReceived);
 
             // Automation ids follow "Btn_LeftMenu_" plus the item Tag, e.g. a Tag of "Diagnostic"
             // gives "Btn_LeftMenu_Diagnostic". Items added later by an "Installed" event get no
@@ -200,7 +199,7 @@ namespace ServiceApp.ViewModels.Windows
             {
                 // None clears any badge, including the "not launched" one, but the item stays
                 // disabled and grey.
-                case Service.Sdk.Models.Events.ModuleStatusEnum.None:
+                case Service.Sdk.Models.Events.ModuleStatusEnum.Ok:
                     targetNavItem.InfoBadge = null;
                     break;
                 case Service.Sdk.Models.Events.ModuleStatusEnum.Error:

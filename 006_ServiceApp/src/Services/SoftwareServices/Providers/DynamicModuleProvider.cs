@@ -106,7 +106,7 @@ public class DynamicModuleProvider : IDynamicModuleProvider
             {
                 global::Service.Sdk.ModuleContext.EventPublisher.Publish(new ModuleStatusChangedEvent(
                     plugin.Id,
-                    ModuleStatusEnum.Working,
+                    ModuleStatusEnum.Ok,
                     "Installed"));
             }
 
