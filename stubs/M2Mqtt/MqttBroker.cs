@@ -68,9 +68,20 @@ namespace uPLibrary.Networking.M2Mqtt
             server.StartAsync().GetAwaiter().GetResult();
         }
 
+        /// <summary>
+        /// Stops the broker; every client left is disconnected and removed.
+        /// </summary>
         public void Stop()
         {
             server?.StopAsync(new MqttServerStopOptions()).GetAwaiter().GetResult();
+            lock (ConnectedClients)
+            {
+                foreach (MqttClient client in ConnectedClients.ToList())
+                {
+                    client.IsConnected = false;
+                    ConnectedClients.Remove(client);
+                }
+            }
             server?.Dispose();
             server = null;
         }
