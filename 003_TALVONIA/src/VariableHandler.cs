@@ -921,11 +921,11 @@ namespace TALVONIA
                                             processAfterSendRequestAck = async () =>
                                             {
                                                 await revealHandler.SendMessage(new RevealPacket(10,
-                                                                                                 20,
+                                                                                                 21,
                                                                                                  0,
                                                                                                  15,
                                                                                                  true,
-                                                                                                 new byte[] { (byte)DeviceVariables.Count() }));
+                                                                                                 new byte[] { (byte)DeviceVariables.Count(), 0, 0 }));
                                             };
 
                                             break;
