@@ -326,7 +326,7 @@ public partial class App
         Logger.Info("Установка или проверка службы SAControllerService (тихий режим, без UI)...");
 
         var systemControllerService =
-            new ServiceSystemControllerService(new ServiceSystemControllerChecker(), Logger);
+            new ServiceSystemControllerService(new ServiceSystemControllerChecker(), Logger, null);
 
         var result = systemControllerService.EnsureInstalledAndRunningSilentAsync().GetAwaiter().GetResult();
 

@@ -1,8 +1,5 @@
 using TALVONIA;
-using TALVONIA.NucleusNetworkBus.NucleusSwitchPacket;
 using TALVONIA.OpcodesResultData;
-using TALVONIA.Reveal.OpcodesResultData;
-using TALVONIA.Reveal.RevealHelper;
 using ProgramAgentLib;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;

@@ -1,8 +1,6 @@
 using TALVONIA;
-using TALVONIA.NucleusNetworkBus.NucleusSwitchPacket;
 using TALVONIA.OpcodesResultData;
 using TALVONIA.Reveal;
-using TALVONIA.Reveal.RevealHelper;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;

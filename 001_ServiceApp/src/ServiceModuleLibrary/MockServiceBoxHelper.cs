@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using TALVONIA.NucleusHelpers.Connectivity;
-using ProgramAgentLib.NucleusNetwork;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;

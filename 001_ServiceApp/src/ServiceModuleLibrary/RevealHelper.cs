@@ -4,6 +4,7 @@ using ServiceApp.Core.Model;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using ZalreLin;
 using ZalreLin.Common;
 using ZalreLin.Packets;
 using TALVONIA.Reveal;

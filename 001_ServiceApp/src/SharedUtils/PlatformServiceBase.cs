@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using ServiceApp.Core.Interface;
-using ZalreLin.Database;
 using System.IO;
 using ServiceApp.Core.Common;
 using System;

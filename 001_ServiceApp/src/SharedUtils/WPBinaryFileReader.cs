@@ -1,12 +1,8 @@
-using Android.Content;
-using Plugin.CurrentActivity;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;
-using ServiceApp.Core.View.Presenter;
 using System;
 using System.IO;
-using ZalreLin.Database;
 
 namespace SharedUtils
 {

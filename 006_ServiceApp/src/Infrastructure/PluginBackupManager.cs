@@ -1,5 +1,4 @@
 using System.IO;
-using PostSharp.Patterns.Diagnostics;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;

@@ -15,7 +15,7 @@ namespace ServiceApp.Interface
     /// </summary>
     public class NavigationService : INavigationService
     {
-        public async Task ShowPage(PageName pageName, DiagFunctionality functionality = DiagFunctionality.None)
+        public async Task ShowPage(PageName pageName, DiagFunctionality functionality = DiagFunctionality.Diagnosis)
         {
             Page basePage = null;
             switch (pageName)
@@ -26,7 +26,7 @@ namespace ServiceApp.Interface
                 case PageName.DiagPage:
                     basePage = new DiagPage();
                     break;
-                case PageName.DeviceConnectionPage:
+                case PageName.DiagDeviceConnectionPage:
                     basePage = new DeviceConnectionPage(functionality);
                     break;
                 case PageName.UpdateProgressPage:

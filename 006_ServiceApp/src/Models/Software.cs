@@ -124,9 +124,9 @@ public partial class Software : ObservableObject
                 return SoftwareStatus.NotInstalled.GetDescription();
             }
 
-            // A Windows service in Warning that is not running gets its own text instead of the
+            // A module in Warning that is not running gets its own text instead of the
             // generic Warning.
-            if (Type == SoftwareType.WindowsService && Status == SoftwareStatus.Warning && IsRunning == false)
+            if (Type == SoftwareType.DynamicModule && Status == SoftwareStatus.Warning && IsRunning == false)
             {
                 return "Не запущен";
             }
@@ -136,12 +136,12 @@ public partial class Software : ObservableObject
     }
 
     /// <summary>
-    /// Only Windows services use their own names; other types key on the enum name, so two items of
+    /// Only modules use their own names; other types key on the enum name, so two items of
     /// one type share a key.
     /// </summary>
     private string BuildAutomationKey()
     {
-        if (Type == SoftwareType.WindowsService)
+        if (Type == SoftwareType.DynamicModule)
         {
             // Order of preference: plugin name, then display name, then assembly id.
             if (!string.IsNullOrWhiteSpace(PluginData?.Name))

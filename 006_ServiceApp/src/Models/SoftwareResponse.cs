@@ -2,7 +2,7 @@ namespace ServiceApp.Models;
 
 public class SoftwareResponse
 {
-    public SoftwareResponse(bool isSuccess, string message)
+    public SoftwareResponse(bool isSuccess, string message = "")
     {
         IsSuccess = isSuccess;
         Message = message;

@@ -135,7 +135,7 @@ public class ModulesUpdateService(
             _loggerService.Info("🔁 Перезапуск приложения после обновления модулей...");
             // A successful update restarts the whole application, so code after this call may not
             // run.
-            RestartManager.RestartApplication(fromUpdate: true);
+            RestartManager.RestartApplication(minimized: true);
         }
         else
         {

@@ -42,7 +42,7 @@ public class PluginFallbackService
         return repository.Plugins;
     }
     
-    public (bool, string) InstallOrUpdatePlugin(Plugin plugin)
+    public (bool Success, string Message) InstallOrUpdatePlugin(Plugin plugin)
     {
         // Each add-on is installed into its own folder under Plugins, named after the add-on.
         var applicationInfo = new ApplicationInfo(

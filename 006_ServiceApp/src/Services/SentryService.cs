@@ -16,7 +16,9 @@ public class SentryService : ISentryService
         // The SDK is initialised once per constructed instance, with all options fixed here.
         SentrySdk.Init(options =>
         {
-            options.Dsn = "YOUR_SENTRY_DSN";
+            // The deployment's DSN goes here; empty keeps Sentry off. A value that is not a DSN makes
+            // Init throw, and then nothing that needs this service can be built.
+            options.Dsn = string.Empty;
             options.Debug = true;
             options.TracesSampleRate = 0.0;
             options.MaxBreadcrumbs = 50;

@@ -1,4 +1,3 @@
-using PostSharp.Patterns.Model;
 using ServiceApp.Aspects;
 using ServiceApp.Interfaces;
 using ServiceApp.Models;

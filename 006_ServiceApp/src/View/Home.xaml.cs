@@ -101,7 +101,7 @@ namespace ServiceApp.View
         {
             await AppFactory.GetDb().InsertPreference(Constants.LOGIN_SCREEN, Constants.FALSE);
             flag = true;
-            await AppFactory.Resolve<INavigationService>().ShowPage(PageName.LOGIN, DiagFunctionality.None);
+            await AppFactory.Resolve<INavigationService>().ShowPage(PageName.LoginPage, DiagFunctionality.Diagnosis);
         }
     }
 }

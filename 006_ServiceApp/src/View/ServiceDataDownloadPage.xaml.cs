@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ServiceApp.Core.Data;
 using ServiceApp.Core.ViewModel;
 
 namespace ServiceApp.View

@@ -48,7 +48,7 @@ namespace ServiceApp.Core.Common
 
         public static IServiceModuleComm GetServiceModInstance(HANDLER handler = HANDLER.SERVICEBOX_HANDLER)
         {
-            return Resolve<IPlatformService>().GetServiceModInstance(handler);
+            return (IServiceModuleComm)Resolve<IPlatformService>().GetServiceModInstance(handler);
         }
 
         public static IScriptParser GetScriptParser()

@@ -4,6 +4,18 @@ namespace ServiceApp.Core.Common
 {
     public static class Constants
     {
+        /// <summary>
+        /// The regions, numbered as Region.RegionID in the static database.
+        /// </summary>
+        public enum RegionId
+        {
+            US = 1,
+            APAC = 2,
+            CSA = 3,
+            EMEA = 4,
+            JPN = 5
+        }
+
         public const string TYPE_OF_ACTION_AA = "Automatic-Automatic";
         public const string TYPE_OF_ACTION_AM = "Automatic-Manual";
         public const string TYPE_OF_ACTION_AMA = "Automatic-MonitorAutomatic";
@@ -21,30 +33,31 @@ namespace ServiceApp.Core.Common
         public const string SuperNova = "NUCLEUS";
 
         /// <summary>
-        /// Each URL has its Target segment filled from Settings.Target once, when the class first
-        /// loads, so a later change to Target does not rebuild these strings.
+        /// Each URL is made from Settings.ServerUrl, with its Target segment filled from
+        /// Settings.Target, once, when the class first loads, so a later change to either does not
+        /// rebuild these strings.
         /// </summary>
-        public static readonly string LoginPingUrl = "https://service-sw-<Target>.appliance-service.example/ws5/ping".Replace("<Target>", Settings.Target);
-        public static readonly string DownloadPingUrl = "https://service-sw-<Target>.appliance-service.example/ws3/ping".Replace("<Target>", Settings.Target);
-        public static readonly string LoginUrl = "https://service-sw-<Target>.appliance-service.example/ws5/authenticate".Replace("<Target>", Settings.Target);
+        public static readonly string LoginPingUrl = (Settings.ServerUrl + "ws5/ping").Replace("<Target>", Settings.Target);
+        public static readonly string DownloadPingUrl = (Settings.ServerUrl + "ws3/ping").Replace("<Target>", Settings.Target);
+        public static readonly string LoginUrl = (Settings.ServerUrl + "ws5/authenticate").Replace("<Target>", Settings.Target);
         public static readonly string LoginAPIKey = "<LOGIN_API_KEY>";
         public static readonly string DownloadAPIKey = "<DOWNLOAD_API_KEY>";
         /// <summary>
         /// REGIONCODE is a literal placeholder that callers replace with the region code, via
         /// RegionCodeString.
         /// </summary>
-        public static readonly string GetRegionHashUrl = "https://service-sw-<Target>.appliance-service.example/ws3/hash/regions/REGIONCODE".Replace("<Target>", Settings.Target);
-        public static readonly string GetAllModelsHashUrl = "https://service-sw-<Target>.appliance-service.example/ws3/hash/regions/REGIONCODE/models".Replace("<Target>", Settings.Target);
+        public static readonly string GetRegionHashUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE").Replace("<Target>", Settings.Target);
+        public static readonly string GetAllModelsHashUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE/models").Replace("<Target>", Settings.Target);
         /// <summary>
         /// This URL and GetFileUrl are the same string and end with a slash, so callers append the
         /// model part themselves.
         /// </summary>
-        public static readonly string GetModelStructureUrl = "https://service-sw-<Target>.appliance-service.example/ws3/hash/regions/REGIONCODE/models/".Replace("<Target>", Settings.Target);
-        public static readonly string GetFileUrl = "https://service-sw-<Target>.appliance-service.example/ws3/hash/regions/REGIONCODE/models/".Replace("<Target>", Settings.Target);
+        public static readonly string GetModelStructureUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE/models/").Replace("<Target>", Settings.Target);
+        public static readonly string GetFileUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE/models/").Replace("<Target>", Settings.Target);
 
         //Service Module URL.
-        public static readonly string GetServiceModuleDetailsUrl = "https://service-sw-<Target>.appliance-service.example/ws3/servicemodule/details".Replace("<Target>", Settings.Target);
-        public static readonly string GetServiceModuleFileUrl = "https://service-sw-<Target>.appliance-service.example/ws3/servicemodule/download".Replace("<Target>", Settings.Target);
+        public static readonly string GetServiceModuleDetailsUrl = (Settings.ServerUrl + "ws3/servicemodule/details").Replace("<Target>", Settings.Target);
+        public static readonly string GetServiceModuleFileUrl = (Settings.ServerUrl + "ws3/servicemodule/download").Replace("<Target>", Settings.Target);
         public static readonly string ServiceModuleFileFolder = "SM";
 
         public static readonly string TYPE_COMP_HEX = "HEX";

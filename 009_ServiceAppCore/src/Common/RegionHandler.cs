@@ -7,6 +7,7 @@ using ServiceApp.Core.Model;
 using ServiceApp.Core.ViewModel;
 using Xamarin.Forms;
 using Language = ServiceApp.Core.Resources.Strings.LocalizationResource;
+using Region = ServiceApp.Core.Model.Region;
 
 namespace ServiceApp.Core.Common
 {

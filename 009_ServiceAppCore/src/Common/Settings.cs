@@ -27,6 +27,13 @@ namespace ServiceApp.Core.Common
         /// This value is a short token compared or sent elsewhere, and it is not described here.
         /// </summary>
         public static readonly string Target = "svr";
+
+        /// <summary>
+        /// The web server of the login, region and model downloads, with its Target placeholder.
+        /// The URLs of Constants are made from it when Constants is first used, so a host that
+        /// points the app at another server sets it before that.
+        /// </summary>
+        public static string ServerUrl = "https://service-sw-<Target>.appliance-service.example/";
         public static bool IsLogWrite = true;
 
         public static bool SimulateDeviceDisconnect = false;

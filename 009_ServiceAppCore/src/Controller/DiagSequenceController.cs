@@ -4,9 +4,7 @@ using TALVONIA.OpcodesResultData;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;
-using ServiceApp.Core.PageModel;
 using ServiceApp.Core.Resources.Strings;
-using ServiceApp.Core.Views;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -53,6 +51,34 @@ namespace ServiceApp.Core.Controller
             DiagUtil.modelDiagDetailsList.Add(_diagDetail);
         }
 
+
+        /// <summary>
+        /// Sends the request and returns the requests.
+        /// </summary>
+        /// <returns>The request and get response.</returns>
+        /// <param name="request">Request.</param>
+        /// <param name="jsonResponse">Json response.</param>
+        /// <param name="requestType">Request type.</param>
+        public async Task<ServiceLibResponseData> SendReqAndGetRespAsync(ServiceLibRequestData request, ServiceLibResponseData jsonResponse, string requestType = "FBK")
+        {
+            AppFactory.GetServiceModInstance(HANDLER.SERVICEBOX_HANDLER);
+            var revealhelper = (IRevealHelper)AppFactory.Resolve<IPlatformService>().GetServiceModInstance(HANDLER.REVEAL_HANDLER);
+            // FBK sends and waits for a matching feedback reply, CMD only sends, and MONITOR only
+            // reads from the bus; any other type behaves like FBK without setting the feedback
+            // flag.
+            switch (requestType.ToUpperInvariant())
+            {
+                case "FBK":
+                    jsonResponse.IsFeedback = true;
+                    return await revealhelper.SendReqAndGetRespAsync(request, jsonResponse);
+                case "CMD":
+                    return await revealhelper.SendDataAsync(request);
+                case "MONITOR":
+                    return await revealhelper.ReadDataFromBus(jsonResponse);
+                default:
+                    return await revealhelper.SendReqAndGetRespAsync(request, jsonResponse);
+            }
+        }
 
         /// <summary>
         /// Returns null if resolving the handler or reading the project data throws, so callers

@@ -390,6 +390,8 @@ namespace ServiceApp.Core.Controller
             await ShowPage(PageName.UserConfirmationPage, model);
         }
 
+        public Task ProcessManualAuto() => AutoAutoManualTalvoniaRequest();
+
         public async Task AutoAutoManualTalvoniaRequest()
         {
             await AppFactory.Resolve<IPopupService>().ShowLoader(Common.Constants.LoaderDiagColor);
@@ -627,7 +629,7 @@ namespace ServiceApp.Core.Controller
                 model.ResultIcon = "status_error.png";
                 model.ResultIconPath = AppFactory.Resolve<IPlatformService>().GetImagePath("status_error.png");
             }
-            UpdateStatusInDb(success ? TestStatus.Success : TestStatus.Fail, model.TestInformation);
+            UpdateStatusInDb(success ? TestStatus.Success : TestStatus.Failed, model.TestInformation);
             await ShowPage(PageName.DiagSequenceResultPage, model);
         }
 

@@ -5,10 +5,11 @@ using ServiceApp.Core.DependencyService;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;
 using ServiceApp.Core.Models.Enums;
-using Resources = ServiceApp.Core.Resources.AppResources;
 
 namespace ServiceApp.Core.Infrastructure
 {
+    using Resources = ServiceApp.Core.Resources.AppResources;
+
     public class AppEnvironment: IAppEnvironment
     {
         private readonly IDeviceInfo deviceInfo;

@@ -27,6 +27,7 @@ namespace ServiceApp.Core.Infrastructure
 
         public const int TitleMaxLength = 255;
         public const int DescriptionMaxLength = 5000;
+        public const int TEXT_FIELD_MAXLENGTH = DescriptionMaxLength;
         public const int MaxNumberOfAttachments = 3;
 
         /// <summary>

@@ -5,7 +5,6 @@ namespace ServiceApp.Core.Pages
     using Xamarin.Forms.Xaml;
     using Resx = ServiceApp.Core.Resources.AppResources;
 
-    [XamlFilePath("Pages/CloseCallPage.xaml")]
     public partial class CloseCallPage : MvxContentPage<CloseCallViewModel>
     {
         public CloseCallPage()

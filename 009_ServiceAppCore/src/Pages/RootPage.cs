@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;
 using ServiceApp.Core.Helper;
@@ -38,6 +39,18 @@ namespace ServiceApp.Core.Pages
             }
 
             didAppear = true;
+        }
+
+        /// <summary>
+        /// Follows tab switches and the view model's Index, opens the tabs and marks the first
+        /// one active.
+        /// </summary>
+        private async Task Initialize()
+        {
+            CurrentPageChanged += Handle_CurrentPageChanged;
+            ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
+            await ViewModel.ShowInitialViewModelsCommand.ExecuteAsync();
+            Handle_CurrentPageChanged(this, EventArgs.Empty);
         }
 
         private void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)

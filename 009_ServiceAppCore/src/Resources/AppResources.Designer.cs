@@ -1988,6 +1988,12 @@ namespace ServiceApp.Core.Resources {
             }
         }
         
+        public static string txt_by {
+            get {
+                return ResourceManager.GetString("txt_by", resourceCulture);
+            }
+        }
+        
         public static string txt_calendar {
             get {
                 return ResourceManager.GetString("txt_calendar", resourceCulture);

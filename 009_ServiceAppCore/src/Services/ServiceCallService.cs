@@ -8,7 +8,6 @@ using ServiceApp.Core.Dtos.Outgoing;
 using ServiceApp.Core.Infrastructure.Exceptions;
 using ServiceApp.Core.Infrastructure.Exceptions.Enums;
 using ServiceApp.Core.Interfaces;
-using ServiceApp.Core.Mapper;
 using ServiceApp.Core.Models;
 using ServiceApp.Core.Models.Enums;
 using ServiceApp.Core.Resources;

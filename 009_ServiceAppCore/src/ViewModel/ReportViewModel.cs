@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using ServiceApp.Core.Common;
-using ServiceApp.Core.Helpers;
 using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;

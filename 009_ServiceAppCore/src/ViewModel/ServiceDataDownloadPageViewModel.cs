@@ -307,7 +307,7 @@ namespace ServiceApp.Core.ViewModel
             DownloadResultStatus returnStatus = DownloadResultStatus.Failed;
 
             //Call download helper to handle the webservice call along with the response.
-            DownloadData downloadData = await DownloadFactory.GetModelInstance().ModelDataDownloadAsync(modelDatarec.ModelNo);
+            DownloadFileRecord downloadData = await DownloadFactory.GetModelInstance().ModelDataDownloadAsync(modelDatarec.ModelNo);
 
             switch (downloadData.Status)
             {

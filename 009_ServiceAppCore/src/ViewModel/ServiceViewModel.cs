@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ServiceApp.Core.Common;
-using ServiceApp.Core.Helpers;
 using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;

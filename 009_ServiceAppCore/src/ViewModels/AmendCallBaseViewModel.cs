@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.ViewModels;
 using ServiceApp.Core.DependencyService;
 using ServiceApp.Core.Helper;
 using ServiceApp.Core.Infrastructure.Exceptions.Handler;
@@ -137,7 +138,7 @@ namespace ServiceApp.Core.ViewModels {
             // media is still flagged as pending on the call.
             ServiceCall.HasPendingMediaUploads = MediaUploadViewModel.GetMediaCount() > 0;
 
-            if (shouldUploadMedia == Models.Enums.UploadMedia.UploadNow) {
+            if (shouldUploadMedia == Models.Enums.UploadMedia.Yes) {
                 MediaUploadViewModel.UploadMediaInBackground();
             }
         }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;
 using ServiceApp.Core.Models.Enums;

@@ -606,7 +606,7 @@ namespace ServiceApp.Core.ViewModels
             // forgotten.
             ServiceCall.HasPendingMediaUploads = MediaUploadViewModel.GetMediaCount() > 0;
 
-            if (shouldUploadMedia == UploadMedia.WLAN)
+            if (shouldUploadMedia == UploadMedia.Yes)
             {
                 MediaUploadViewModel.UploadMediaInBackground();
             }

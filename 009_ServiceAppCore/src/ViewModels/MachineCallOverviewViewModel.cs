@@ -10,7 +10,6 @@ using MvvmCross.ViewModels;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;
 using ServiceApp.Core.Models.Enums;
-using ServiceApp.Core.Models.Filter;
 using ServiceApp.Core.Resources;
 using ServiceApp.Core.ViewModels.Components;
 

@@ -76,7 +76,7 @@ namespace ServiceApp.Core.ViewModels
             // Cancel aborts before the loading dialog is shown, so no HideLoading call is needed
             // on that path.
             var shouldUploadMedia = await MediaHelper.ShouldUploadMedia(UserDialogs, UserSettingsService, MediaUploadViewModel.GetUploadMedia());
-            if (shouldUploadMedia == UploadMedia.Cancel)
+            if (shouldUploadMedia == Models.Enums.UploadMedia.Cancel)
             {
                 return;
             }

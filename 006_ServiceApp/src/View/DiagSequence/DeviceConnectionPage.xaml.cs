@@ -31,27 +31,22 @@ namespace ServiceApp.View.DiagSequence
         }
 
         /// <summary>
-        /// ServiceData, ErrorData and EventData set no title, so the page keeps whatever Title it
-        /// already has for them.
+        /// Functions not listed set no title, so the page keeps whatever Title it already has.
         /// </summary>
         void PopulateHeader()
         {
             switch (_calledFunction)
             {
-                case DiagFunctionality.Diagnostics:
+                case DiagFunctionality.Diagnosis:
                     Title = LocalizationResource.DiagnosticsTitle;
                     break;
-                case DiagFunctionality.ETS:
+                case DiagFunctionality.SettingFileUpdate:
                     Title = LocalizationResource.SettingUpdateTitle;
                     break;
-                case DiagFunctionality.FlashDump:
+                case DiagFunctionality.FirmwareFileUpdate:
                     Title = LocalizationResource.FirmwareUpdateTitle;
                     break;
-                case DiagFunctionality.ServiceData:
-                case DiagFunctionality.ErrorData:
-                case DiagFunctionality.EventData:
-                    break;
-                case DiagFunctionality.ParameterSetData:
+                case DiagFunctionality.ApplianceDataUpdate:
                     Title = LocalizationResource.ApplianceDataUpdate;
                     break;
             }
@@ -67,7 +62,7 @@ namespace ServiceApp.View.DiagSequence
             base.OnDisappearing();
             // Unsubscription is required, since page is a transient one. When page is popped out, There is not
             // automatic unsubscription happens due to weak event pattern, so we have to do it manually.
-            AppFactory.GetServiceModInstance(Core.Interface.HANDLER.DEVICE_CONNECT).ServiceBoxCollectionChanged -= (BindingContext as DeviceConnectionPageViewModel).OnServiceBoxCollectionChanged;
+            AppFactory.GetServiceModInstance(Core.Interface.HANDLER.SERVICEBOX_HANDLER).ServiceBoxCollectionChanged -= (BindingContext as DeviceConnectionPageViewModel).OnServiceBoxCollectionChanged;
         }
 
         // Same as android back button, hardware back button is disabled for Windows phone smartphones.

@@ -1,12 +1,8 @@
 using Rg.Plugins.Popup.Extensions;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
-using ServiceApp.Core.Interface.Data;
-using ServiceApp.Core.Interface.DataItem;
 using ServiceApp.Core.Resources.Strings;
-using ServiceApp.Core.Util;
 using ServiceApp.Core.ViewModel.DiagSequence;
-using ServiceApp.Model;
 using ServiceApp.ViewModel.DiagSequence;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using ServiceApp.Core.Util;
 using ServiceApp.ViewModel;
 using ServiceApp.ViewModel.DiagSequence;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using ServiceApp.Core.Common;
-using ServiceApp.Core.DiagSequence;
 using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;
 using ServiceApp.Core.ViewModel.DiagSequence;

@@ -31,12 +31,12 @@ namespace ServiceApp.View.DiagSequence
             // Subscribes the view model's handler each time the page appears; OnDisappearing
             // removes the same delegate, so the handler is attached at most once while the page is
             // visible.
-            AppFactory.GetServiceModInstance(Core.Interface.HANDLER.BLUETOOTH).ClientDisConnected += (this.BindingContext as UpdateProgressViewModel).OnDeviceDisconnect;
+            AppFactory.GetServiceModInstance(Core.Interface.HANDLER.SERVICEBOX_HANDLER).ClientDisConnected += (this.BindingContext as UpdateProgressViewModel).OnDeviceDisconnect;
         }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            AppFactory.GetServiceModInstance(Core.Interface.HANDLER.BLUETOOTH).ClientDisConnected -= (this.BindingContext as UpdateProgressViewModel).OnDeviceDisconnect;
+            AppFactory.GetServiceModInstance(Core.Interface.HANDLER.SERVICEBOX_HANDLER).ClientDisConnected -= (this.BindingContext as UpdateProgressViewModel).OnDeviceDisconnect;
         }
         /// <summary>
         /// Returning true consumes the hardware back press, so the user cannot leave while the
@@ -53,16 +53,16 @@ namespace ServiceApp.View.DiagSequence
             // Update types not listed here leave the title unset.
             switch (_calledFunction)
             {
-                case DiagFunctionality.SETTING_UPDATE:
+                case DiagFunctionality.SettingProgress:
                     this.Title = Core.Resources.Strings.LocalizationResource.SettingUpdateTitle;
                     break;
-                case DiagFunctionality.SERVICE_MODULE_FIRMWARE_UPDATE:
+                case DiagFunctionality.ServiceModuleUpdateProgress:
                     this.Title = Core.Resources.Strings.LocalizationResource.ServiceModuleFirmwareUpdateTitle;
                     break;
-                case DiagFunctionality.APPLIANCE_PARAMETERS_UPDATE:
+                case DiagFunctionality.FirmwareProgress:
                     this.Title = Core.Resources.Strings.LocalizationResource.FirmwareUpdateTitle;
                     break;
-                case DiagFunctionality.APPLIANCE_DATA_UPDATE:
+                case DiagFunctionality.ApplianceDataUpdate:
                     this.Title = Core.Resources.Strings.LocalizationResource.ApplianceDataUpdate;
                     break;
             }

@@ -1,4 +1,3 @@
-using ServiceApp.Core.Helpers;
 using ServiceApp.Core.ViewModel.DiagSequence;
 using ServiceApp.UserControl;
 using Xamarin.Forms;

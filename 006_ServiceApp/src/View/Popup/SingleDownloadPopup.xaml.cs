@@ -58,7 +58,7 @@ namespace ServiceApp.View.Popup
                 _CancelFunction?.Invoke();
                 // The model-information page is removed before going home so it is no longer left
                 // on the navigation stack.
-                AppFactory.Resolve<INavigationService>().RemovePageFromStack(PageName.GetModelInformationAfterDownloadPage);
+                AppFactory.Resolve<INavigationService>().RemovePageFromStack(PageName.CommonBlankPage);
                 AppFactory.Resolve<INavigationService>().SetToHomePage();
             });
         }

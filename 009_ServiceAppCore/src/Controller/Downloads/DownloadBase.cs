@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using ServiceApp.Core.Common;
+using ServiceApp.Core.Interface;
 using ServiceApp.Core.Model;
 using System;
 using System.Collections.Generic;

@@ -375,7 +375,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
 
                 await service.FirmwareDownloadViaHTTP(_updateProcessCallback, baseUrl,
                     firmwareUpdateRecord.CRC32, Constants.NucleusPlatformACUTarget,
-                    OpcodesResultData.EraseTypes.BlockErase,
+                    TALVONIA.OpcodesResultData.EraseTypes.BlockErase,
                     firmwareUpdateRecord.StartAddress, 1024);
 
                 AppFactory.Resolve<ILoggerService>().LogInfo("Firmware Update Completed");

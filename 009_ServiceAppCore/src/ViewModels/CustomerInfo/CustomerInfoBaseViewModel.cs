@@ -4,6 +4,7 @@ using Acr.UserDialogs;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
 using ServiceApp.Core.Helper;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models.Enums;

@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.ViewModels;
 using ServiceApp.Core.DependencyService;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;

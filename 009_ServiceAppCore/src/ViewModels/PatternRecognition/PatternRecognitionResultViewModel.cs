@@ -23,7 +23,7 @@ namespace ServiceApp.Core.ViewModels.PatternRecognition
     /// Removes the scan tips screen from the back stack when this screen is shown, so going back
     /// skips the tips.
     /// </summary>
-    [RemoveFromNavigationStack(typeof(PatRecScanTipsViewModel), animated: false)]
+    [RemoveFromNavigationStack(typeof(PatRecScanTipsViewModel), onlyRemoveWhenLast: false)]
     public class PatternRecognitionResultViewModel : MvxNavigationViewModel<PatRecParameter>
     {
         private readonly IExceptionHandler exceptionHandler;

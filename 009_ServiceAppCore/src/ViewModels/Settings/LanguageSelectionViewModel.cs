@@ -202,7 +202,7 @@ namespace ServiceApp.Core.ViewModels.Settings
             // rebuilds the screens.
             var newCulture = cultureHelper.CreateCulture(selectedLanguage.Language, selectedLanguage.Country);
             cultureHelper.UpdateCultureSettings(selectedLanguage.Language, selectedLanguage.Country, selectedLanguage.ErrorTypesCountry,
-                                                shouldUpdateUserLanguage: true);
+                                                isCustomSelection: true);
             cultureHelper.SetCulture(newCulture);
             errorTypesRepository.Reset();
 

@@ -29,7 +29,7 @@ public class CryptoProCspChecker : ISoftwareChecker
             bool isCryptoProCSPInstalled = await _cryptoProService.IsInstalled();
             string version = await _cryptoProService.GetVersion();
 
-            var actions = isCryptoProCSPInstalled ? SoftwareAction.Delete : SoftwareAction.Download;
+            var actions = isCryptoProCSPInstalled ? SoftwareAction.Delete : SoftwareAction.Install;
             var status = isCryptoProCSPInstalled ? SoftwareStatus.Success : SoftwareStatus.NotInstalled;
 
             // The version string must parse as System.Version; an empty or malformed string throws

@@ -319,7 +319,7 @@ public class IikoFrontChecker : ISoftwareChecker
             // GUID as sender.
             Service.Sdk.ModuleContext.EventPublisher.Publish(new Service.Sdk.Models.Events.ModuleInformationEvent(
                 Guid.Empty.ToString(), "iikoFrontCheckResult", null, null,
-                Newtonsoft.Json.JsonConvert.SerializeObject(result)));
+                Newtonsoft.Json.JsonConvert.SerializeObject(result), null));
         }
         catch { }
     }

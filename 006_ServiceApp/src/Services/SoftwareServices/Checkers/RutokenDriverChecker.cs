@@ -35,7 +35,7 @@ public class RutokenDriverChecker : ISoftwareChecker
                 Name = "Rutoken",
                 Description = "Драйверы для устройств аппаратной криптографии",
                 Status = isInstalled ? SoftwareStatus.Success : SoftwareStatus.Warning,
-                AvailableActions = isInstalled ?  SoftwareAction.None : SoftwareAction.Download,
+                AvailableActions = isInstalled ?  SoftwareAction.None : SoftwareAction.Install,
                 InstallationIsPossible = false,
             };
         });

@@ -41,7 +41,7 @@ public class SabyPluginChecker : ISoftwareChecker
                 Name = "Saby",
                 Description = "Десктопное приложение",
                 Status = isInstalled ? SoftwareStatus.Success : SoftwareStatus.NotInstalled,
-                AvailableActions = isInstalled ? SoftwareAction.None : SoftwareAction.Download,
+                AvailableActions = isInstalled ? SoftwareAction.None : SoftwareAction.Install,
                 InstallationIsPossible = false,
             };
         });

@@ -12,7 +12,7 @@ public class ServiceSystemControllerChecker : ISoftwareChecker
     private const string ServiceName = "SAControllerService";
     
     /// <summary>
-    /// The manager is optional; without it a running service is reported as ConnectionLost.
+    /// The manager is optional; without it a running service is reported as NotConnectedToHub.
     /// </summary>
     public ServiceSystemControllerChecker(IServiceSystemManager serviceSystemManager = null)
     {
@@ -41,7 +41,7 @@ public class ServiceSystemControllerChecker : ISoftwareChecker
             {
                 connected = await _serviceSystemManager.IsServiceConnectedAsync();
             }
-            status = connected ? Models.Enums.SoftwareStatus.Success : Models.Enums.SoftwareStatus.ConnectionLost;
+            status = connected ? Models.Enums.SoftwareStatus.Success : Models.Enums.SoftwareStatus.NotConnectedToHub;
         }
 
         return new ServiceApp.Models.Software

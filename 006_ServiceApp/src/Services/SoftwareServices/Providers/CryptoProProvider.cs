@@ -1,4 +1,3 @@
-using PostSharp.Reflection;
 using ServiceApp.Aspects;
 using ServiceApp.Interfaces;
 using ServiceApp.Models;

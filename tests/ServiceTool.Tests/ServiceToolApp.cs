@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using ConsoleForms;
+using ServiceApp.Core.Common;
+using ServiceApp.Example;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ServiceTool.Tests
+{
+    /// <summary>
+    /// The app as the example starts it, over one data folder for the whole run (the app keeps
+    /// its database statically, as on a device). Tests using it run one at a time.
+    /// </summary>
+    [CollectionDefinition("ServiceTool", DisableParallelization = true)]
+    public class ServiceToolCollection
+    {
+    }
+
+    static class ServiceToolApp
+    {
+        public static readonly string DataFolder = Directory.CreateTempSubdirectory("servicetool").FullName;
+
+        /// <summary>
+        /// A new start of the app, shown on the console platform.
+        /// </summary>
+        public static Application Start()
+        {
+            Application app = Program.Start(DataFolder, "http://127.0.0.1:1/");
+            ConsolePlatform.Start(app);
+            return app;
+        }
+
+        /// <summary>
+        /// Stores a preference as the app does; the app's database comes with its first start.
+        /// </summary>
+        public static void SetPreference(string key, string value)
+        {
+            if (Application.Current == null)
+            {
+                Start();
+            }
+            AppFactory.GetDb().InsertPreference(key, value).Wait();
+        }
+
+        public static string WaitFor(string text, int timeoutMs = 5000)
+        {
+            ConsolePlatform.WaitFor(s => s.Contains(text), timeoutMs);
+            return ConsolePlatform.Screen();
+        }
+    }
+}
