@@ -38,8 +38,9 @@ namespace ServiceApp.View.DiagSequence
             {
                 var navigationService = AppFactory.Resolve<INavigationService>();
 
-                // Drops this page from the navigation history so that going back skips it.
-                navigationService.RemovePageFromStack(PageName.DiagHomePage);
+                // Drops the blank page of a scanned model that had to be downloaded first from the
+                // navigation history, so that going back skips it.
+                navigationService.RemovePageFromStack(PageName.CommonBlankPage);
             });
         }
     }

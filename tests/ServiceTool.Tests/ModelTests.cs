@@ -1,0 +1,64 @@
+using System;
+using System.Globalization;
+using ConsoleForms;
+using ServiceApp;
+using ServiceApp.Core.Common;
+using ServiceApp.Core.Model;
+using ServiceApp.View.DiagSequence;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ServiceTool.Tests
+{
+    [Collection("ServiceTool")]
+    public class ModelTests
+    {
+        /// <summary>
+        /// A model downloaded for a region, stored as the region download stores it.
+        /// </summary>
+        static void Download(string modelNo, Constants.RegionId region)
+        {
+            var model = new ModelImport { ModelNo = modelNo, Description = "Dishwasher " + modelNo, Hash = "1", ImportStatus = true, ImportDate = DateTime.Now };
+            AppFactory.GetDb().InsertModelImportDataAsync(model).Wait();
+            AppFactory.GetDb().InsertRegionModelMapAsync(new RegionModelMap { ModelImportId = model.ModelImportId, RegionID = (int)region, MapLoadDate = DateTime.Now }).Wait();
+        }
+
+        static void StartAtHome()
+        {
+            ServiceToolApp.SetPreference(Constants.LOGIN_SCREEN, Constants.TRUE);
+            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, string.Format(new CultureInfo("en-US"), "{0}", DateTime.Now.AddDays(-1)));
+            ServiceToolApp.SetPreference(Constants.EULA_SHOWED, Constants.TRUE);
+            ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
+            ServiceToolApp.Start();
+        }
+
+        [Fact]
+        public void DiagnosticsListsTheModelsOfTheRegionOnly()
+        {
+            ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
+            Download("811111111111", Constants.RegionId.EMEA);
+            Download("411111111111", Constants.RegionId.US);
+            StartAtHome();
+
+            string screen = ServiceToolApp.WaitFor("811111111111");
+            Assert.DoesNotContain("411111111111", screen);
+        }
+
+        [Fact]
+        public void ScannedBarcodeOfTheRegionOpensItsModelAndAnotherIsRefused()
+        {
+            ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
+            Download("822222222222", Constants.RegionId.EMEA);
+            StartAtHome();
+            ConsolePlatform.Execute("tab Automatic");
+
+            ConsolePlatform.Execute("scan 422222222222000000000000");
+            Assert.Contains("Scanned value 422222222222000000000000 This does not seem to be a valid model number.", ServiceToolApp.WaitFor("-- popup --"));
+            ConsolePlatform.Execute("tap OK");
+            ConsolePlatform.Execute("scan 822222222222000000000000");
+
+            Assert.True(ConsolePlatform.WaitFor(_ => App.Navigation.NavigationStack[^1] is DiagHomePage, 5000));
+            Assert.Equal("822222222222", AppState.AppIdent.ModelName);
+        }
+    }
+}
