@@ -1,10 +1,10 @@
 // Stand-in for Acr.UserDialogs (no build for this platform here): the dialogs the field-service
-// app shows (alert, confirm, action sheet, toast, loading), asked on a text console: the dialog is
-// written out and the answer read as a line (y/n for a confirm, the option's number for an action
-// sheet). When the input has ended, a confirm is answered no and an action sheet cancelled.
+// app shows, on the running Forms platform as the native dialogs would be: alert, confirm and action
+// sheet are the current page's dialogs (DisplayAlert, DisplayActionSheet) and are answered there;
+// a toast and the loading indicator are written to standard output.
 using System;
-using System.IO;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace Acr.UserDialogs
 {
@@ -30,77 +30,40 @@ namespace Acr.UserDialogs
 
     public static class UserDialogs
     {
-        /// <summary>The dialogs of the running app; by default asked on the process's console.</summary>
-        public static IUserDialogs Instance { get; set; } = new ConsoleUserDialogs(Console.In, Console.Out);
+        /// <summary>The dialogs of the running app, shown on the Forms application's main page.</summary>
+        public static IUserDialogs Instance { get; set; } = new FormsUserDialogs();
     }
 
-    public class ConsoleUserDialogs : IUserDialogs
+    public class FormsUserDialogs : IUserDialogs
     {
-        private readonly TextReader input;
-        private readonly TextWriter output;
-        private readonly object gate = new object();
+        private static Page Page => Application.Current?.MainPage ?? throw new InvalidOperationException("No page to show a dialog on");
 
-        public ConsoleUserDialogs(TextReader input, TextWriter output)
-        {
-            this.input = input;
-            this.output = output;
-        }
-
-        public Task AlertAsync(string message, string title = null, string okText = null)
-        {
-            Write($"[alert] {title}: {message} [{okText ?? "Ok"}]");
-            return Task.CompletedTask;
-        }
+        public Task AlertAsync(string message, string title = null, string okText = null) =>
+            Device.InvokeOnMainThreadAsync(() => Page.DisplayAlert(title, message, okText ?? "Ok"));
 
         public Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, System.Threading.CancellationToken? cancelToken = null) =>
-            Task.Run(() => Ask($"[confirm] {title}: {message} (y = {okText ?? "Ok"}, n = {cancelText ?? "Cancel"})")?.Trim().ToLowerInvariant() == "y");
+            Device.InvokeOnMainThreadAsync(() => Page.DisplayAlert(title, message, okText ?? "Ok", cancelText ?? "Cancel"));
 
         public IDisposable Confirm(ConfirmConfig config)
         {
-            ConfirmAsync(config.Message, config.Title, config.OkText, config.CancelText).ContinueWith(t => config.OnAction?.Invoke(t.Result));
+            ConfirmAsync(config.Message, config.Title, config.OkText, config.CancelText).ContinueWith(t => config.OnAction?.Invoke(t.Result), TaskContinuationOptions.OnlyOnRanToCompletion);
             return new Closer();
         }
 
-        public Task<string> ActionSheetAsync(string title, string cancel, string destructive, System.Threading.CancellationToken? cancelToken = null, params string[] buttons) =>
-            Task.Run(() =>
-            {
-                var options = new System.Collections.Generic.List<string>();
-                if (destructive != null) options.Add(destructive);
-                options.AddRange(buttons);
-                var text = $"[choose] {title}";
-                for (var i = 0; i < options.Count; i++)
-                {
-                    text += $"{Environment.NewLine}  {i + 1}. {options[i]}";
-                }
-                text += $"{Environment.NewLine}  0. {cancel}";
-                return int.TryParse(Ask(text), out var n) && n >= 1 && n <= options.Count ? options[n - 1] : cancel;
-            });
+        /// <summary>The chosen button; the cancel text when the sheet is closed without a choice.</summary>
+        public async Task<string> ActionSheetAsync(string title, string cancel, string destructive, System.Threading.CancellationToken? cancelToken = null, params string[] buttons) =>
+            await Device.InvokeOnMainThreadAsync(() => Page.DisplayActionSheet(title, cancel, destructive, buttons)) ?? cancel;
 
         public IDisposable Toast(string title, TimeSpan? dismissTimer = null)
         {
-            Write($"[toast] {title}");
+            Console.Out.WriteLine($"[toast] {title}");
             return new Closer();
         }
 
-        public void ShowLoading(string title = null) => Write($"[loading] {title}");
+        public void ShowLoading(string title = null) => Console.Out.WriteLine($"[loading] {title}");
 
-        public void HideLoading() => Write("[loading done]");
-
-        private void Write(string text)
+        public void HideLoading()
         {
-            lock (gate)
-            {
-                output.WriteLine(text);
-            }
-        }
-
-        private string Ask(string text)
-        {
-            lock (gate)
-            {
-                output.WriteLine(text);
-                return input.ReadLine();
-            }
         }
 
         private sealed class Closer : IDisposable

@@ -114,10 +114,11 @@ namespace ConsoleForms
             var items = path.SelectMany(p => p.ToolbarItems).ToList();
             if (items.Count > 0)
             {
-                text.AppendLine("toolbar: " + string.Join(" ", items.Select(t => "[" + t.Text + "]" + (t.IsEnabled ? "" : " (disabled)"))));
+                // An item without text is shown and found by its icon's name.
+                text.AppendLine("toolbar: " + string.Join(" ", items.Select(t => "[" + First(t.Text, ImageName(t.IconImageSource)) + "]" + (t.IsEnabled ? "" : " (disabled)"))));
                 foreach (ToolbarItem item in items)
                 {
-                    Add("tap", null, _ => item.IsEnabled ? Do(() => ((IMenuItemController)item).Activate()) : "(disabled)", item.Text, item.StyleId, item.AutomationId);
+                    Add("tap", null, _ => item.IsEnabled ? Do(() => ((IMenuItemController)item).Activate()) : "(disabled)", First(item.Text, ImageName(item.IconImageSource)), item.StyleId, item.AutomationId);
                 }
             }
             Children(page, 0);

@@ -160,14 +160,7 @@ namespace MvvmCross.Forms.Presenters
         public virtual async Task<bool> ShowNavigationPage(Type view, MvxNavigationPagePresentationAttribute attribute, MvxViewModelRequest request)
         {
             var page = await CloseAndCreatePage(view, request, attribute);
-            if (attribute.NoHistory)
-            {
-                FormsApplication.MainPage = page;
-            }
-            else
-            {
-                await PushOrReplacePage(FormsApplication.MainPage, page, attribute);
-            }
+            await PushOrReplacePage(FormsApplication.MainPage, page, attribute);
             return true;
         }
 

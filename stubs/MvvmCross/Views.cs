@@ -131,3 +131,22 @@ namespace MvvmCross.Forms.Presenters.Attributes
         public TabbedPosition Position { get; set; }
     }
 }
+
+namespace MvvmCross.Forms.Core
+{
+    using System;
+
+    /// <summary>The Forms application of an MvvmCross app: its lifecycle as events for the platform's host.</summary>
+    public class MvxFormsApplication : Application
+    {
+        public event EventHandler Start;
+        public event EventHandler Sleep;
+        public event EventHandler Resume;
+
+        protected override void OnStart() => Start?.Invoke(this, EventArgs.Empty);
+
+        protected override void OnSleep() => Sleep?.Invoke(this, EventArgs.Empty);
+
+        protected override void OnResume() => Resume?.Invoke(this, EventArgs.Empty);
+    }
+}

@@ -1,3 +1,5 @@
+using Xamarin.Forms;
+
 namespace ServiceApp.Core.Pages
 {
     public partial class CallDetailsPage :

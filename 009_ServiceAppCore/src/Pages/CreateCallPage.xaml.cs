@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ServiceApp.Core.Pages
 {
-    [XamlFilePath("Pages/CreateCallPage.xaml")]
     [MvxModalPresentation()]
     public partial class CreateCallPage : MvxContentPage<CreateCallViewModel>
     {
