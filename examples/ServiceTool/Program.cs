@@ -9,9 +9,9 @@ using Xamarin.Forms;
 namespace ServiceApp.Example
 {
     /// <summary>
-    /// MainActivity's part: the Forms platform, the platform service, the static database and the
-    /// app, handed to the console platform. Arguments: the data folder and the web server's URL
-    /// (the server stand-in on this machine).
+    /// MainActivity's part: the Forms platform, the platform services (files and preferences,
+    /// clipboard), the static database and the app, handed to the console platform. Arguments:
+    /// the data folder and the web server's URL (the server stand-in on this machine).
     /// </summary>
     public static class Program
     {
@@ -26,6 +26,7 @@ namespace ServiceApp.Example
             Settings.ServerUrl = serverUrl;
             ConsolePlatform.Init();
             DependencyService.RegisterSingleton<IPlatformService>(new ConsolePlatformService(dataFolder));
+            DependencyService.RegisterSingleton<IClipboardService>(new ConsoleClipboardService());
             UserDB.Initialize();
             return Device.InvokeOnMainThreadAsync(() => new App()).Result;
         }

@@ -121,6 +121,13 @@ namespace ConsoleForms
             }
             Interlocked.Exchange(ref background, null)?.Wait(3000);
             main.Settle(50, 3000);
+            // A popup closed by the command is gone once its disappearing animation has run.
+            long end = Environment.TickCount64 + 3000;
+            while (PopupNavigation.IsDismissing && Environment.TickCount64 < end)
+            {
+                Thread.Sleep(10);
+                main.Settle(50, 3000);
+            }
             return (reply == null ? "" : reply + Environment.NewLine) + Screen();
         }
 
@@ -265,7 +272,8 @@ namespace ConsoleForms
 
         private static string Reach(string query, string value, params string[] kinds)
         {
-            List<Target> targets = Build().Targets.Where(t => kinds.Contains(t.Kind)).ToList();
+            // A tab is reached by "tap" only when nothing on the page goes by the same text (a button "Calls" beside the tab "Calls").
+            List<Target> targets = Build().Targets.Where(t => kinds.Contains(t.Kind)).OrderBy(t => t.Kind == "tab").ToList();
             int index = Match(targets.Select(t => t.Keys).ToList(), query);
             return index < 0 ? "(not found: " + query + ")" : targets[index].Do(value);
         }

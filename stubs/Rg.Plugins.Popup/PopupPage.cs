@@ -1,6 +1,8 @@
 // Stand-in for Rg.Plugins.Popup (not served): popup pages kept on a stack above the app's pages.
-// A pushed popup appears and a popped one disappears, as the plugin's renderer makes them; the
-// host platform shows the top of the stack over the current page.
+// A pushed popup appears and a popped one disappears, as the plugin's renderer makes them; a popup
+// popped with animation stays on the stack while its disappearing animation runs, and removing it
+// again meanwhile waits for that removal, as in the plugin; the host platform shows the top of the
+// stack over the current page.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,7 +80,13 @@ namespace Rg.Plugins.Popup.Services
 {
     public class PopupNavigation : IPopupNavigation
     {
+        /// <summary>
+        /// How long the disappearing animation of a popup lasts.
+        /// </summary>
+        private const int DisappearingAnimationMs = 200;
+
         private readonly List<PopupPage> stack = new List<PopupPage>();
+        private readonly Dictionary<PopupPage, Task> disappearing = new Dictionary<PopupPage, Task>();
 
         public static IPopupNavigation Instance { get; } = new PopupNavigation();
 
@@ -90,6 +98,19 @@ namespace Rg.Plugins.Popup.Services
         public IReadOnlyList<PopupPage> PopupStack
         {
             get { lock (stack) { return stack.ToList(); } }
+        }
+
+        /// <summary>
+        /// Whether a popup is still running its disappearing animation, for the host platform to
+        /// wait for.
+        /// </summary>
+        public static bool IsDismissing
+        {
+            get
+            {
+                var navigation = (PopupNavigation)Instance;
+                lock (navigation.stack) { return navigation.disappearing.Count > 0; }
+            }
         }
 
         public Task PushAsync(PopupPage page, bool animate = true)
@@ -126,18 +147,32 @@ namespace Rg.Plugins.Popup.Services
             }
         }
 
-        public Task RemovePageAsync(PopupPage page, bool animate = true)
+        public async Task RemovePageAsync(PopupPage page, bool animate = true)
         {
+            Task animation;
             lock (stack)
             {
+                if (!stack.Contains(page))
+                {
+                    return;
+                }
+                if (!disappearing.TryGetValue(page, out animation))
+                {
+                    animation = animate ? Task.Delay(DisappearingAnimationMs) : Task.CompletedTask;
+                    disappearing[page] = animation;
+                }
+            }
+            await animation;
+            lock (stack)
+            {
+                disappearing.Remove(page);
                 if (!stack.Remove(page))
                 {
-                    return Task.CompletedTask;
+                    return;
                 }
             }
             page.SendDisappearing();
             StackChanged?.Invoke(this, EventArgs.Empty);
-            return Task.CompletedTask;
         }
     }
 }

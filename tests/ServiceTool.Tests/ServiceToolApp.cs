@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using ConsoleForms;
 using ServiceApp.Core.Common;
 using ServiceApp.Example;
@@ -22,11 +25,35 @@ namespace ServiceTool.Tests
         public static readonly string DataFolder = Directory.CreateTempSubdirectory("servicetool").FullName;
 
         /// <summary>
+        /// A free loopback port, the app's server for the whole run (the app makes its URLs once):
+        /// nothing answers there unless a test starts the server stand-in on it.
+        /// </summary>
+        public static readonly int ServerPort = FreePort();
+
+        /// <summary>
+        /// Set when the tests load, before any test reads Constants (whose URLs are made from it).
+        /// </summary>
+        [ModuleInitializer]
+        internal static void PointTheAppAtTheServerPort()
+        {
+            Settings.ServerUrl = "http://127.0.0.1:" + ServerPort + "/";
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
         /// A new start of the app, shown on the console platform.
         /// </summary>
         public static Application Start()
         {
-            Application app = Program.Start(DataFolder, "http://127.0.0.1:1/");
+            Application app = Program.Start(DataFolder, Settings.ServerUrl);
             ConsolePlatform.Start(app);
             return app;
         }

@@ -36,12 +36,12 @@ namespace ServiceApp.Interface
         }
 
         /// <summary>
-        /// The top page of the main page's navigation stack; an empty stack gives index -1.
+        /// The top page of the navigation shown (Home's detail, or the main navigation page).
         /// </summary>
         Page GetCurrentPage()
         {
-            var currenIndex = ((Page)Application.Current.MainPage).Navigation.NavigationStack.Count - 1;
-            return ((Page)Application.Current.MainPage).Navigation.NavigationStack[currenIndex];
+            var currenIndex = App.Navigation.NavigationStack.Count - 1;
+            return App.Navigation.NavigationStack[currenIndex];
         }
     }
 }

@@ -252,6 +252,10 @@ namespace ServiceApp.Core.Controller
 							await ShowManualMonitorAutoTypePage();
 							break;
 
+						case "Manual-Automatic":
+							await ShowManualAutoPage();
+							break;
+
 						default:
 							throw new Exception("Type of action not supported TypeofAction - " + _currentTestScript.TestDetails.TypeofAction);
 					}
@@ -328,6 +332,20 @@ namespace ServiceApp.Core.Controller
 			};
 			await AppFactory.Resolve<IPopupService>().HideLoader();
 			await ShowPage<UserConfirmationPageViewModel>(PageName.UserConfirmationPage, model);
+		}
+
+		/// <summary>
+		/// Shows the user instruction page; its Next button sends the request and shows the result
+		/// (ProcessManualAuto).
+		/// </summary>
+		async Task ShowManualAutoPage()
+		{
+			var model = new UserInstructionPageViewModel() {
+				TestInformation = GetLanguageText(_currentTestScript.TestDetails.DecriptionofTest),
+				TitleDetail = GetTestDetail(),
+				UserInstruction = GetLanguageText(_currentTestScript.ServiceTechAction.UserInstruction)
+			};
+			await ShowPage<UserInstructionPageViewModel>(PageName.UserInstructionPage, model);
 		}
 
 		/// <summary>

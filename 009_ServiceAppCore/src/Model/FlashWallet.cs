@@ -79,13 +79,10 @@ namespace ServiceApp.Core.Model
 			get;
 			set;
 		}
-		/// <summary>
-		/// Only code inside this assembly can set the part number.
-		/// </summary>
 		public string PartNumber
 		{
 			get;
-			internal set;
+			set;
 		}
 	}
 }

@@ -80,7 +80,7 @@ namespace ServiceApp.Core.Model
 		public string PartNumber
 		{
 			get;
-			internal set;
+			set;
 		}
 	}
 }

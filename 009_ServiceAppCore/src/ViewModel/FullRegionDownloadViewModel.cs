@@ -471,13 +471,13 @@ namespace ServiceApp.Core.ViewModel
 		{
 			NoOfFilesText = Resources.Strings.LocalizationResource.ServiceModuleFirmwareFileUpdateCheck;
 			ServiceModuleDetails smDetails = await DownloadFactory.GetSMFirmwareDownloader().GetServiceModuleStatusAsync();
-			// Nochange counts as success. Update and Error both attempt the download, and any
-			// other status returns false.
+			// Nochange counts as success. Insert (no firmware stored yet), Update and Error attempt
+			// the download, and any other status returns false.
 			if (smDetails.Status == ServerModelStatus.Nochange)
 			{
 				return true;
 			}
-			else if (smDetails.Status == ServerModelStatus.Update || smDetails.Status == ServerModelStatus.Error)
+			else if (smDetails.Status == ServerModelStatus.Insert || smDetails.Status == ServerModelStatus.Update || smDetails.Status == ServerModelStatus.Error)
 			{
 				AppFactory.Resolve<ILoggerService>().LogInfo("FullRegionDownloadViewModel::DownloadServiceModuleFirmware(), Service Module Firmware Download Started");
 				NoOfFilesText = Resources.Strings.LocalizationResource.ServiceModuleFirmwareDownloading;

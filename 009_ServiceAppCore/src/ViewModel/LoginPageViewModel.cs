@@ -146,7 +146,7 @@ namespace ServiceApp.Core.ViewModel
         {
             IDb db = AppFactory.GetDb();
             await db.DeleteLoginUserDetail();
-            AppState.AppLoginId = await db.InsertLoginUserDetail(new AppLogin
+            var login = new AppLogin
             {
                 AppLoginName = CryptAnalytics.Encode(UserName),
                 TokenId = CryptAnalytics.Encode(session),
@@ -155,7 +155,11 @@ namespace ServiceApp.Core.ViewModel
                 LastError = string.Empty,
                 LastErrorDate = DateTime.MinValue,
                 Remarks = string.Empty
-            });
+            };
+            // The insert returns the row count; the new row's id is set on the object, as
+            // AppFactory.PopulateUserDetails reads it back on the next start.
+            await db.InsertLoginUserDetail(login);
+            AppState.AppLoginId = login.AppLoginId;
             AppState.UserName = UserName;
             AppState.UserSession = session;
             await db.InsertPreference(Constants.LOGIN_DATE, AppFactory.Resolve<IPlatformService>().GetGlobalDate());

@@ -81,6 +81,8 @@ namespace ServiceApp.Core.Controller.Downloads
                     }
                     else
                     {
+                        // The update is keyed by the stored row's id.
+                        frimRec.ServFrimWalletId = (await GetServiceModuleDBDetails())[0].ServFrimWalletId;
                         await AppFactory.GetDb().UpdateFirmwareFileData(frimRec);
                     }
                     // Returns true only when the file was written and the database write did not
