@@ -1,6 +1,7 @@
 // Stand-ins for the platform services of the field-service app's Android/iOS projects, for a host
-// off a device: the camera is the console platform's code scanner, and there is no media library,
-// address book, push service, launcher badge or image search. Analytics events go to the log; media
+// off a device: the camera is the console platform's code scanner, the media library is the user's
+// Pictures and Videos folders (a file is chosen on the console), a contact of the address book is
+// typed in, and there is no push service or launcher badge (the image search: NyrisSearcherService.cs). Analytics events go to the log; media
 // and attachments are uploaded through the app's own upload services in the background, as the
 // platform's uploader does; an attachment is "opened" by writing its path to standard output; the
 // country is that of this machine's region.
@@ -13,9 +14,12 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Plugin.Messenger;
 using ServiceApp.Core.DependencyService;
+using ServiceApp.Core.Infrastructure;
 using ServiceApp.Core.Infrastructure.Messages;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;
+using ServiceApp.Core.Models.Enums;
+using ServiceApp.Core.Resources;
 using ServiceApp.Core.Services;
 using Xamarin.Forms;
 
@@ -72,8 +76,9 @@ namespace ServiceApp.Platform
 
     /// <summary>
     /// The camera is the console platform's scanner, which reads codes typed in (the scan page, the
-    /// image search); it takes no photos or videos and there is no media library: taking or picking
-    /// media ends in a read error. A photo is stored from its image source.
+    /// image search); it takes no photos or videos: taking media ends in a read error. The media
+    /// library is the user's Pictures (Videos) folder: the file is chosen from an action sheet and
+    /// copied as the app's media file. A photo is stored from its image source.
     /// </summary>
     public class MediaCapture : IMediaCapture
     {
@@ -90,9 +95,9 @@ namespace ServiceApp.Platform
 
         public void TakeVideo(string fileName) => NoMedia();
 
-        public void ShowLibrary(string[] fileNames) => NoMedia();
+        public void ShowLibrary(string[] fileNames) => ChooseFromLibrary(Environment.SpecialFolder.MyPictures, fileNames[0], MediaType.Image, Constants.FileEnding.Image);
 
-        public void ShowVideoLibrary(string fileName) => NoMedia();
+        public void ShowVideoLibrary(string fileName) => ChooseFromLibrary(Environment.SpecialFolder.MyVideos, fileName, MediaType.Video, Constants.FileEnding.Video);
 
         public async Task StorePhoto(string fileName, ImageSource imageSource)
         {
@@ -118,6 +123,26 @@ namespace ServiceApp.Platform
         public void ShowErrorMessage(string message) => Console.Error.WriteLine(message);
 
         private void NoMedia() => messenger.Publish(new MediaSelectedMessage(this, MediaError.Read, new NotSupportedException("No camera or media library on this machine")));
+
+        private void ChooseFromLibrary(Environment.SpecialFolder folder, string fileName, MediaType type, string fileEnding) => Device.BeginInvokeOnMainThread(async () =>
+        {
+            var library = Environment.GetFolderPath(folder, Environment.SpecialFolderOption.DoNotVerify);
+            var files = Directory.Exists(library) ? Directory.GetFiles(library).Select(Path.GetFileName).OrderBy(f => f).ToArray() : new string[0];
+            if (files.Length == 0)
+            {
+                NoMedia();
+                return;
+            }
+            var chosen = await Application.Current.MainPage.DisplayActionSheet(library, AppResources.alert_option_cancel, null, files);
+            if (!files.Contains(chosen))
+            {
+                return;
+            }
+            var path = fileName + fileEnding;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(Path.Combine(library, chosen), path, true);
+            messenger.Publish(new MediaSelectedMessage(this, type, path, type == MediaType.Image ? ImageSource.FromFile(path) : null));
+        });
     }
 
     /// <summary>Uploads in the background through the app's upload services; a call's media is marked pending meanwhile and reported when done.</summary>
@@ -163,12 +188,33 @@ namespace ServiceApp.Platform
         public Task UploadAttachment(int logbookId, string filePath) => Task.Run(() => attachmentService.UploadAttachment(logbookId, filePath));
     }
 
-    /// <summary>No address book: no contact is ever chosen.</summary>
+    /// <summary>No address book: the contact is typed in on the console as "first name; surname; phone; e-mail".</summary>
     public class ContactCapture : IContactCapture
     {
-        public void ChooseContact()
+        private readonly IMvxMessenger messenger;
+
+        public ContactCapture(IMvxMessenger messenger)
         {
+            this.messenger = messenger;
         }
+
+        public void ChooseContact() => Device.BeginInvokeOnMainThread(async () =>
+        {
+            var text = await Application.Current.MainPage.DisplayPromptAsync(AppResources.label_address_book, null, AppResources.alert_option_ok,
+                AppResources.alert_option_cancel, "first name; surname; phone; e-mail");
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return;
+            }
+            var parts = text.Split(';').Select(p => p.Trim()).ToArray();
+            messenger.Publish(new ContactSelectedMessage(this, new User
+            {
+                FirstName = parts.ElementAtOrDefault(0),
+                Surname = parts.ElementAtOrDefault(1),
+                Phone = parts.ElementAtOrDefault(2),
+                Mail = parts.ElementAtOrDefault(3)
+            }));
+        });
     }
 
     /// <summary>Opening an attachment writes its path to standard output (no viewer app here).</summary>
@@ -178,49 +224,6 @@ namespace ServiceApp.Platform
         {
             Console.Out.WriteLine($"[open attachment] {filePath}");
             return Task.CompletedTask;
-        }
-    }
-
-    /// <summary>
-    /// The image search: without a camera a search finds nothing and finishes at once. The score
-    /// filters keep the offers and categories that scored at least the given share.
-    /// </summary>
-    public class NyrisSearcherService : INyrisSearcherService
-    {
-        private readonly IMvxMessenger messenger;
-
-        public NyrisSearcherService(IMvxMessenger messenger)
-        {
-            this.messenger = messenger;
-        }
-
-        public IList<string> Offers { get; set; } = new List<string>();
-        public IList<string> Categories { get; set; } = new List<string>();
-        public IList<OffersScore> OffersScores { get; set; } = new List<OffersScore>();
-        public IList<CategoryScore> CategoryScores { get; set; } = new List<CategoryScore>();
-        public bool IsFiltered { get; set; }
-        public string ImagePath { get; set; }
-
-        public void StartNyris(bool cropping)
-        {
-            Offers = new List<string>();
-            Categories = new List<string>();
-            OffersScores = new List<OffersScore>();
-            CategoryScores = new List<CategoryScore>();
-            ImagePath = null;
-            messenger.Publish(new ScanFinishedMessage(this));
-        }
-
-        public void ScoreFilter(float percent)
-        {
-            Offers = OffersScores.Where(o => o.Score >= percent).Select(o => o.MatNo).ToList();
-            IsFiltered = true;
-        }
-
-        public void ScoreCategory(float percent)
-        {
-            Categories = CategoryScores.Where(c => c.Score >= percent).Select(c => c.Category).ToList();
-            IsFiltered = true;
         }
     }
 }

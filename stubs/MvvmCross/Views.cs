@@ -27,6 +27,13 @@ namespace MvvmCross.Forms.Views
             set => DataContext = value;
         }
 
+        /// <summary>Bindings on the page's ViewModel (Source={x:Reference page}, Path=ViewModel...) follow a new one.</summary>
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            OnPropertyChanged(nameof(ViewModel));
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();

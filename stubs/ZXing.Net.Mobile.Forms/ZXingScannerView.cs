@@ -1,7 +1,8 @@
 // Stand-in for ZXing.Net.Mobile.Forms (no build for this platform here): the scanner view, its
 // default overlay and the scanning options. There is no camera off a device: the host hands camera
 // frames to ScanFrame, which decodes them with the served ZXing.Net in the formats the options
-// allow, while the view is scanning and analyzing, and raises OnScanResult for a code it finds.
+// allow, while the view is scanning and analyzing, and raises OnScanResult for a code it finds. As the
+// platform renderers do, starting to scan starts the analysis, which IsAnalyzing then pauses and resumes.
 using System.Collections.Generic;
 using Xamarin.Forms;
 using ZXing.Mobile;
@@ -12,8 +13,12 @@ namespace ZXing.Net.Mobile.Forms
 
     public class ZXingScannerView : View
     {
-        public static readonly BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ZXingScannerView), false);
-        public static readonly BindableProperty IsAnalyzingProperty = BindableProperty.Create(nameof(IsAnalyzing), typeof(bool), typeof(ZXingScannerView), true);
+        public static readonly BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool), typeof(ZXingScannerView), false,
+            propertyChanged: (view, old, scanning) => ((ZXingScannerView)view).analyzing |= (bool)scanning);
+        public static readonly BindableProperty IsAnalyzingProperty = BindableProperty.Create(nameof(IsAnalyzing), typeof(bool), typeof(ZXingScannerView), true,
+            propertyChanged: (view, old, analyzing) => ((ZXingScannerView)view).analyzing = (bool)analyzing);
+
+        private bool analyzing = true;
         public static readonly BindableProperty IsTorchOnProperty = BindableProperty.Create(nameof(IsTorchOn), typeof(bool), typeof(ZXingScannerView), false);
 
         public event ScanResultDelegate OnScanResult;
@@ -43,7 +48,7 @@ namespace ZXing.Net.Mobile.Forms
         /// <summary>Decodes one camera frame; a code found is raised through OnScanResult and returned.</summary>
         public Result ScanFrame(LuminanceSource frame)
         {
-            if (!IsScanning || !IsAnalyzing)
+            if (!IsScanning || !analyzing)
             {
                 return null;
             }

@@ -223,7 +223,7 @@ namespace ServiceApp.Core.Helper
             var topNavigationPage = TopNavigationPage();
             // When the page to close is the top of the selected tab's stack, it is removed from
             // that tab's navigation rather than from the top navigation page.
-            var tabNavigationPage = FindNavigationPageInTabbedPageByAttribute(null, topNavigationPage, attribute);
+            var tabNavigationPage = FindNavigationPageInTabbedPageByAttribute(null, rootPage, attribute);
             if (tabNavigationPage != null && tabNavigationPage.CurrentPage == page)
             {
                 topNavigationPage = tabNavigationPage;

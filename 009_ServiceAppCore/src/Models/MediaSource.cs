@@ -4,10 +4,11 @@ using Xamarin.Forms;
 
 namespace ServiceApp.Core.Models
 {
-    /// <summary>One media slot of a form: the file (Path), its kind and the picture shown for it.</summary>
+    /// <summary>One media slot of a form: the file (Path), its kind and the picture shown for it (an empty slot
+    /// shows the "AddMedia" picture, tapped to add media).</summary>
     public class MediaSource : MvxNotifyPropertyChanged
     {
-        private ImageSource image;
+        private ImageSource image = ImageSource.FromFile("AddMedia");
 
         public ImageSource Image
         {
@@ -23,7 +24,7 @@ namespace ServiceApp.Core.Models
         {
             Path = path;
             MediaType = mediaType;
-            Image = picture;
+            Image = path == null ? ImageSource.FromFile("AddMedia") : picture;
         }
 
         public void ResetMedia() => SetMedia(null, null, MediaType.None);

@@ -3,14 +3,15 @@ namespace ServiceApp.Core.Resources
     /// <summary>
     /// Deployment-specific texts (AppSpecifics.resx): the support address and the web pages the app
     /// links to. The pages the app checks on its own (customer information, update information) are
-    /// empty here, so none is requested; a deployment fills them in.
+    /// empty here, so none is requested; a deployment fills them in, or sets any of these texts in an
+    /// environment variable of its name (as Configs reads the servers).
     /// </summary>
     public class AppSpecifics
     {
         private static global::System.Resources.ResourceManager resourceMan;
 
         public static global::System.Resources.ResourceManager ResourceManager =>
-            resourceMan ??= new global::System.Resources.ResourceManager("ServiceApp.Core.Resources.AppSpecifics", typeof(AppSpecifics).Assembly);
+            resourceMan ??= new EnvironmentResourceManager("ServiceApp.Core.Resources.AppSpecifics", typeof(AppSpecifics).Assembly);
 
         public static global::System.Globalization.CultureInfo Culture { get; set; }
 
@@ -33,5 +34,15 @@ namespace ServiceApp.Core.Resources
         public static string url_mytrumpf_marketing_info => ResourceManager.GetString("url_mytrumpf_marketing_info", Culture);
 
         public static string url_mytrumpf_app_info_update => ResourceManager.GetString("url_mytrumpf_app_info_update", Culture);
+
+        private sealed class EnvironmentResourceManager : global::System.Resources.ResourceManager
+        {
+            public EnvironmentResourceManager(string baseName, global::System.Reflection.Assembly assembly) : base(baseName, assembly)
+            {
+            }
+
+            public override string GetString(string name, global::System.Globalization.CultureInfo culture) =>
+                global::System.Environment.GetEnvironmentVariable(name) ?? base.GetString(name, culture);
+        }
     }
 }

@@ -133,9 +133,11 @@ namespace ServiceApp.Core.Models.Enums
         Order
     }
 
-    /// <summary>Where a machine's error numbers come from; each has its own number format.</summary>
+    /// <summary>Where a machine's error numbers come from; each has its own number format. The default is no
+    /// source: ErrorNumberService reads it as "no format matched" and ErrorNumberRequest leaves it out.</summary>
     public enum ErrorSource
     {
+        Undefined,
         MMC,
         TruControl,
         AM_HMI,

@@ -29,11 +29,12 @@ namespace ServiceApp.Core.Pages.CustomComponents
         }
     }
 
-    /// <summary>A toolbar item that IsVisible takes off its page's toolbar and puts back.</summary>
+    /// <summary>A toolbar item that IsVisible takes off its page's toolbar and puts back (after the
+    /// page's current work: a binding may set IsVisible while the page goes through its toolbar).</summary>
     public class CustomToolbarItem : ToolbarItem
     {
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(CustomToolbarItem), true,
-            propertyChanged: (bindable, oldValue, newValue) => ((CustomToolbarItem)bindable).UpdateToolbar());
+            propertyChanged: (bindable, oldValue, newValue) => Device.BeginInvokeOnMainThread(((CustomToolbarItem)bindable).UpdateToolbar));
 
         private Page page;
 
