@@ -54,11 +54,7 @@ namespace ServiceApp
         /// <summary>
         /// After the EULA is accepted: the home page becomes the root.
         /// </summary>
-        public static Task SetRootPage()
-        {
-            Current.MainPage = new Home();
-            return Task.CompletedTask;
-        }
+        public static Task SetRootPage() => SetToHomePage();
 
         public static Task SetToHomePage()
         {

@@ -37,27 +37,29 @@ namespace ServiceApp.Core.Common
         /// Settings.Target, once, when the class first loads, so a later change to either does not
         /// rebuild these strings.
         /// </summary>
-        public static readonly string LoginPingUrl = (Settings.ServerUrl + "ws5/ping").Replace("<Target>", Settings.Target);
-        public static readonly string DownloadPingUrl = (Settings.ServerUrl + "ws3/ping").Replace("<Target>", Settings.Target);
-        public static readonly string LoginUrl = (Settings.ServerUrl + "ws5/authenticate").Replace("<Target>", Settings.Target);
+        static string ServerUrl(string path) => (Settings.ServerUrl + path).Replace("<Target>", Settings.Target);
+
+        public static readonly string LoginPingUrl = ServerUrl("ws5/ping");
+        public static readonly string DownloadPingUrl = ServerUrl("ws3/ping");
+        public static readonly string LoginUrl = ServerUrl("ws5/authenticate");
         public static readonly string LoginAPIKey = "<LOGIN_API_KEY>";
         public static readonly string DownloadAPIKey = "<DOWNLOAD_API_KEY>";
         /// <summary>
         /// REGIONCODE is a literal placeholder that callers replace with the region code, via
         /// RegionCodeString.
         /// </summary>
-        public static readonly string GetRegionHashUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE").Replace("<Target>", Settings.Target);
-        public static readonly string GetAllModelsHashUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE/models").Replace("<Target>", Settings.Target);
+        public static readonly string GetRegionHashUrl = ServerUrl("ws3/hash/regions/REGIONCODE");
+        public static readonly string GetAllModelsHashUrl = ServerUrl("ws3/hash/regions/REGIONCODE/models");
         /// <summary>
         /// This URL and GetFileUrl are the same string and end with a slash, so callers append the
         /// model part themselves.
         /// </summary>
-        public static readonly string GetModelStructureUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE/models/").Replace("<Target>", Settings.Target);
-        public static readonly string GetFileUrl = (Settings.ServerUrl + "ws3/hash/regions/REGIONCODE/models/").Replace("<Target>", Settings.Target);
+        public static readonly string GetModelStructureUrl = ServerUrl("ws3/hash/regions/REGIONCODE/models/");
+        public static readonly string GetFileUrl = ServerUrl("ws3/hash/regions/REGIONCODE/models/");
 
         //Service Module URL.
-        public static readonly string GetServiceModuleDetailsUrl = (Settings.ServerUrl + "ws3/servicemodule/details").Replace("<Target>", Settings.Target);
-        public static readonly string GetServiceModuleFileUrl = (Settings.ServerUrl + "ws3/servicemodule/download").Replace("<Target>", Settings.Target);
+        public static readonly string GetServiceModuleDetailsUrl = ServerUrl("ws3/servicemodule/details");
+        public static readonly string GetServiceModuleFileUrl = ServerUrl("ws3/servicemodule/download");
         public static readonly string ServiceModuleFileFolder = "SM";
 
         public static readonly string TYPE_COMP_HEX = "HEX";

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using ServiceApp.Core.Dtos.Incoming;
+using ServiceApp.Core.Helper;
 using ServiceApp.Core.Infrastructure.Exceptions;
 using ServiceApp.Core.Infrastructure.Exceptions.Enums;
 using ServiceApp.Core.Interfaces;
@@ -40,7 +41,7 @@ namespace ServiceApp.Core.Infrastructure
         /// <summary>The authorize URL for the code verifier; it carries the verifier's S256 challenge.</summary>
         public Uri CodeRequestUrl(string codeVerifier, string deviceId)
         {
-            var challenge = Base64Url(SHA256.HashData(Encoding.ASCII.GetBytes(codeVerifier)));
+            var challenge = UrlHelper.EncodeBase64(SHA256.HashData(Encoding.ASCII.GetBytes(codeVerifier)));
             var query = string.Join("&", new Dictionary<string, string>
             {
                 ["response_type"] = "code",
@@ -98,7 +99,5 @@ namespace ServiceApp.Core.Infrastructure
                 throw new ApiException(ApiExceptionType.StatusCodeWasNotSuccess, response.StatusCode, await response.Content.ReadAsStringAsync());
             }
         }
-
-        private static string Base64Url(byte[] bytes) => Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 }
