@@ -43,11 +43,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             return CloseWhenBackgroundIsClicked;
         }
-
-        public bool SendBackgroundClick()
-        {
-            return OnBackgroundClicked();
-        }
     }
 }
 

@@ -18,7 +18,7 @@ namespace TALVONIA.Tests
     public class VariableHandlerTests
     {
         const byte ToolNode = 14;
-        const byte DishWasher = 0x0B;
+        const byte DishWasher = (byte)ProductType.DishWasher;
 
         const string LabelFile =
             "<Configurations>" +

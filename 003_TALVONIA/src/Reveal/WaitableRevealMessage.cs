@@ -98,17 +98,13 @@ namespace TALVONIA.Reveal
     /// </summary>
     public class WaitableRevealMessageQueue : WaitableMessageQueue<RevealPacket>
     {
-        public RequestDataResult RevealAck { get; private set; } = RequestDataResult.INVALID;
-
-        public override bool CompareTo(RevealPacket incomingMessage)
+        public RequestDataResult RevealAck
         {
-            bool result = base.CompareTo(incomingMessage);
-            RevealPacket ack = ReceivedMessages.LastOrDefault(i => i.ID == "__ACK__")?.MessageMatch;
-            if (ack != null && ack.PayLoad.Length > 0)
+            get
             {
-                RevealAck = (RequestDataResult)ack.PayLoad[0];
+                RevealPacket ack = ReceivedMessages.LastOrDefault(i => i.ID == "__ACK__")?.MessageMatch;
+                return ack != null && ack.PayLoad.Length > 0 ? (RequestDataResult)ack.PayLoad[0] : RequestDataResult.INVALID;
             }
-            return result;
         }
     }
 }
