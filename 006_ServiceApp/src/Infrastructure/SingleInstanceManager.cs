@@ -35,11 +35,10 @@ public sealed class SingleInstanceManager
     /// True when this process is now the primary instance. Otherwise the primary is asked to come
     /// forward and false is returned; with takeOver the primary is asked to end instead, and this
     /// process waits for its place. The mutex is owned by the calling thread, which must also call
-    /// Release.
+    /// Release. activate is not kept here: StartPipeServer takes the one the pipe server calls.
     /// </summary>
     public bool TryEnterAsPrimaryInstance(bool takeOver, Action activate)
     {
-        _activate = activate;
         _mutex = new Mutex(false, _mutexName);
         if (TryAcquire(TimeSpan.Zero))
             return true;
@@ -66,7 +65,7 @@ public sealed class SingleInstanceManager
     /// </summary>
     public void StartPipeServer(Action activate)
     {
-        _activate = activate ?? _activate;
+        _activate = activate;
         _serverCancellation = new CancellationTokenSource();
         var cancellationToken = _serverCancellation.Token;
         Task.Run(() => ServeAsync(cancellationToken));
@@ -105,7 +104,7 @@ public sealed class SingleInstanceManager
         _mutex = null;
     }
 
-    private bool Send(string command)
+    private void Send(string command)
     {
         try
         {
@@ -115,12 +114,12 @@ public sealed class SingleInstanceManager
             using var reader = new StreamReader(client, leaveOpen: true);
             using var writer = new StreamWriter(client, leaveOpen: true) { AutoFlush = true };
             writer.WriteLine(command);
-            return reader.ReadLine() == "ok";
+            // Waits for the primary's answer.
+            reader.ReadLine();
         }
         catch (Exception ex) when (ex is TimeoutException or IOException)
         {
             App.Logger.Info($"Основной экземпляр приложения не ответил на запрос {command}: {ex.Message}");
-            return false;
         }
     }
 

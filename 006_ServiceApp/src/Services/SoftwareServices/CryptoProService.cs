@@ -34,20 +34,20 @@ public class CryptoProService(
     {
         try
         {
-            var files = await DownloadFilesAsync();
-            if (!files.AllDownloaded)
-                return false;
+            UpdateStageChanged?.Invoke("Скачивание файлов КриптоПро");
+            var cryptoProSetup = await InstallerRunner.DownloadAsync(httpClientFactory, "cryptopro/CSPSetup.exe", DownloadFolder);
+            var certSetup = await InstallerRunner.DownloadAsync(httpClientFactory, "cryptopro/CertSetup.exe", DownloadFolder);
 
             UpdateStageChanged?.Invoke("Установка КриптоПро CSP");
             var pidKey = await GetSerialNumber();
             var arguments = "-silent -noreboot -nodlg" +
                             (string.IsNullOrWhiteSpace(pidKey) ? string.Empty : $" -args \"PIDKEY={pidKey}\"");
-            var exitCode = await InstallerRunner.RunAsync(files.CryptoProSetup, arguments, GetInstallTimeout());
+            var exitCode = await InstallerRunner.RunAsync(cryptoProSetup, arguments, GetInstallTimeout());
             if (exitCode is not (0 or RebootRequiredExitCode))
                 return false;
 
             UpdateStageChanged?.Invoke("Установка сертификатов");
-            return await InstallerRunner.RunAsync(files.CertSetup, "-silent", GetInstallTimeout()) == 0;
+            return await InstallerRunner.RunAsync(certSetup, "-silent", GetInstallTimeout()) == 0;
         }
         catch (Exception ex)
         {
@@ -60,12 +60,11 @@ public class CryptoProService(
     {
         try
         {
-            var files = await DownloadFilesAsync();
-            if (!files.AllDownloaded)
-                return false;
+            UpdateStageChanged?.Invoke("Скачивание файлов КриптоПро");
+            var uninstaller = await InstallerRunner.DownloadAsync(httpClientFactory, "cryptopro/cspclean.exe", DownloadFolder);
 
             UpdateStageChanged?.Invoke("Удаление КриптоПро CSP");
-            return await InstallerRunner.RunAsync(files.Uninstaller, string.Empty, GetInstallTimeout()) is 0 or RebootRequiredExitCode;
+            return await InstallerRunner.RunAsync(uninstaller, string.Empty, GetInstallTimeout()) is 0 or RebootRequiredExitCode;
         }
         catch (Exception ex)
         {
@@ -137,17 +136,6 @@ public class CryptoProService(
             loggerService.Error("Не удалось обновить КриптоПро CSP", ex);
             return new CryptoProUpdateResult { IsSuccess = false, Message = "Не удалось обновить КриптоПро: " + ex.Message };
         }
-    }
-
-    private async Task<CryptoProFiles> DownloadFilesAsync()
-    {
-        UpdateStageChanged?.Invoke("Скачивание файлов КриптоПро");
-        return new CryptoProFiles
-        {
-            CryptoProSetup = await InstallerRunner.DownloadAsync(httpClientFactory, "cryptopro/CSPSetup.exe", DownloadFolder),
-            CertSetup = await InstallerRunner.DownloadAsync(httpClientFactory, "cryptopro/CertSetup.exe", DownloadFolder),
-            Uninstaller = await InstallerRunner.DownloadAsync(httpClientFactory, "cryptopro/cspclean.exe", DownloadFolder)
-        };
     }
 
     private TimeSpan GetInstallTimeout() =>

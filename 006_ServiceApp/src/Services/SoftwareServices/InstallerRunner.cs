@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Service.Sdk.Interface;
 
 namespace ServiceApp.Services.SoftwareServices;
 
@@ -14,13 +15,32 @@ internal static class InstallerRunner
 
     internal static async Task<string> DownloadAsync(IHttpClientFactory httpClientFactory, string relativeUrl, string folderName)
     {
-        using var httpClient = httpClientFactory?.CreateClient(nameof(InstallerRunner)) ?? new HttpClient();
+        using var httpClient = httpClientFactory.CreateClient(nameof(InstallerRunner));
         var bytes = await httpClient.GetByteArrayAsync(ToolsBaseUrl + relativeUrl);
         var folder = Path.Combine(Path.GetTempPath(), folderName);
         Directory.CreateDirectory(folder);
         var path = Path.Combine(folder, Path.GetFileName(relativeUrl));
         await File.WriteAllBytesAsync(path, bytes);
         return path;
+    }
+
+    /// <summary>
+    /// Downloads the installer and starts it for the user, who completes it, with no timeout. True when
+    /// it ends with exit code 0; a failure is logged under errorMessage and gives false.
+    /// </summary>
+    internal static async Task<bool> InstallAsync(IHttpClientFactory httpClientFactory, ILoggerService loggerService,
+        string relativeUrl, string folderName, string errorMessage)
+    {
+        try
+        {
+            var installer = await DownloadAsync(httpClientFactory, relativeUrl, folderName);
+            return await RunAsync(installer, string.Empty, Timeout.InfiniteTimeSpan) == 0;
+        }
+        catch (Exception ex)
+        {
+            loggerService.Error(errorMessage, ex);
+            return false;
+        }
     }
 
     /// <summary>

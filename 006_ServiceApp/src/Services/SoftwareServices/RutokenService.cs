@@ -11,17 +11,6 @@ public class RutokenService(IHttpClientFactory httpClientFactory, ILoggerService
 {
     private const string InstallerUrl = "rutoken/rtDrivers.exe";
 
-    public async Task<bool> InstallAsync()
-    {
-        try
-        {
-            var installer = await InstallerRunner.DownloadAsync(httpClientFactory, InstallerUrl, "ServiceApp_Rutoken");
-            return await InstallerRunner.RunAsync(installer, string.Empty, Timeout.InfiniteTimeSpan) == 0;
-        }
-        catch (Exception ex)
-        {
-            loggerService.Error("Не удалось установить драйверы Rutoken", ex);
-            return false;
-        }
-    }
+    public Task<bool> InstallAsync() =>
+        InstallerRunner.InstallAsync(httpClientFactory, loggerService, InstallerUrl, "ServiceApp_Rutoken", "Не удалось установить драйверы Rutoken");
 }

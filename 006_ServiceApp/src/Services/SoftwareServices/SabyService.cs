@@ -11,17 +11,6 @@ public class SabyService(IHttpClientFactory httpClientFactory, ILoggerService lo
 {
     private const string InstallerUrl = "saby/saby-setup.exe";
 
-    public async Task<bool> InstallAsync()
-    {
-        try
-        {
-            var installer = await InstallerRunner.DownloadAsync(httpClientFactory, InstallerUrl, "ServiceApp_Saby");
-            return await InstallerRunner.RunAsync(installer, string.Empty, Timeout.InfiniteTimeSpan) == 0;
-        }
-        catch (Exception ex)
-        {
-            loggerService.Error("Не удалось установить Saby", ex);
-            return false;
-        }
-    }
+    public Task<bool> InstallAsync() =>
+        InstallerRunner.InstallAsync(httpClientFactory, loggerService, InstallerUrl, "ServiceApp_Saby", "Не удалось установить Saby");
 }
