@@ -59,7 +59,7 @@ namespace FieldServiceBackend
         /// <summary>The missions of the customer and of its machines.</summary>
         private IEnumerable<JsonObject> CustomerMissions(Request request)
         {
-            var machines = CustomerItems(request, "products").Select(p => (string)p["productNumber"]).ToList();
+            var machines = CustomerMachines(request);
             return Section("missions").OfType<JsonObject>().Where(m => machines.Contains((string)m["machineNumber"]) || (string)m["customerNo"] == (string)request.User["customerNo"]);
         }
     }

@@ -24,9 +24,8 @@ namespace FieldServiceBackend
         /// <summary>The documents of the customer's machines and of the missions on them.</summary>
         private IEnumerable<JsonObject> CustomerDocuments(Request request)
         {
-            var machines = CustomerItems(request, "products").Select(p => (string)p["productNumber"]).ToList();
-            var missions = Section("missions").Where(m => machines.Contains((string)m["machineNumber"]) || (string)m["customerNo"] == (string)request.User["customerNo"])
-                .Select(m => (string)m["sisMissionId"]).ToList();
+            var machines = CustomerMachines(request);
+            var missions = CustomerMissions(request).Select(m => (string)m["sisMissionId"]).ToList();
             return Section("documents").OfType<JsonObject>().Where(d => machines.Contains((string)d["machineNumber"]) || missions.Contains((string)d["missionNumber"]));
         }
 

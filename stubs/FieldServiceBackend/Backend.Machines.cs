@@ -17,7 +17,7 @@ namespace FieldServiceBackend
             Route("/machinelogbook/entriesformachine", request =>
             {
                 var machine = (string)request.Json["equipmentNumber"];
-                return !CustomerItems(request, "products").Any(p => (string)p["productNumber"] == machine)
+                return !CustomerMachines(request).Contains(machine)
                     ? Status(404, "\"Unknown machine\"")
                     : Json(new JsonArray(CustomerLogbook(request).Where(e => (string)e["machineNumber"] == machine).Select(LogbookAnswer).ToArray()));
             });
@@ -25,7 +25,7 @@ namespace FieldServiceBackend
             {
                 var body = request.Json;
                 var machine = (string)body["equipmentNumber"];
-                if (!CustomerItems(request, "products").Any(p => (string)p["productNumber"] == machine))
+                if (!CustomerMachines(request).Contains(machine))
                 {
                     return Status(404, "\"Unknown machine\"");
                 }
@@ -77,9 +77,12 @@ namespace FieldServiceBackend
         /// <summary>The logbook entries of the customer's machines.</summary>
         private IEnumerable<JsonObject> CustomerLogbook(Request request)
         {
-            var machines = CustomerItems(request, "products").Select(p => (string)p["productNumber"]).ToList();
+            var machines = CustomerMachines(request);
             return Section("logbook").OfType<JsonObject>().Where(e => machines.Contains((string)e["machineNumber"]));
         }
+
+        /// <summary>The machine numbers of the customer's products.</summary>
+        private List<string> CustomerMachines(Request request) => CustomerItems(request, "products").Select(p => (string)p["productNumber"]).ToList();
 
         private static IEnumerable<JsonObject> LogbookAttachments(IEnumerable<JsonObject> entries) =>
             entries.SelectMany(e => e["attachments"] as JsonArray ?? new JsonArray()).OfType<JsonObject>();

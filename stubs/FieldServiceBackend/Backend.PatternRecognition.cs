@@ -32,7 +32,7 @@ namespace FieldServiceBackend
             Route("/equipment/getmaterialusage", request =>
             {
                 var machine = (string)request.Json["equipmentNumber"];
-                if (!CustomerItems(request, "products").Any(p => (string)p["productNumber"] == machine))
+                if (!CustomerMachines(request).Contains(machine))
                 {
                     return Status(404, "\"Unknown machine\"");
                 }

@@ -124,7 +124,7 @@ namespace FieldServiceBackend
                 return Json(new JsonArray(new JsonObject { ["sisCaseId"] = (string)known["sisCaseId"] }));
             }
             var equipment = (string)body["equipmentNo"];
-            if (equipment != null && !CustomerItems(request, "products").Any(p => (string)p["productNumber"] == equipment))
+            if (equipment != null && !CustomerMachines(request).Contains(equipment))
             {
                 return Json(new JsonArray(new JsonObject { ["sisErrorCode"] = "EquipmentDoesNotExist" }));
             }

@@ -212,7 +212,9 @@ namespace FieldServiceBackend
             public string Text => Encoding.UTF8.GetString(Body);
 
             /// <summary>The JSON body (an empty object when there is none).</summary>
-            public JsonObject Json => Body.Length > 0 && JsonNode.Parse(Body) is JsonObject json ? json : new JsonObject();
+            public JsonObject Json => json ??= Body.Length > 0 && JsonNode.Parse(Body) is JsonObject parsed ? parsed : new JsonObject();
+
+            private JsonObject json;
 
             /// <summary>The form-encoded body.</summary>
             public System.Collections.Specialized.NameValueCollection Form => HttpUtility.ParseQueryString(Text);
