@@ -17,13 +17,11 @@ namespace FieldService.Tests
 
         public NavigationStackTests()
         {
-            app.Backend.Routes["/servicecall/getcases"] = _ => (200,
-                "[{\"callId\":\"call-a\",\"sisCaseId\":\"1001\",\"callState\":\"CallOpen\",\"creationDate\":\"2024-03-07T10:00:00\",\"description\":\"first\"}," +
-                "{\"callId\":\"call-b\",\"sisCaseId\":\"1002\",\"callState\":\"CallOpen\",\"creationDate\":\"2024-03-08T10:00:00\",\"description\":\"second\"}]");
-            app.Start("US");
+            app.StartOnServer("tester");
             ExampleHost.WaitFor("tabs:");
             ConsolePlatform.Execute("tab Calls");
-            Assert.StartsWith("== Case number 1001 ==", ConsolePlatform.Execute("item first"));
+            ExampleHost.WaitFor("Cutting head collision");
+            Assert.StartsWith("== Case number 4711001 ==", ConsolePlatform.Execute("item Cutting head collision"));
         }
 
         public void Dispose() => app.Dispose();
@@ -31,8 +29,8 @@ namespace FieldService.Tests
         [Fact]
         public void CallDetailsOpenedFromAPushReplaceTheCallDetailsShownBefore()
         {
-            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new OpenCallMessage(this, "call-b"));
-            ExampleHost.WaitFor("== Case number 1002 ==");
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new OpenCallMessage(this, "c0000000-0000-0000-0000-000000001002"));
+            ExampleHost.WaitFor("== Case number 4711002 ==");
 
             Assert.StartsWith("== Calls ==", ConsolePlatform.Execute("back"));
         }

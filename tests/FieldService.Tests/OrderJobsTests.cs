@@ -48,6 +48,7 @@ namespace FieldService.Tests
         [InlineData("DE", "tabs: *Machines* | Order | Calls | Missions", true)]
         [InlineData("CH", "tabs: *Machines* | Order | Calls | Missions", false)]
         [InlineData("JP", "tabs: *Machines* | Calls | Missions", false)]
+        [InlineData("GB", "tabs: *Machines* | Calls | Missions", false)]
         public void TheCountryDecidesOnTheOrderTabAndItsShop(string country, string tabs, bool shop)
         {
             app.Server.FindUser("tester")["country"] = country;
