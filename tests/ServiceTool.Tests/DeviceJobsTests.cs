@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -13,7 +12,6 @@ using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;
 using ServiceApp.Example;
 using ServiceApp.View.DiagSequence;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -74,14 +72,14 @@ namespace ServiceTool.Tests
             Settings.UseMockServiceLib = false;
             ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
             serviceModuleFirmware = AppFactory.GetDb().GetFirmwareFileDetails().Result;
-            UserDatabase(db => db.DeleteAll<ServiceFirmupdateWallet>());
+            ServiceToolApp.UserDatabase(db => db.DeleteAll<ServiceFirmupdateWallet>());
         }
 
         public void Dispose()
         {
             Settings.UseMockServiceLib = false;
             Settings.ServiceModuleConnectTimeout = connectTimeout;
-            UserDatabase(db =>
+            ServiceToolApp.UserDatabase(db =>
             {
                 db.DeleteAll<ServiceFirmupdateWallet>();
                 return db.InsertAll(serviceModuleFirmware);
@@ -96,10 +94,10 @@ namespace ServiceTool.Tests
 
             Tap("tap " + LocalizationResource.DiagnosticButtonText);
             Assert.Contains(LocalizationResource.ConnectingLabelText, Tap("tap OK"));
-            Assert.IsType<DeviceConnectionPage>(Top());
+            Assert.IsType<DeviceConnectionPage>(ServiceToolApp.Top());
 
-            Expect(LocalizationResource.FunctionalTestButtonText, 20000);
-            Assert.IsType<DiagPage>(Top());
+            ServiceToolApp.Expect(LocalizationResource.FunctionalTestButtonText, 20000);
+            Assert.IsType<DiagPage>(ServiceToolApp.Top());
             Assert.DoesNotContain(App.Navigation.NavigationStack, page => page is DeviceConnectionPage);
             Assert.Equal(new[] { 1, 2, 3, 4 }, AppState.VSITestSteps.TestData.TestScripts.Select(step => step.Step));
         }
@@ -118,9 +116,9 @@ namespace ServiceTool.Tests
             Tap("tap " + LocalizationResource.DiagnosticButtonText);
             Tap("tap OK");
 
-            Expect(LocalizationResource.ConnectionErrorText);
-            Assert.IsType<DeviceConnectionErrorPage>(Top());
-            Assert.Equal(LocalizationResource.DiagnosticsTitle, Top().Title);
+            ServiceToolApp.Expect(LocalizationResource.ConnectionErrorText);
+            Assert.IsType<DeviceConnectionErrorPage>(ServiceToolApp.Top());
+            Assert.Equal(LocalizationResource.DiagnosticsTitle, ServiceToolApp.Top().Title);
             Assert.DoesNotContain(App.Navigation.NavigationStack, page => page is DeviceConnectionPage);
         }
 
@@ -131,7 +129,7 @@ namespace ServiceTool.Tests
             ConnectForDiagnosis("860000000003");
 
             Tap("tap " + LocalizationResource.ReadErrorButtonText);
-            string errors = Expect("483048");
+            string errors = ServiceToolApp.Expect("483048");
 
             Assert.Contains("- 574545", errors);
             Assert.Contains("- 373530", errors);
@@ -140,7 +138,7 @@ namespace ServiceTool.Tests
             Assert.Contains(LocalizationResource.NoData, Tap("item 373530"));
             Tap("tap OK");
             Tap("tap " + LocalizationResource.CloseButtonText);
-            Assert.IsType<DiagPage>(Top());
+            Assert.IsType<DiagPage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -150,12 +148,12 @@ namespace ServiceTool.Tests
             ConnectForDiagnosis("860000000004");
 
             Tap("tap " + LocalizationResource.ClearErrorButtonText);
-            Expect(LocalizationResource.ClearErrorWarningMessage);
+            ServiceToolApp.Expect(LocalizationResource.ClearErrorWarningMessage);
             Tap("tap OK");
 
-            Expect(LocalizationResource.ErrorClearSuccessMessage);
+            ServiceToolApp.Expect(LocalizationResource.ErrorClearSuccessMessage);
             Tap("tap OK");
-            Assert.IsType<DiagPage>(Top());
+            Assert.IsType<DiagPage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -166,24 +164,24 @@ namespace ServiceTool.Tests
             StartFunctionalTest("Check the model number");
 
             Tap("tap " + LocalizationResource.StartButtonText);
-            Assert.Contains("WEE750H0H", Expect("Model number matches"));
+            Assert.Contains("WEE750H0H", ServiceToolApp.Expect("Model number matches"));
             Tap("tap " + LocalizationResource.NextButtonText);
             Tap("tap " + LocalizationResource.StartButtonText);
-            Expect("Press the power key");
+            ServiceToolApp.Expect("Press the power key");
             Tap("tap " + LocalizationResource.NextButtonText);
-            Expect("Power key works");
+            ServiceToolApp.Expect("Power key works");
             Tap("tap " + LocalizationResource.NextButtonText);
             Tap("tap " + LocalizationResource.StartButtonText);
-            Expect("Is the drum lamp on?");
+            ServiceToolApp.Expect("Is the drum lamp on?");
             Tap("tap " + LocalizationResource.SuccessButtonText);
-            Expect("Drum lamp works");
+            ServiceToolApp.Expect("Drum lamp works");
             Tap("tap " + LocalizationResource.NextButtonText);
             Tap("tap " + LocalizationResource.StartButtonText);
-            Expect("Bus works");
+            ServiceToolApp.Expect("Bus works");
             Tap("tap " + LocalizationResource.NextButtonText);
 
-            string report = Expect("- BUS |");
-            Assert.IsType<TestReport>(Top());
+            string report = ServiceToolApp.Expect("- BUS |");
+            Assert.IsType<TestReport>(ServiceToolApp.Top());
             Assert.Equal(4, Regex(report, "<status_success>").Count);
             var pages = App.Navigation.NavigationStack.SkipWhile(page => !(page is JumbingTestPage)).Skip(1).Select(page => page.GetType().Name);
             Assert.Equal(new[] { "DiagSequenceWelcomePage", "DiagSequenceResultPage", "DiagSequenceWelcomePage", "UserInstructionPage", "DiagSequenceResultPage",
@@ -193,7 +191,7 @@ namespace ServiceTool.Tests
             Tap("tap " + LocalizationResource.CloseButtonText);
             Tap("tab Reports");
             Tap("item 860000000005");
-            Assert.Equal(4, Regex(Expect("- BUS |"), "<status_success>").Count);
+            Assert.Equal(4, Regex(ServiceToolApp.Expect("- BUS |"), "<status_success>").Count);
         }
 
         [Fact]
@@ -204,14 +202,14 @@ namespace ServiceTool.Tests
             StartFunctionalTest("Check the model number");
 
             Tap("tap " + LocalizationResource.StartButtonText);
-            Assert.Contains("<status_error.png>", Expect("Model number mismatch"));
+            Assert.Contains("<status_error.png>", ServiceToolApp.Expect("Model number mismatch"));
             Tap("tap " + LocalizationResource.NextButtonText);
             for (int step = 2; step <= 4; step++)
             {
                 Tap("tap " + LocalizationResource.SkipButtonText);
             }
 
-            string report = Expect("- BUS |");
+            string report = ServiceToolApp.Expect("- BUS |");
             Assert.Matches(@"- Model number \|.*<status_error>", report);
             Assert.Equal(3, Regex(report, "<status_skip>").Count);
             Assert.Contains("Model number mismatch", Tap("item Model number"));
@@ -226,14 +224,14 @@ namespace ServiceTool.Tests
             Tap("tap " + LocalizationResource.SettingUpdateTitle);
             Assert.Equal("SF-860000000007", ((ConsoleClipboardService)DependencyService.Get<IClipboardService>()).Text);
             Tap("tap OK");
-            string versions = Expect(LocalizationResource.SettingUpdateConfirmationMessage, 20000);
+            string versions = ServiceToolApp.Expect(LocalizationResource.SettingUpdateConfirmationMessage, 20000);
             Assert.Matches(LocalizationResource.DemoLabelText + @"\s+.*\s+SF-860000000007", versions);
             Tap("tap OK");
 
-            Assert.IsType<UpdateProgressPage>(Top());
-            Assert.Contains("SF-860000000007", Expect(LocalizationResource.SettingUpdateSuccessText));
+            Assert.IsType<UpdateProgressPage>(ServiceToolApp.Top());
+            Assert.Contains("SF-860000000007", ServiceToolApp.Expect(LocalizationResource.SettingUpdateSuccessText));
             Tap("tap OK");
-            Assert.IsType<DiagHomePage>(Top());
+            Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -243,17 +241,17 @@ namespace ServiceTool.Tests
             OpenInDemoMode("860000000008");
 
             Tap("tap " + LocalizationResource.AdvancedFeaturesText);
-            Expect("FW-860000000008");
+            ServiceToolApp.Expect("FW-860000000008");
             Tap("tap " + LocalizationResource.FirmwareUpdateTitle);
             Tap("tap OK");
-            string versions = Expect(LocalizationResource.FirmwareUpdateConfirmationMessage, 20000);
+            string versions = ServiceToolApp.Expect(LocalizationResource.FirmwareUpdateConfirmationMessage, 20000);
             Assert.Matches(LocalizationResource.DemoLabelText + @"\s+.*\s+FW-860000000008", versions);
             Tap("tap OK");
 
-            Assert.IsType<UpdateProgressPage>(Top());
-            Assert.Contains("FW-860000000008", Expect(LocalizationResource.FirmwareUpdateSuccessText));
+            Assert.IsType<UpdateProgressPage>(ServiceToolApp.Top());
+            Assert.Contains("FW-860000000008", ServiceToolApp.Expect(LocalizationResource.FirmwareUpdateSuccessText));
             Tap("tap OK");
-            Assert.IsType<DiagHomePage>(Top());
+            Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
         }
 
         /// <summary>
@@ -292,19 +290,19 @@ namespace ServiceTool.Tests
             Tap("tap " + LocalizationResource.AdvancedFeaturesText);
             Tap("tap " + LocalizationResource.ApplianceDataUpdate);
             Tap("tap OK");
-            Expect(LocalizationResource.EnterNewApplianceDataMessage, 20000);
+            ServiceToolApp.Expect(LocalizationResource.EnterNewApplianceDataMessage, 20000);
 
             Tap("type " + LocalizationResource.SerialNumberEntryPlaceHolder + " = 12345");
             Assert.Contains(LocalizationResource.RegionModelSerialNumberErrorMsg + "EMEA", Tap("tap " + LocalizationResource.UpdateButtonText));
             Tap("type " + LocalizationResource.SerialNumberEntryPlaceHolder + " = 123456789012");
             Tap("tap " + LocalizationResource.UpdateButtonText);
 
-            string result = Expect(LocalizationResource.HMIUpdateText);
+            string result = ServiceToolApp.Expect(LocalizationResource.HMIUpdateText);
             Assert.Matches(LocalizationResource.ACUUpdateText + @"\s+" + LocalizationResource.SuccessButtonText + @"\s+<status_success.png>\s+"
                 + LocalizationResource.HMIUpdateText + @"\s+" + LocalizationResource.SuccessButtonText + @"\s+<status_success.png>", result);
             Assert.Equal(("860000000010", "123456789012"), (AppState.AppIdent.ApplianceData.ApplianceModelNumber, AppState.AppIdent.ApplianceData.ApplianceSerialNumber));
             Tap("tap OK");
-            Assert.IsType<DiagHomePage>(Top());
+            Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -324,20 +322,20 @@ namespace ServiceTool.Tests
 
             Tap("tap " + LocalizationResource.DiagnosticButtonText);
             Tap("tap OK");
-            Expect(LocalizationResource.ServiceModuleUpdateConfirmationMessage, 20000);
+            ServiceToolApp.Expect(LocalizationResource.ServiceModuleUpdateConfirmationMessage, 20000);
             Tap("tap OK");
-            Assert.IsType<UpdateProgressPage>(Top());
-            Expect(LocalizationResource.ServiceModuleUpdateSuccessMessage);
+            Assert.IsType<UpdateProgressPage>(ServiceToolApp.Top());
+            ServiceToolApp.Expect(LocalizationResource.ServiceModuleUpdateSuccessMessage);
             Tap("tap OK");
-            Assert.IsType<DiagHomePage>(Top());
+            Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
 
             // Later: the diagnosis goes on with the module's firmware as it is.
             Tap("tap " + LocalizationResource.DiagnosticButtonText);
             Tap("tap OK");
-            Expect(LocalizationResource.LaterButtonText, 20000);
+            ServiceToolApp.Expect(LocalizationResource.LaterButtonText, 20000);
             Tap("tap " + LocalizationResource.LaterButtonText);
-            Expect(LocalizationResource.FunctionalTestButtonText, 20000);
-            Assert.IsType<DiagPage>(Top());
+            ServiceToolApp.Expect(LocalizationResource.FunctionalTestButtonText, 20000);
+            Assert.IsType<DiagPage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -403,10 +401,7 @@ namespace ServiceTool.Tests
         /// </summary>
         static void OpenInDemoMode(string modelNo)
         {
-            ServiceToolApp.SetPreference(Constants.LOGIN_SCREEN, Constants.TRUE);
-            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, string.Format(new CultureInfo("en-US"), "{0}", DateTime.Now.AddDays(-1)));
-            ServiceToolApp.SetPreference(Constants.EULA_SHOWED, Constants.TRUE);
-            ServiceToolApp.Start();
+            ServiceToolApp.StartAtHome();
             Tap("menu");
             Tap("item Settings");
             Assert.Contains("switch " + LocalizationResource.DemoMode + ": on", Tap("toggle " + LocalizationResource.DemoMode));
@@ -415,7 +410,7 @@ namespace ServiceTool.Tests
             Tap("item Home");
             ServiceToolApp.WaitFor(modelNo);
             Tap("item " + modelNo);
-            Assert.IsType<DiagHomePage>(Top());
+            Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
         }
 
         static void ConnectForDiagnosis(string modelNo)
@@ -423,7 +418,7 @@ namespace ServiceTool.Tests
             OpenInDemoMode(modelNo);
             Tap("tap " + LocalizationResource.DiagnosticButtonText);
             Tap("tap OK");
-            Expect(LocalizationResource.FunctionalTestButtonText, 20000);
+            ServiceToolApp.Expect(LocalizationResource.FunctionalTestButtonText, 20000);
         }
 
         /// <summary>
@@ -435,7 +430,7 @@ namespace ServiceTool.Tests
             Tap("tap OK");
             Tap("item " + step);
             Tap("tap OK");
-            Expect("[" + LocalizationResource.StartButtonText + "]");
+            ServiceToolApp.Expect("[" + LocalizationResource.StartButtonText + "]");
         }
 
         /// <summary>
@@ -454,33 +449,9 @@ namespace ServiceTool.Tests
             return screen;
         }
 
-        /// <summary>
-        /// The screen once it shows the text (the device answers in its own time).
-        /// </summary>
-        static string Expect(string text, int timeoutMs = 10000)
-        {
-            string screen = ServiceToolApp.WaitFor(text, timeoutMs);
-            Assert.Contains(text, screen);
-            return screen;
-        }
-
-        static Page Top()
-        {
-            return App.Navigation.NavigationStack[^1];
-        }
-
         static List<string> Regex(string text, string pattern)
         {
             return System.Text.RegularExpressions.Regex.Matches(text, pattern).Select(match => match.Value).ToList();
-        }
-
-        /// <summary>
-        /// The app's user database, opened beside the app as a second connection.
-        /// </summary>
-        static void UserDatabase(Func<SQLiteConnection, int> work)
-        {
-            using var db = new SQLiteConnection(AppFactory.Resolve<IPlatformService>().GetDBLocalPath(Constants.USER_DB));
-            work(db);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.Globalization;
 using ConsoleForms;
-using ServiceApp;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Model;
 using ServiceApp.View.DiagSequence;
@@ -23,22 +21,13 @@ namespace ServiceTool.Tests
             AppFactory.GetDb().InsertRegionModelMapAsync(new RegionModelMap { ModelImportId = model.ModelImportId, RegionID = (int)region, MapLoadDate = DateTime.Now }).Wait();
         }
 
-        static void StartAtHome()
-        {
-            ServiceToolApp.SetPreference(Constants.LOGIN_SCREEN, Constants.TRUE);
-            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, string.Format(new CultureInfo("en-US"), "{0}", DateTime.Now.AddDays(-1)));
-            ServiceToolApp.SetPreference(Constants.EULA_SHOWED, Constants.TRUE);
-            ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
-            ServiceToolApp.Start();
-        }
-
         [Fact]
         public void DiagnosticsListsTheModelsOfTheRegionOnly()
         {
             ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
             Download("811111111111", Constants.RegionId.EMEA);
             Download("411111111111", Constants.RegionId.US);
-            StartAtHome();
+            ServiceToolApp.StartAtHome();
 
             string screen = ServiceToolApp.WaitFor("811111111111");
             Assert.DoesNotContain("411111111111", screen);
@@ -49,7 +38,7 @@ namespace ServiceTool.Tests
         {
             ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
             Download("822222222222", Constants.RegionId.EMEA);
-            StartAtHome();
+            ServiceToolApp.StartAtHome();
             ConsolePlatform.Execute("tab Automatic");
 
             ConsolePlatform.Execute("scan 422222222222000000000000");
@@ -57,7 +46,7 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("tap OK");
             ConsolePlatform.Execute("scan 822222222222000000000000");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => App.Navigation.NavigationStack[^1] is DiagHomePage, 5000));
+            Assert.True(ConsolePlatform.WaitFor(_ => ServiceToolApp.Top() is DiagHomePage, 5000));
             Assert.Equal("822222222222", AppState.AppIdent.ModelName);
         }
     }

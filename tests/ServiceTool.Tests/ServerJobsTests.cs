@@ -3,14 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ConsoleForms;
-using ServiceApp;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;
 using ServiceApp.View;
 using ServiceApp.View.DiagSequence;
 using ServiceToolServer;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -58,14 +56,6 @@ namespace ServiceTool.Tests
 
         static string LocalFile(string type, string name) => Path.Combine(ServiceToolApp.DataFolder, Constants.Downloads, type, name);
 
-        static void DeletePreference(string key)
-        {
-            using (var db = new SQLiteConnection(Path.Combine(ServiceToolApp.DataFolder, Constants.USER_DB)))
-            {
-                db.Execute("DELETE FROM Preference WHERE Key = ?", key);
-            }
-        }
-
         /// <summary>
         /// The model as the app has it downloaded in EMEA, or null.
         /// </summary>
@@ -73,13 +63,7 @@ namespace ServiceTool.Tests
 
         static string Preference(string key) => AppFactory.GetDb().GetPreferenceValue(key).Result.Single().Value;
 
-        static bool Shows<T>() => ConsolePlatform.WaitFor(_ => Current() is T, 10000);
-
-        static Page Current()
-        {
-            Page main = Application.Current.MainPage;
-            return main is Home home ? ((NavigationPage)home.Detail).CurrentPage : ((NavigationPage)main).CurrentPage;
-        }
+        static bool Shows<T>() => ConsolePlatform.WaitFor(_ => ServiceToolApp.Top() is T, 10000);
 
         /// <summary>
         /// A start on the login page (no remembered login) with the given EULA and region preferences.
@@ -90,14 +74,14 @@ namespace ServiceTool.Tests
             ServiceToolApp.SetPreference(Constants.EULA_SHOWED, eula);
             if (region == null)
             {
-                DeletePreference(Constants.REGION);
+                ServiceToolApp.UserDatabase(db => db.Execute("DELETE FROM Preference WHERE Key = ?", Constants.REGION));
             }
             else
             {
                 ServiceToolApp.SetPreference(Constants.REGION, region);
             }
             ServiceToolApp.Start();
-            Assert.IsType<LoginPage>(Current());
+            Assert.IsType<LoginPage>(ServiceToolApp.Top());
         }
 
         static void LogIn(string password = "service")
@@ -121,6 +105,17 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("tab " + tab);
         }
 
+        /// <summary>
+        /// A full download of the region from the Downloads page, to its end.
+        /// </summary>
+        static void DownloadRegion()
+        {
+            OpenDownloads("Full download");
+            ServiceToolApp.WaitFor(LocalizationResource.UpdateRegion);
+            ConsolePlatform.Execute("tap Download");
+            ServiceToolApp.WaitFor(LocalizationResource.CompletedText, 15000);
+        }
+
         [Fact]
         public void LogInAnswersEmptyFieldsAndAWrongPasswordThenOpensTheEulaAndIsRemembered()
         {
@@ -129,8 +124,8 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("type User name = technician");
             Assert.Contains(LocalizationResource.LoginEmptyInputErrorMessage, ConsolePlatform.Execute("tap Log in"));
             LogIn("wrong");
-            Assert.Contains(LocalizationResource.LoginErrorMessage, ServiceToolApp.WaitFor(LocalizationResource.LoginErrorMessage));
-            Assert.IsType<LoginPage>(Current());
+            ServiceToolApp.Expect(LocalizationResource.LoginErrorMessage, 5000);
+            Assert.IsType<LoginPage>(ServiceToolApp.Top());
 
             ConsolePlatform.Execute("type Password = service");
             ConsolePlatform.Execute("toggle Remember me");
@@ -146,7 +141,7 @@ namespace ServiceTool.Tests
             Thread.Sleep(1100);
             AppState.UserName = AppState.UserSession = string.Empty;
             ServiceToolApp.Start();
-            Assert.IsType<Eula>(Current());
+            Assert.IsType<Eula>(ServiceToolApp.Top());
             Assert.True(ConsolePlatform.WaitFor(_ => AppState.UserName == "technician", 5000));
         }
 
@@ -173,7 +168,7 @@ namespace ServiceTool.Tests
             Assert.True(Shows<LoginPage>());
             Assert.Equal(Constants.FALSE, Preference(Constants.LOGIN_SCREEN));
             ServiceToolApp.Start();
-            Assert.IsType<LoginPage>(Current());
+            Assert.IsType<LoginPage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -188,7 +183,7 @@ namespace ServiceTool.Tests
 
             ServiceToolApp.WaitFor(LocalizationResource.SelectRegin);
             ConsolePlatform.Execute("item Europe, Middle East and Africa");
-            Assert.Contains(LocalizationResource.Synchronizelabel, ServiceToolApp.WaitFor(LocalizationResource.Synchronizelabel));
+            ServiceToolApp.Expect(LocalizationResource.Synchronizelabel, 5000);
             ConsolePlatform.Execute("tap OK");
             string done = ServiceToolApp.WaitFor(LocalizationResource.CompletedText, 15000);
 
@@ -216,13 +211,13 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("pick Select region = North America");
             Assert.Equal("NAR", Preference(Constants.REGION));
             OpenDownloads("Full download");
-            Assert.Contains(LocalizationResource.NoModelsAvailableForDownloadErrorText, ServiceToolApp.WaitFor(LocalizationResource.NoModelsAvailableForDownloadErrorText));
+            ServiceToolApp.Expect(LocalizationResource.NoModelsAvailableForDownloadErrorText, 5000);
 
             ConsolePlatform.Execute("menu");
             ConsolePlatform.Execute("item Settings");
             ConsolePlatform.Execute("pick Select region = Europe, Middle East and Africa");
             OpenDownloads("Full download");
-            Assert.Contains(LocalizationResource.UpdateRegion, ServiceToolApp.WaitFor(LocalizationResource.UpdateRegion));
+            ServiceToolApp.Expect(LocalizationResource.UpdateRegion, 5000);
         }
 
         [Fact]
@@ -262,7 +257,7 @@ namespace ServiceTool.Tests
 
             ConsolePlatform.Execute("scan 833000000001000000000000");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => App.Navigation.NavigationStack[^1] is DiagHomePage, 10000));
+            Assert.True(ConsolePlatform.WaitFor(_ => ServiceToolApp.Top() is DiagHomePage, 10000));
             Assert.Equal("833000000001", AppState.AppIdent.ModelName);
             Assert.Equal("Dishwasher D833", Model("833000000001").Description);
         }
@@ -273,10 +268,7 @@ namespace ServiceTool.Tests
             PutModel("834000000001", "Tumble dryer T834");
             PutModel("834000000002", "Cooker hood H834");
             LogInToHome();
-            OpenDownloads("Full download");
-            ServiceToolApp.WaitFor(LocalizationResource.UpdateRegion);
-            ConsolePlatform.Execute("tap Download");
-            ServiceToolApp.WaitFor(LocalizationResource.CompletedText, 15000);
+            DownloadRegion();
             ConsolePlatform.Execute("tap OK");
             ServiceToolApp.WaitFor("Cooker hood H834");
 
@@ -304,7 +296,7 @@ namespace ServiceTool.Tests
 
             ConsolePlatform.Execute("tab Reports");
             ConsolePlatform.Execute("item 835000000001");
-            Assert.Contains("Drain pump", ServiceToolApp.WaitFor("Drain pump"));
+            ServiceToolApp.Expect("Drain pump", 5000);
             ConsolePlatform.Execute("tap Drain pump");
 
             Assert.Contains("The pump does not run.", ServiceToolApp.WaitFor("-- popup --"));
@@ -320,7 +312,7 @@ namespace ServiceTool.Tests
 
             Assert.Contains("web: " + LocalizationResource.HelpPage.Substring(0, 30), help);
             ConsolePlatform.Execute("back");
-            Assert.IsType<HomeDetailPage>(Current());
+            Assert.IsType<HomeDetailPage>(ServiceToolApp.Top());
         }
 
         [Fact]
@@ -336,7 +328,7 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("tap add");
             ConsolePlatform.Execute("tap Download");
 
-            Assert.Contains(LocalizationResource.InvalidSessionDescription, ServiceToolApp.WaitFor(LocalizationResource.InvalidSessionDescription));
+            ServiceToolApp.Expect(LocalizationResource.InvalidSessionDescription, 5000);
             Assert.Equal(Constants.FALSE, Preference(Constants.LOGIN_SCREEN));
             ConsolePlatform.Execute("tap OK");
             Assert.True(Shows<LoginPage>());
@@ -350,23 +342,17 @@ namespace ServiceTool.Tests
             Put("servicemodule", "ServiceModule.bin", "service module firmware 4.0.0");
             Put("servicemodule", "version.txt", "4.0.0");
             LogInToHome();
-            OpenDownloads("Full download");
-            ServiceToolApp.WaitFor(LocalizationResource.UpdateRegion);
-            ConsolePlatform.Execute("tap Download");
-            ServiceToolApp.WaitFor(LocalizationResource.CompletedText, 15000);
+            DownloadRegion();
             ConsolePlatform.Execute("tap OK");
             string modelHash = Model("836000000001").Hash;
             OpenDownloads("Full download");
-            Assert.Contains(LocalizationResource.FileAlreadyDownloaded, ServiceToolApp.WaitFor(LocalizationResource.FileAlreadyDownloaded));
+            ServiceToolApp.Expect(LocalizationResource.FileAlreadyDownloaded, 5000);
 
             Put("SF", "836000000001_SF.bin", "new settings", model: "836000000001");
             Put("servicemodule", "ServiceModule.bin", "service module firmware 4.1.0");
             Put("servicemodule", "version.txt", "4.1.0");
             OpenDownloads("Model number");
-            OpenDownloads("Full download");
-            ServiceToolApp.WaitFor(LocalizationResource.UpdateRegion);
-            ConsolePlatform.Execute("tap Download");
-            ServiceToolApp.WaitFor(LocalizationResource.CompletedText, 15000);
+            DownloadRegion();
 
             Assert.Equal("new settings", File.ReadAllText(LocalFile("SF", "836000000001_SF.bin")));
             Assert.NotEqual(modelHash, Model("836000000001").Hash);

@@ -1,11 +1,15 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using ConsoleForms;
+using ServiceApp;
 using ServiceApp.Core.Common;
 using ServiceApp.Example;
+using ServiceApp.View;
+using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -74,6 +78,48 @@ namespace ServiceTool.Tests
         {
             ConsolePlatform.WaitFor(s => s.Contains(text), timeoutMs);
             return ConsolePlatform.Screen();
+        }
+
+        /// <summary>
+        /// The screen once it shows the text (the app and the device answer in their own time).
+        /// </summary>
+        public static string Expect(string text, int timeoutMs = 10000)
+        {
+            string screen = WaitFor(text, timeoutMs);
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        /// <summary>
+        /// A login date the given number of days ago, as the app stores it.
+        /// </summary>
+        public static string Days(int ago) => string.Format(new CultureInfo("en-US"), "{0}", DateTime.Now.AddDays(-ago));
+
+        /// <summary>
+        /// A remembered login, the EULA accepted and the region chosen: the app opens at Home.
+        /// </summary>
+        public static Home StartAtHome()
+        {
+            SetPreference(Constants.LOGIN_SCREEN, Constants.TRUE);
+            SetPreference(Constants.LOGIN_DATE, Days(1));
+            SetPreference(Constants.EULA_SHOWED, Constants.TRUE);
+            SetPreference(Constants.REGION, "EMEA");
+            return (Home)Start().MainPage;
+        }
+
+        /// <summary>
+        /// The page on top of the app's navigation: of Home's detail, or of the main navigation page.
+        /// Read on the app's main thread, where the navigation changes.
+        /// </summary>
+        public static Page Top() => Device.InvokeOnMainThreadAsync(() => App.Navigation.NavigationStack[^1]).Result;
+
+        /// <summary>
+        /// The app's user database, opened beside the app as a second connection.
+        /// </summary>
+        public static void UserDatabase(Func<SQLiteConnection, int> work)
+        {
+            using var db = new SQLiteConnection(Path.Combine(DataFolder, Constants.USER_DB));
+            work(db);
         }
     }
 }

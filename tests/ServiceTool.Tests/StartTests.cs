@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using ServiceApp.Core.Common;
 using ServiceApp.View;
 using Xamarin.Forms;
@@ -10,8 +9,6 @@ namespace ServiceTool.Tests
     [Collection("ServiceTool")]
     public class StartTests
     {
-        static string Days(int ago) => string.Format(new CultureInfo("en-US"), "{0}", DateTime.Now.AddDays(-ago));
-
         [Fact]
         public void StartOpensLoginThenEulaThenHomeAsTheStoredLoginSays()
         {
@@ -19,7 +16,7 @@ namespace ServiceTool.Tests
             Assert.IsType<LoginPage>(((NavigationPage)app.MainPage).CurrentPage);
 
             ServiceToolApp.SetPreference(Constants.LOGIN_SCREEN, Constants.TRUE);
-            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, Days(1));
+            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, ServiceToolApp.Days(1));
             app = ServiceToolApp.Start();
             Assert.IsType<Eula>(((NavigationPage)app.MainPage).CurrentPage);
 
@@ -29,7 +26,7 @@ namespace ServiceTool.Tests
             string home = ServiceToolApp.WaitFor("tabs:");
             Console.WriteLine(home);
 
-            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, Days(31));
+            ServiceToolApp.SetPreference(Constants.LOGIN_DATE, ServiceToolApp.Days(31));
             app = ServiceToolApp.Start();
             Assert.IsType<LoginPage>(((NavigationPage)app.MainPage).CurrentPage);
         }
