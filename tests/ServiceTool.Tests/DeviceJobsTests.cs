@@ -187,8 +187,9 @@ namespace ServiceTool.Tests
             Assert.Equal(new[] { "DiagSequenceWelcomePage", "DiagSequenceResultPage", "DiagSequenceWelcomePage", "UserInstructionPage", "DiagSequenceResultPage",
                 "DiagSequenceWelcomePage", "UserConfirmationPage", "DiagSequenceResultPage", "DiagSequenceWelcomePage", "PropertyDisplayPage", "DiagSequenceResultPage", "TestReport" }, pages);
 
-            // The report is kept in the database: the Reports tab opens it again.
+            // Close returns to the home tabs; the report is kept in the database: the Reports tab opens it again.
             Tap("tap " + LocalizationResource.CloseButtonText);
+            Assert.IsType<ServiceApp.View.HomeDetailPage>(ServiceToolApp.Top());
             Tap("tab Reports");
             Tap("item 860000000005");
             Assert.Equal(4, Regex(ServiceToolApp.Expect("- BUS |"), "<status_success>").Count);

@@ -107,9 +107,9 @@ namespace ServiceApp.Interface
             while (App.Navigation.NavigationStack.Count > 2)
             {
 
-                App.Navigation.RemovePage(((Page)Application.Current.MainPage).Navigation.NavigationStack[App.Navigation.NavigationStack.Count - 2]);
+                App.Navigation.RemovePage(App.Navigation.NavigationStack[App.Navigation.NavigationStack.Count - 2]);
 
-                var pointer = ((Page)Application.Current.MainPage).Navigation.NavigationStack[App.Navigation.NavigationStack.Count - 1];
+                var pointer = App.Navigation.NavigationStack[App.Navigation.NavigationStack.Count - 1];
                 i++;
             }
             await App.Navigation.PopAsync();
