@@ -20,8 +20,8 @@ namespace ServiceApp.Tests
         }
 
         /// <summary>
-        /// The check centre as the diagnostics page drives it: the folder the user chose is checked,
-        /// a marking plugin found there asks for removal, and removing it clears the warning.
+        /// The check centre as the diagnostics page drives it: the folder the user chose is checked
+        /// and saved, a marking plugin found there asks for removal, and removing it clears the warning.
         /// </summary>
         [Fact]
         public async Task FrontInTheChosenFolderWithAMarkingPluginToRemove()
@@ -29,7 +29,7 @@ namespace ServiceApp.Tests
             File.WriteAllText(Path.Combine(_front, "iikoFront.Net.exe"), "front");
             MarkingPlugin("Resto.OnlineMarkingVerificationPlugin", "Resto.OnlineMarkingVerificationPlugin.dll");
             MarkingPlugin("Resto.Other", "Resto.Other.dll");
-            var config = new ConfigStore(c => c.SoftwareConfig.IikoFrontPath = _front).Repository;
+            var config = new ConfigStore().Repository;
             var markingChecker = new IikoMarkingPluginsChecker(config);
             var center = new SoftwareCenter([
                 new IikoFrontProvider(new IikoFrontChecker(config, markingChecker)),
@@ -37,9 +37,11 @@ namespace ServiceApp.Tests
             ]);
             center.SetCustomDirectory(SoftwareType.IikoFront, _front);
 
-            var front = (await center.CheckAllAsync()).Single(s => s.Type == SoftwareType.IikoFront);
+            var all = await center.CheckAllAsync();
+            var front = all.Single(s => s.Type == SoftwareType.IikoFront);
             var plugin = front.SoftwareExtensions.Single(s => s != null);
             Assert.Equal(SoftwareStatus.Success, front.Status);
+            Assert.Equal(SoftwareStatus.Warning, all.Single(s => s.Type == SoftwareType.MarkingVerificationPlugin).Status);
             Assert.Equal(SoftwareStatus.Warning, plugin.Status);
             Assert.True(plugin.CanDelete);
             Assert.Equal("Требует внимания", front.StatusText);

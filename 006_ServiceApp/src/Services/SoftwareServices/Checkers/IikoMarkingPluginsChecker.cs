@@ -14,19 +14,17 @@ namespace ServiceApp.Services.SoftwareServices.Checkers;
 public class IikoMarkingPluginsChecker : ISoftwareChecker
 {
     private IAppConfigRepository _appConfigRepository;
-    private AppConfig _appConfig;
 
     public IikoMarkingPluginsChecker(IAppConfigRepository appConfigRepository)
     {
         _appConfigRepository = appConfigRepository;
-        _appConfig = _appConfigRepository.Load();
     }
     /// <summary>
-    /// Uses the path cached at construction, not a fresh config load.
+    /// Uses the saved path, loaded afresh for each check.
     /// </summary>
     public async Task<Models.Software> Check()
     {
-        return await Check(_appConfig.SoftwareConfig.IikoFrontPath);
+        return await Check(_appConfigRepository.Load().SoftwareConfig.IikoFrontPath);
     }
 
     public async Task<Models.Software> Check(string customPath)

@@ -22,11 +22,6 @@ public class IikoMarkingPluginsProvider(
 
     private readonly ISoftwareChecker _checker = checker;
     private readonly IAppConfigRepository _appConfigRepository = appConfigRepository;
-    /// <summary>
-    /// The config is loaded once at construction, so later changes to IikoFrontPath are not seen by
-    /// UninstallAsync.
-    /// </summary>
-    private readonly AppConfig _appConfig = appConfigRepository.Load();
     private readonly ILoggerService _logger = logger;
     
     private string? _customPath;
@@ -48,7 +43,7 @@ public class IikoMarkingPluginsProvider(
 
     public async Task<SoftwareResponse> UninstallAsync()
     {
-        var pluginsDir = Path.Combine(_appConfig.SoftwareConfig.IikoFrontPath, "Plugins");
+        var pluginsDir = Path.Combine(_appConfigRepository.Load().SoftwareConfig.IikoFrontPath, "Plugins");
 
         if (!Directory.Exists(pluginsDir))
             return new SoftwareResponse(false, "Не удается найти директорию");
