@@ -10,7 +10,8 @@ namespace ServiceApp.Tests
     {
         /// <summary>
         /// One round of the 5-minute loop: the app's metrics with the controller service's state go
-        /// by PUT to the metrics server, here on 127.0.0.1, signed with the application id.
+        /// by PUT to the metrics server, here on 127.0.0.1, signed with the application id; a round
+        /// that fails waits for the next as a good one does.
         /// </summary>
         [Fact]
         public async Task MetricsArePutWithTheApplicationIdAndTheControllerState()
@@ -45,6 +46,13 @@ namespace ServiceApp.Tests
             Assert.Equal("NotInstalled", (string)json["saControllerServiceStatus"]);
             Assert.Empty((string)JObject.Parse(requests[0].Body)["lastSuccessfulMetricsSend"]);
             Assert.NotEmpty((string)json["lastSuccessfulMetricsSend"]);
+
+            // With the server down, the loop's failed round is logged and waits like a good one.
+            server.Dispose();
+            manager.StartCollectingMetrics();
+            await Task.Delay(1000);
+            manager.Dispose();
+            Assert.Single(logger.Messages, m => m.StartsWith("Ошибка при выполнении сбора и отправки метрик"));
         }
     }
 }

@@ -52,8 +52,8 @@ public class ServiceAppMetricsManager : IServiceAppMetricsManager
             {
                 _loggerService.Info("Начало сбора и отправки метрик для ServiceApp...");
                 await CollectAndSendMetricsAsync();
-                // This delay is the only await that observes the token. Cancelling during it
-                // throws OperationCanceledException, which ends the loop.
+                // This delay and the one after a failed round are the only awaits that observe the
+                // token. Cancelling during this one throws OperationCanceledException, which ends the loop.
                 await Task.Delay(_interval, cancellationToken);
             }
             catch (OperationCanceledException)
@@ -62,8 +62,10 @@ public class ServiceAppMetricsManager : IServiceAppMetricsManager
             }
             catch (Exception e)
             {
-                // Any other error is logged and the loop continues with the next iteration.
+                // Any other error is logged, and the loop waits as after a good round; a cancel during
+                // that wait ends the loop through the while condition.
                 _loggerService.Error("Ошибка при выполнении сбора и отправки метрик", e);
+                await Task.WhenAny(Task.Delay(_interval, cancellationToken));
             }
         }
     }
