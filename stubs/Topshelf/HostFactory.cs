@@ -52,29 +52,24 @@ namespace Topshelf
         {
             var host = new HostConfigurator();
             configure(host);
-            using (var stopped = new ManualResetEventSlim())
+            var stopped = new ManualResetEventSlim();
+            // The handler is kept until the process ends: a Ctrl+C that comes again while the
+            // service stops, or after, is taken here instead of ending the process with the signal.
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stopped.Set(); };
+            try
             {
-                ConsoleCancelEventHandler onCancel = (s, e) => { e.Cancel = true; stopped.Set(); };
-                Console.CancelKeyPress += onCancel;
-                try
-                {
-                    Console.WriteLine($"{host.ServiceName} is running; press Ctrl+C to stop.");
-                    Action stop = host.CreateService();
-                    // Standard input closing (end of file) also stops the service.
-                    new Thread(() => { while (Console.In.Read() >= 0) { } stopped.Set(); }) { IsBackground = true }.Start();
-                    stopped.Wait();
-                    stop();
-                    return TopshelfExitCode.Ok;
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine(ex);
-                    return TopshelfExitCode.ServiceControlRequestFailed;
-                }
-                finally
-                {
-                    Console.CancelKeyPress -= onCancel;
-                }
+                Console.WriteLine($"{host.ServiceName} is running; press Ctrl+C to stop.");
+                Action stop = host.CreateService();
+                // Standard input closing (end of file) also stops the service.
+                new Thread(() => { while (Console.In.Read() >= 0) { } stopped.Set(); }) { IsBackground = true }.Start();
+                stopped.Wait();
+                stop();
+                return TopshelfExitCode.Ok;
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex);
+                return TopshelfExitCode.ServiceControlRequestFailed;
             }
         }
     }
