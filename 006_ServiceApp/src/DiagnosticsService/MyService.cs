@@ -96,9 +96,9 @@ namespace DiagnosticsService
         {
             try
             {
-                // Squirrel update source; any network or release-feed error lands in the catch
-                // below and is only logged.
-                using (var mgr = await UpdateManager.GitHubUpdateManager("https://github.com/tvoje-repozitar/update"))
+                // Squirrel update source: the UpdateLocation setting, by default the address below;
+                // any network or release-feed error lands in the catch below and is only logged.
+                using (var mgr = await UpdateManager.GitHubUpdateManager(ConfigurationManager.AppSettings["UpdateLocation"] ?? "https://github.com/tvoje-repozitar/update"))
                 {
                     _logger.Info("Kontroluji dostupnost aktualizací přes Squirrel...");
 
