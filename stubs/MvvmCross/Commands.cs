@@ -1,3 +1,6 @@
+// Stand-in for MvvmCross 8's commands (MvvmCross.Commands), part of the MvvmCross stand-in (see
+// Mvx.cs): MvxCommand and MvxAsyncCommand, with and without a parameter, an async command refusing a
+// second run while one is going on unless allowed.
 using System;
 using System.Threading;
 using System.Threading.Tasks;

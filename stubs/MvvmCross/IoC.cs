@@ -1,3 +1,6 @@
+// Stand-in for MvvmCross 8's IoC container (MvvmCross.IoC), part of the MvvmCross stand-in (see
+// Mvx.cs): registrations by type, instance, factory or open generic, lazy singletons and
+// construction through the constructor with the most parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;

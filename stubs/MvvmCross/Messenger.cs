@@ -1,3 +1,5 @@
+// Stand-in for the MvvmCross Messenger plugin (MvvmCross.Plugin.Messenger), part of the MvvmCross
+// stand-in (see Mvx.cs): messages published to the live subscribers of their type.
 using System;
 using System.Collections.Generic;
 using System.Linq;

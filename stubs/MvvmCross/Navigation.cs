@@ -1,3 +1,6 @@
+// Stand-in for MvvmCross 8's navigation service and presenter contracts (MvvmCross.Navigation,
+// MvvmCross.Presenters), part of the MvvmCross stand-in (see Mvx.cs): a view model built by the
+// container, prepared, initialised and shown by the view presenter; close and presentation hints.
 using System;
 using System.Threading.Tasks;
 using MvvmCross.IoC;

@@ -1,3 +1,6 @@
+// Stand-in for MvvmCross.Forms' page presenter (MvvmCross.Forms.Presenters), part of the MvvmCross
+// stand-in (see Mvx.cs): a view model's page shown in the Forms application as its presentation
+// attribute says, and closed again.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

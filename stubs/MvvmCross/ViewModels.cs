@@ -1,3 +1,6 @@
+// Stand-in for MvvmCross 8's view models and application (MvvmCross.ViewModels), part of the
+// MvvmCross stand-in (see Mvx.cs): property change notification, view models with their
+// lifecycle, the view model requests, the application and its start.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

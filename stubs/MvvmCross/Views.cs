@@ -1,3 +1,6 @@
+// Stand-in for MvvmCross.Forms' pages, presentation attributes and Forms application
+// (MvvmCross.Forms.Views, .Presenters.Attributes, .Core), part of the MvvmCross stand-in (see
+// Mvx.cs): content and tabbed pages bound to their view model.
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
 
