@@ -732,7 +732,7 @@ namespace ServiceApp.Core.Controller
         {
             AppFactory.Resolve<ILoggerService>().LogInfo("Test script data type : DataType - " + type);
 
-            // Data types not listed below fall back to UInteger8 after logging.
+            // Data types not listed below fall back to Byte after logging.
             VariableDataTypes varType = VariableDataTypes.Byte;
 
             // Matching ignores case, so "uint16" and "UINT16" map to the same type.

@@ -324,7 +324,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
         private void SettingFileUpdateResult(UpdateProcessCallback settingFileDownloadData)
         {
             var result = settingFileDownloadData.SFDownloadState;
-            // Either a completed write or a successful erase counts as success; every other state
+            // Either a completed write or a completed download counts as success; every other state
             // is reported with its enum name.
             if (result == SFDownloadState.WRITE_DATA_COMPLETE || result == SFDownloadState.DOWNLOAD_COMPLETE)
             {
