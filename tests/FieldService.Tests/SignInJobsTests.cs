@@ -36,7 +36,7 @@ namespace FieldService.Tests
         }
 
         [Fact]
-        public void ARefusedLoginTellsWhyAndStaysOnTheLoginPage()
+        public async Task ARefusedLoginTellsWhyAndStaysOnTheLoginPage()
         {
             app.Server.SignInUser = "newcomer";
             app.StartOnServer(null);
@@ -49,6 +49,7 @@ namespace FieldService.Tests
             ExampleHost.WaitFor("[Login]");
             Assert.DoesNotContain("tabs:", ConsolePlatform.Screen());
             Assert.Single(app.Server.To("/user/getuserdetails"));
+            Assert.False(await IsLoggedIn());
         }
 
         [Fact]

@@ -39,7 +39,8 @@ namespace ServiceApp.Core.Services
         /// <summary>
         /// Stores the tokens before opening the session because InitializeApiSession reads the
         /// access token back from the key vault. If the API rejects the session, every stored token
-        /// is removed again, so IsLoggedIn stays false.
+        /// is removed again, so IsLoggedIn stays false. A refused user (not activated, a country
+        /// without the app) ends the session too.
         /// </summary>
         public async Task Login(OAuthTokenDto oAuthToken)
         {
@@ -67,6 +68,12 @@ namespace ServiceApp.Core.Services
                 }
 
                 throw new AuthenticationException(AuthenticationException.FetchAuthenticationExceptionTypeFromApiException(e));
+            }
+            catch (AuthenticationException)
+            {
+                sessionService.DestroySession();
+                RemoveToken();
+                throw;
             }
         }
 
