@@ -168,6 +168,14 @@ namespace FieldService.Tests
             Assert.True(SpinWait.SpinUntil(() => Entries(Call((string)call["sisCaseId"])).Any(e => e.Type == "ImageUploaded"), 5000));
             var upload = Call((string)call["sisCaseId"])["actionLogEntries"].AsArray().First(e => (string)e["type"] == "ImageUploaded");
             Assert.Equal(photo, Convert.FromBase64String((string)upload["document"]["content"]));
+
+            ExampleHost.WaitFor("Txt product report");
+            Run("tap OK");
+            Run("back");
+            Run("back");
+            Run("tap Create service call");
+            Run("pick Call reason = Programming");
+            Assert.Contains("pick Please select:  (Cut quality | Piercing)", Run("pick Machine = Laser 3030"));
         }
 
         [Fact]
@@ -175,7 +183,7 @@ namespace FieldService.Tests
         {
             Run("tap Create service call");
             Run("pick Call reason = Software");
-            Run("pick Software problem classification = Fault");
+            Run("pick Software problem classification = Classification fault");
             Run("check Software license topic");
             Run("pick Software type = Programming system");
             Run("pick Software module = Nesting");

@@ -7,22 +7,22 @@ using ServiceApp.Core.Models;
 
 namespace ServiceApp.Core.Repositories
 {
-    /// <summary>The option trees of a call's application topic, kept until Reset.</summary>
+    /// <summary>The option trees of a call's application topic, kept until Reset; each GetStored gives new, unchosen options.</summary>
     public class ApplicationOptionsRepository : IApplicationOptionsRepository
     {
         private readonly IApplicationOptionsService applicationOptionsService;
-        private ApplicationOption[] options = Array.Empty<ApplicationOption>();
+        private ApplicationOptionsResponseDto[] options = Array.Empty<ApplicationOptionsResponseDto>();
 
         public ApplicationOptionsRepository(IApplicationOptionsService applicationOptionsService)
         {
             this.applicationOptionsService = applicationOptionsService;
         }
 
-        public ApplicationOption[] GetStored() => options;
+        public ApplicationOption[] GetStored() => options.Select(ToOption).ToArray();
 
         public async Task Refresh()
         {
-            options = (await applicationOptionsService.GetApplicationOptions()).Select(ToOption).ToArray();
+            options = await applicationOptionsService.GetApplicationOptions();
         }
 
         public async Task RefreshIfEmpty()
@@ -33,7 +33,7 @@ namespace ServiceApp.Core.Repositories
             }
         }
 
-        public void Reset() => options = Array.Empty<ApplicationOption>();
+        public void Reset() => options = Array.Empty<ApplicationOptionsResponseDto>();
 
         private static ApplicationOption ToOption(ApplicationOptionsResponseDto dto) =>
             new ApplicationOption(dto.Id, dto.Name, dto.Children?.Select(ToOption).ToList());

@@ -78,6 +78,20 @@ namespace ServiceApp.Core.Converters
         }
     }
 
+    public class SoftwareProblemClassificationToStringConverter : OneWayConverter<SoftwareProblemClassification>
+    {
+        protected override object Convert(SoftwareProblemClassification classification)
+        {
+            switch (classification)
+            {
+                case SoftwareProblemClassification.Standstill: return AppResources.label_classification_standstill;
+                case SoftwareProblemClassification.Fault: return AppResources.label_classification_fault;
+                case SoftwareProblemClassification.SlightImpairment: return AppResources.label_classification_slight_impairment;
+                default: return AppResources.label_classification_general_inquiry;
+            }
+        }
+    }
+
     /// <summary>The icon of a logbook entry's type, e.g. "LogbookEvent".</summary>
     public class LogbookEventTypeToImageNameConverter : OneWayConverter<LogbookEventType>
     {
