@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
 using ConsoleForms;
+using ServiceApp.Core.ViewModels;
 using Xunit;
 
 namespace FieldService.Tests
@@ -24,7 +25,7 @@ namespace FieldService.Tests
             ExampleHost.Opened(command).Split('\n').Single(l => l.StartsWith("[open attachment] ")).Substring("[open attachment] ".Length).Trim();
 
         [Fact]
-        public void TheOverviewGroupsTheMachinesByTechnologyAndFindsThemByTechnology()
+        public void TheOverviewGroupsTheMachinesAndFiltersThemByTechnologyAndLocationOverARefresh()
         {
             app.StartOnServer("tester");
             ExampleHost.WaitFor("- Technology punching | <TechnologyPunching> | Punch 5000");
@@ -34,6 +35,12 @@ namespace FieldService.Tests
 
             Assert.Contains("Punch 5000 | <ChevronRight> | A100002", screen);
             Assert.DoesNotContain("A100001", screen);
+
+            ConsolePlatform.Execute("pick LocationFilterPicker = Hall 2");
+            ConsolePlatform.Execute("tap Settings");
+            ConsolePlatform.Execute("back");
+            Assert.True(SpinWait.SpinUntil(() => !ExampleHost.Shown<MachineOverviewViewModel>().IsRefreshing, 5000));
+            Assert.Contains("pick : Hall 2 (", ConsolePlatform.Screen());
         }
 
         [Fact]

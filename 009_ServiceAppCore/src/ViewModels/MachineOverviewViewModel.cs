@@ -240,7 +240,7 @@ namespace ServiceApp.Core.ViewModels
                 SelectedTechnology = TechnologyItems.First();
             }
 
-            if (SelectedLocation.Key != null || !LocationItems.Contains(selectedLocation))
+            if (SelectedLocation.Key == null || !LocationItems.Contains(selectedLocation))
             {
                 SelectedLocation = LocationItems.First();
             }
