@@ -27,31 +27,11 @@ namespace FieldServiceBackend
         }
 
         /// <summary>Seconds an access token lives.</summary>
-        public int TokenLifetime { get; set; } = 3600;
-
-        /// <summary>Ends every API ticket and access token (as a server restart or a revocation does); refresh tokens stay valid.</summary>
-        public void EndSessions()
-        {
-            lock (Data)
-            {
-                accessTokens.Clear();
-                tickets.Clear();
-            }
-        }
+        private const int TokenLifetime = 3600;
 
         /// <summary>A stored user by id, or null.</summary>
         public JsonObject FindUser(string userId) =>
             Section("users").OfType<JsonObject>().FirstOrDefault(u => (string)u["userId"] == userId);
-
-        /// <summary>Tokens for a user, as the token endpoint gives them (for a run that starts signed in).</summary>
-        public (string AccessToken, string RefreshToken, string IdToken) IssueTokens(string userId)
-        {
-            lock (Data)
-            {
-                var tokens = NewTokens(userId);
-                return ((string)tokens["access_token"], (string)tokens["refresh_token"], (string)tokens["id_token"]);
-            }
-        }
 
         private void AddIdentityRoutes()
         {

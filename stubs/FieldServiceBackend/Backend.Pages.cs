@@ -4,26 +4,12 @@
 // settings of those pages (environment variables of the settings' names, see
 // 009_ServiceAppCore/src/Resources/AppSpecifics.Designer.cs).
 using System.Text;
-using System.Text.Json.Nodes;
 
 namespace FieldServiceBackend
 {
     public partial class Backend
     {
         private static readonly string[] PageNames = { "disruption", "general", "marketing", "update" };
-
-        /// <summary>Puts up (or, with null, takes down) a page.</summary>
-        public void SetPage(string name, string html)
-        {
-            lock (Data)
-            {
-                var pages = Data["pages"] as JsonObject ?? (JsonObject)(Data["pages"] = new JsonObject());
-                pages[name] = html;
-            }
-        }
-
-        /// <summary>The page's address (for the environment variable of its AppSpecifics setting).</summary>
-        public string PageUrl(string name) => $"{Url}info/{name}";
 
         private void AddPageRoutes()
         {

@@ -12,7 +12,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -27,7 +26,6 @@ namespace FieldServiceBackend
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, (Func<Request, Reply> Handler, bool Authenticated)> routes = new Dictionary<string, (Func<Request, Reply>, bool)>();
-        private readonly Dictionary<string, int> failures = new Dictionary<string, int>();
 
         public Backend(string seedFile, int port = 0) : this(JsonNode.Parse(System.IO.File.ReadAllText(seedFile)).AsObject(), port)
         {
@@ -62,27 +60,6 @@ namespace FieldServiceBackend
 
         /// <summary>What the backend knows: the seed, as the routes have changed it.</summary>
         public JsonObject Data { get; }
-
-        /// <summary>Every request received, in order.</summary>
-        public List<Request> Requests { get; } = new List<Request>();
-
-        /// <summary>The requests received on a path.</summary>
-        public IList<Request> To(string path)
-        {
-            lock (Requests)
-            {
-                return Requests.Where(r => r.Path == path).ToList();
-            }
-        }
-
-        /// <summary>The next request on the path is answered with the status (a server fault) instead.</summary>
-        public void FailNext(string path, int status)
-        {
-            lock (failures)
-            {
-                failures[path] = status;
-            }
-        }
 
         /// <summary>A JSON array section of Data (created empty when the seed has none).</summary>
         public JsonArray Section(string name)
@@ -130,10 +107,6 @@ namespace FieldServiceBackend
             var body = new MemoryStream();
             await context.Request.InputStream.CopyToAsync(body);
             var request = new Request(context.Request, body.ToArray());
-            lock (Requests)
-            {
-                Requests.Add(request);
-            }
             Reply reply;
             try
             {
@@ -167,13 +140,6 @@ namespace FieldServiceBackend
 
         private Reply Dispatch(Request request)
         {
-            lock (failures)
-            {
-                if (failures.Remove(request.Path, out var status))
-                {
-                    return Status(status, "{\"message\":\"Server fault\"}");
-                }
-            }
             if (!routes.TryGetValue(request.Path, out var route))
             {
                 return Status(404);

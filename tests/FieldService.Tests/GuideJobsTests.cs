@@ -3,6 +3,7 @@ using ConsoleForms;
 using ServiceApp.Core.ViewModels;
 using ServiceApp.Core.ViewModels.TechnicalGuide;
 using Xamarin.Forms;
+using TestHelpers;
 using Xunit;
 
 namespace FieldService.Tests
@@ -35,7 +36,7 @@ namespace FieldService.Tests
             Assert.Contains("Follow the guide at your own risk", ExampleHost.Shown<TechnicalGuideDisclaimerViewModel>().DisclaimerText);
             ConsolePlatform.Execute("tap Productreport disclaimer submit");
             var guide = ExampleHost.Shown<TechnicalGuideDetailViewModel>();
-            Assert.True(ConsolePlatform.WaitFor(_ => guide.FileUri != null, 5000));
+            Assert.True(Poll.Until(() => guide.FileUri != null, 5000));
             Assert.Contains("<h1>Cutting head collision</h1>", File.ReadAllText(guide.FileUri));
             ConsolePlatform.Execute("tap Product report toolbar item");
             ConsolePlatform.Execute("tap like");

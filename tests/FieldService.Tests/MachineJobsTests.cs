@@ -93,7 +93,7 @@ namespace FieldService.Tests
             ConsolePlatform.Execute("tap AddMedia");
             ConsolePlatform.Execute("tap Valdano load image gallery");
             ConsolePlatform.Execute("tap glass.jpg");
-            app.Server.FailNext("/machinelogbook/addattachment", 500);
+            app.Proxy.FailNext("/machinelogbook/addattachment", 500);
 
             var screen = ConsolePlatform.Execute("tap Logbook save");
 

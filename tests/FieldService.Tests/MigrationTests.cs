@@ -5,7 +5,7 @@ namespace FieldService.Tests
 {
     public class MigrationTests : IDisposable
     {
-        private readonly AppHost app = new AppHost();
+        private readonly ExampleHost app = new ExampleHost();
 
         public void Dispose() => app.Dispose();
 
@@ -14,7 +14,7 @@ namespace FieldService.Tests
         [InlineData(1, true)]
         public async Task MigrationToVersion3SignsOutOnlyDataWithoutAVersion(int storedVersion, bool stillLoggedIn)
         {
-            app.StoreSignIn();
+            app.Prepare("tester");
             app.Get<ISettingsService>().Store("MigrationVersion", storedVersion);
             var migration = app.Get<IMigrationService>();
             Assert.True(migration.NeedsMigration);

@@ -91,7 +91,7 @@ namespace FieldService.Tests
             Run("pick Call reason = Machine fault");
             Run("pick Machine = Punch 5000");
             Run("type Error description = Sheet jams at the unloading station.");
-            app.Server.FailNext("/servicecall/createcase", 503);
+            app.Proxy.FailNext("/servicecall/createcase", 503);
             Run("tap Submit call");
             ExampleHost.WaitFor("-- alert");
             Run("tap OK");

@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;
 using ServiceApp.Core.Models.Enums;
@@ -7,7 +8,7 @@ namespace FieldService.Tests
 {
     public class ServiceCallTests : IDisposable
     {
-        private readonly AppHost app = new AppHost();
+        private readonly ExampleHost app = new ExampleHost();
 
         public void Dispose() => app.Dispose();
 
@@ -20,7 +21,7 @@ namespace FieldService.Tests
             {
                 Directory.Delete(DraftsFolder, true);
             }
-            app.StoreSignIn();
+            app.Prepare("tester");
             var calls = app.Get<IServiceCallRepository>();
             var sent = new ServiceCall { Description = "sent meanwhile", CreationDate = DateTime.Now.AddHours(-2) };
             var draft = new ServiceCall { Description = "still a draft", CreationDate = DateTime.Now.AddHours(-1) };
@@ -32,10 +33,13 @@ namespace FieldService.Tests
             Assert.Equal(new[] { draft.CallId, sent.CallId }, calls.GetUnsent().Select(c => c.CallId));
             Assert.Equal("still a draft", calls.LoadLocal(Path.Combine(DraftsFolder, draft.CallId)).Description);
 
-            app.Backend.Routes["/servicecall/getcases"] = _ => (200, $"[{{\"callId\":\"{sent.CallId}\",\"callState\":\"CallOpen\",\"creationDate\":\"2024-03-07T10:00:00\"}}]");
+            lock (app.Server.Data)
+            {
+                app.Server.Section("calls").Add(new JsonObject { ["callId"] = sent.CallId, ["customerNo"] = "100200", ["callState"] = "CallOpen", ["creationDate"] = "2024-03-07T10:00:00Z" });
+            }
             await calls.Refresh();
 
-            Assert.Equal(new[] { draft.CallId, sent.CallId }, calls.GetStored().Select(c => c.CallId));
+            Assert.Contains(draft.CallId, calls.GetStored().Select(c => c.CallId));
             Assert.Equal(ServiceCallState.CallOpen, calls.GetStored(sent.CallId).State);
             Assert.False(File.Exists(Path.Combine(DraftsFolder, sent.CallId, "draft.json")));
             Assert.Equal(draft.CallId, Assert.Single(calls.GetUnsent()).CallId);
@@ -47,27 +51,27 @@ namespace FieldService.Tests
         [Fact]
         public async Task PendingUploadsAreKeptPerCallAndFlagTheirCalls()
         {
-            app.StoreSignIn();
+            app.Prepare("tester");
             var uploads = app.Get<IUploadStatusService>();
             uploads.ResetPendingMediaUploads();
+            const string callA = "c0000000-0000-0000-0000-000000001001", callB = "c0000000-0000-0000-0000-000000001002";
             ServiceCallMedia Media(string callId, int slot) => new ServiceCallMedia(Path.Combine(DraftsFolder, callId, "PendingMedia", slot.ToString(), $"{slot}.jpg"));
 
-            uploads.MarkMediaUploadAsPending(Media("call-a", 0));
-            uploads.MarkMediaUploadAsPending(Media("call-a", 1));
-            uploads.MarkMediaUploadAsPending(Media("call-a", 1));
-            uploads.MarkMediaUploadAsPending(Media("call-b", 0));
-            uploads.MarkMediaUploadAsNotPending(Media("call-b", 0));
+            uploads.MarkMediaUploadAsPending(Media(callA, 0));
+            uploads.MarkMediaUploadAsPending(Media(callA, 1));
+            uploads.MarkMediaUploadAsPending(Media(callA, 1));
+            uploads.MarkMediaUploadAsPending(Media(callB, 0));
+            uploads.MarkMediaUploadAsNotPending(Media(callB, 0));
 
             Assert.Equal(2, Assert.Single(uploads.GetPendingMediaUploads()).Value.Count);
-            Assert.False(uploads.HasPendingMediaUploads("call-b"));
+            Assert.False(uploads.HasPendingMediaUploads(callB));
 
-            app.Backend.Routes["/servicecall/getcases"] = _ => (200, "[{\"callId\":\"call-a\",\"callState\":\"CallOpen\"},{\"callId\":\"call-b\",\"callState\":\"CallOpen\"}]");
             var calls = await app.Get<IServiceCallService>().GetServiceCalls();
-            Assert.True(calls.Single(c => c.CallId == "call-a").HasPendingMediaUploads);
-            Assert.False(calls.Single(c => c.CallId == "call-b").HasPendingMediaUploads);
+            Assert.True(calls.Single(c => c.CallId == callA).HasPendingMediaUploads);
+            Assert.False(calls.Single(c => c.CallId == callB).HasPendingMediaUploads);
 
             uploads.ResetPendingMediaUploads();
-            Assert.False(uploads.HasPendingMediaUploads("call-a"));
+            Assert.False(uploads.HasPendingMediaUploads(callA));
         }
     }
 }

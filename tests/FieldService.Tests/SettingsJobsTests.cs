@@ -5,6 +5,7 @@ using MvvmCross;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.ViewModels.Settings;
 using Xamarin.Forms;
+using TestHelpers;
 using Xunit;
 
 namespace FieldService.Tests
@@ -67,7 +68,7 @@ namespace FieldService.Tests
 
             ConsolePlatform.Execute("tap Save changes");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => app.Server.To("/user/setpreferredmachines").Count == 1, 5000));
+            Assert.True(Poll.Until(() => app.Proxy.To("/user/setpreferredmachines").Count == 1, 5000));
             var user = app.Server.FindUser("tester");
             Assert.True((bool)user["preferredMachinesActive"]);
             Assert.Equal(new[] { "A100001" }, user["preferredMachines"].AsArray().Select(m => (string)m));

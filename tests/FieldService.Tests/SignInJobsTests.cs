@@ -32,7 +32,7 @@ namespace FieldService.Tests
             ExampleHost.WaitFor("tabs: *Machines*");
             Assert.Contains("Punch 5000", ConsolePlatform.Screen());
             Assert.True(await IsLoggedIn());
-            Assert.Equal("authorization_code", Assert.Single(app.Server.To("/oauth2/token")).Form["grant_type"]);
+            Assert.Equal("authorization_code", Assert.Single(app.Proxy.To("/oauth2/token")).Form["grant_type"]);
         }
 
         [Fact]
@@ -48,7 +48,7 @@ namespace FieldService.Tests
             Run("tap OK");
             ExampleHost.WaitFor("[Login]");
             Assert.DoesNotContain("tabs:", ConsolePlatform.Screen());
-            Assert.Single(app.Server.To("/user/getuserdetails"));
+            Assert.Single(app.Proxy.To("/user/getuserdetails"));
             Assert.False(await IsLoggedIn());
         }
 
@@ -63,21 +63,24 @@ namespace FieldService.Tests
 
             ExampleHost.WaitFor("[Login]");
             Assert.False(await IsLoggedIn());
-            var logout = Assert.Single(app.Server.To("/oidc/logout"));
+            var logout = Assert.Single(app.Proxy.To("/oidc/logout"));
             Assert.StartsWith("tester.", logout.Form["id_token_hint"]);
-            Assert.Empty(app.Server.To("/oauth2/token"));
+            Assert.Empty(app.Proxy.To("/oauth2/token"));
         }
 
         [Fact]
         public void TheCustomerInfoBannerTellsOfTheCurrentNoticeAndOpensIt()
         {
-            app.Server.SetPage("disruption", "<html><body>Hotline down</body></html>");
+            lock (app.Server.Data)
+            {
+                app.Server.Data["pages"]["disruption"] = "<html><body>Hotline down</body></html>";
+            }
             app.StartOnServer(null);
             ExampleHost.WaitFor("Current disruptions");
 
             var opened = ExampleHost.Opened("tap Current disruptions");
 
-            Assert.Contains(app.Server.PageUrl("disruption"), opened);
+            Assert.Contains(app.PageUrl("disruption"), opened);
         }
 
         [Fact]
@@ -88,7 +91,7 @@ namespace FieldService.Tests
 
             Run("tab Calls");
 
-            ExampleHost.WaitFor("web: " + app.Server.PageUrl("update"));
+            ExampleHost.WaitFor("web: " + app.PageUrl("update"));
             Assert.StartsWith("== Calls ==", Run("back"));
             var appVersion = Mvx.IoCProvider.Resolve<IAppEnvironment>().AppVersion;
             Assert.Equal(appVersion, Mvx.IoCProvider.Resolve<IUserSettingsService>().Get<string>("LastVersionUpdateInfoCheck"));
@@ -101,7 +104,7 @@ namespace FieldService.Tests
             ExampleHost.WaitFor("tabs:");
             Run("tab Calls");
             ExampleHost.WaitFor("Cutting head collision");
-            app.Server.EndSessions();
+            app.Proxy.EndSessions();
             lock (app.Server.Data)
             {
                 app.Server.Section("calls").OfType<JsonObject>().First(c => (string)c["sisCaseId"] == "4711001")["callState"] = "CallClosed";
@@ -110,7 +113,7 @@ namespace FieldService.Tests
             Run("tap Refresh");
 
             ExampleHost.WaitFor("Case number 4711001 | State closed");
-            Assert.Equal("refresh_token", Assert.Single(app.Server.To("/oauth2/token")).Form["grant_type"]);
+            Assert.Equal("refresh_token", Assert.Single(app.Proxy.To("/oauth2/token")).Form["grant_type"]);
         }
 
         [Fact]
@@ -120,7 +123,7 @@ namespace FieldService.Tests
             ExampleHost.WaitFor("tabs:");
             Run("tab Calls");
             ExampleHost.WaitFor("Cutting head collision");
-            app.Server.FailNext("/servicecall/getcases", 500);
+            app.Proxy.FailNext("/servicecall/getcases", 500);
 
             Run("tap Refresh");
 
