@@ -131,21 +131,6 @@ namespace ConsoleForms
             return (reply == null ? "" : reply + Environment.NewLine) + Screen();
         }
 
-        /// <summary>Polls the screen until the condition holds; false when timeoutMs passed first.</summary>
-        public static bool WaitFor(Func<string, bool> screenCondition, int timeoutMs)
-        {
-            long end = Environment.TickCount64 + timeoutMs;
-            while (!screenCondition(Screen()))
-            {
-                if (Environment.TickCount64 > end)
-                {
-                    return false;
-                }
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
         internal static void Quit() => quit = true;
 
         /// <summary>Work of a device thread (a camera frame): Execute waits for it before the screen settles.</summary>

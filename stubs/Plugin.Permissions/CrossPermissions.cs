@@ -9,19 +9,12 @@ namespace Plugin.Permissions.Abstractions
 {
     public enum Permission
     {
-        Unknown,
-        Camera,
-        Location,
-        Storage
+        Camera
     }
 
     public enum PermissionStatus
     {
-        Denied,
-        Disabled,
-        Granted,
-        Restricted,
-        Unknown
+        Granted
     }
 
     public interface IPermissions

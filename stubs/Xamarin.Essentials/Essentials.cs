@@ -6,7 +6,7 @@
 // - WebAuthenticator sends the authorize request itself (to a loopback address only) and reads the
 //   code from the redirect to the callback URL;
 // - Launcher, Browser, Email and PhoneDialer write what they would open to standard output, the
-//   clipboard is kept in memory, permissions are granted, and there is no flashlight.
+//   clipboard's text is written there too, permissions are granted, and there is no flashlight.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -217,22 +217,16 @@ namespace Xamarin.Essentials
 
     public static class Clipboard
     {
-        public static string Text { get; private set; }
-
         public static Task SetTextAsync(string text)
         {
-            Text = text;
+            Console.WriteLine($"[clipboard] {text}");
             return Task.CompletedTask;
         }
     }
 
     public enum PermissionStatus
     {
-        Unknown,
-        Denied,
-        Disabled,
-        Granted,
-        Restricted
+        Granted
     }
 
     public static class Permissions

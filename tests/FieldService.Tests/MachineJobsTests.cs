@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using ConsoleForms;
 using ServiceApp.Core.ViewModels;
+using TestHelpers;
 using Xunit;
 
 namespace FieldService.Tests
@@ -39,7 +40,7 @@ namespace FieldService.Tests
             ConsolePlatform.Execute("pick LocationFilterPicker = Hall 2");
             ConsolePlatform.Execute("tap Settings");
             ConsolePlatform.Execute("back");
-            Assert.True(SpinWait.SpinUntil(() => !ExampleHost.Shown<MachineOverviewViewModel>().IsRefreshing, 5000));
+            Assert.True(Poll.Until(() => !ExampleHost.Shown<MachineOverviewViewModel>().IsRefreshing, 5000));
             Assert.Contains("pick : Hall 2 (", ConsolePlatform.Screen());
         }
 

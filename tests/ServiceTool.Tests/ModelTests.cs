@@ -3,6 +3,7 @@ using ConsoleForms;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Model;
 using ServiceApp.View.DiagSequence;
+using TestHelpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -46,7 +47,7 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("tap OK");
             ConsolePlatform.Execute("scan 822222222222000000000000");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => ServiceToolApp.Top() is DiagHomePage, 5000));
+            Assert.True(Poll.Until(() => ServiceToolApp.Top() is DiagHomePage, 5000));
             Assert.Equal("822222222222", AppState.AppIdent.ModelName);
         }
     }

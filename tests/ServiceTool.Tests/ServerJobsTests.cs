@@ -9,6 +9,7 @@ using ServiceApp.Core.Resources.Strings;
 using ServiceApp.View;
 using ServiceApp.View.DiagSequence;
 using ServiceToolServer;
+using TestHelpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -63,7 +64,7 @@ namespace ServiceTool.Tests
 
         static string Preference(string key) => AppFactory.GetDb().GetPreferenceValue(key).Result.Single().Value;
 
-        static bool Shows<T>() => ConsolePlatform.WaitFor(_ => ServiceToolApp.Top() is T, 10000);
+        static bool Shows<T>() => Poll.Until(() => ServiceToolApp.Top() is T, 10000);
 
         /// <summary>
         /// A start on the login page (no remembered login) with the given EULA and region preferences.
@@ -95,7 +96,7 @@ namespace ServiceTool.Tests
         {
             StartAtLogin();
             LogIn();
-            Assert.True(ConsolePlatform.WaitFor(_ => Application.Current.MainPage is Home, 10000));
+            Assert.True(Poll.Until(() => Application.Current.MainPage is Home, 10000));
         }
 
         static void OpenDownloads(string tab)
@@ -142,7 +143,7 @@ namespace ServiceTool.Tests
             AppState.UserName = AppState.UserSession = string.Empty;
             ServiceToolApp.Start();
             Assert.IsType<Eula>(ServiceToolApp.Top());
-            Assert.True(ConsolePlatform.WaitFor(_ => AppState.UserName == "technician", 5000));
+            Assert.True(Poll.Until(() => AppState.UserName == "technician", 5000));
         }
 
         [Fact]
@@ -154,7 +155,7 @@ namespace ServiceTool.Tests
 
             ConsolePlatform.Execute("tap Accept");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => Application.Current.MainPage is Home, 5000));
+            Assert.True(Poll.Until(() => Application.Current.MainPage is Home, 5000));
             Assert.Equal(Constants.TRUE, Preference(Constants.EULA_SHOWED));
         }
 
@@ -239,7 +240,7 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("tap add");
             ConsolePlatform.Execute("tap Download");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => Model("832000000001") != null, 10000));
+            Assert.True(Poll.Until(() => Model("832000000001") != null, 10000));
             string screen = ServiceToolApp.WaitFor("status_error");
             Assert.Contains("832000000001 | <status_success>", screen);
             Assert.Contains("832999999999 | <status_error>", screen);
@@ -257,7 +258,7 @@ namespace ServiceTool.Tests
 
             ConsolePlatform.Execute("scan 833000000001000000000000");
 
-            Assert.True(ConsolePlatform.WaitFor(_ => ServiceToolApp.Top() is DiagHomePage, 10000));
+            Assert.True(Poll.Until(() => ServiceToolApp.Top() is DiagHomePage, 10000));
             Assert.Equal("833000000001", AppState.AppIdent.ModelName);
             Assert.Equal("Dishwasher D833", Model("833000000001").Description);
         }

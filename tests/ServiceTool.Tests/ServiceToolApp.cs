@@ -10,6 +10,7 @@ using ServiceApp.Core.Common;
 using ServiceApp.Example;
 using ServiceApp.View;
 using SQLite;
+using TestHelpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -76,7 +77,7 @@ namespace ServiceTool.Tests
 
         public static string WaitFor(string text, int timeoutMs = 5000)
         {
-            ConsolePlatform.WaitFor(s => s.Contains(text), timeoutMs);
+            Poll.Until(() => ConsolePlatform.Screen().Contains(text), timeoutMs);
             return ConsolePlatform.Screen();
         }
 
