@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using LiteDB;
@@ -166,45 +165,24 @@ namespace ServiceApp.Tests
     /// </summary>
     sealed class RecordingServer : IDisposable
     {
-        private readonly HttpListener _listener = new();
+        private readonly TestHelpers.LoopbackServer _server;
 
         public ConcurrentQueue<(string Method, string Path, string Authorization, string Body)> Requests { get; } = new();
-        public Uri BaseUri { get; }
+        public Uri BaseUri => new(_server.Url);
 
         public RecordingServer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUri = new Uri($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(BaseUri.ToString());
-            _listener.Start();
-            Task.Run(ServeAsync);
+            _server = new TestHelpers.LoopbackServer(ServeAsync);
         }
 
-        private async Task ServeAsync()
+        private async Task ServeAsync(HttpListenerContext context)
         {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                using var reader = new StreamReader(context.Request.InputStream);
-                Requests.Enqueue((context.Request.HttpMethod, context.Request.Url!.AbsolutePath,
-                    context.Request.Headers["Authorization"], await reader.ReadToEndAsync()));
-                context.Response.Close();
-            }
+            using var reader = new StreamReader(context.Request.InputStream);
+            Requests.Enqueue((context.Request.HttpMethod, context.Request.Url!.AbsolutePath,
+                context.Request.Headers["Authorization"], await reader.ReadToEndAsync()));
         }
 
-        public void Dispose() => _listener.Close();
+        public void Dispose() => _server.Dispose();
     }
 
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using ConsoleForms;
 using ServiceApp;
@@ -33,7 +31,7 @@ namespace ServiceTool.Tests
         /// A free loopback port, the app's server for the whole run (the app makes its URLs once):
         /// nothing answers there unless a test starts the server stand-in on it.
         /// </summary>
-        public static readonly int ServerPort = FreePort();
+        public static readonly int ServerPort = LoopbackServer.FreePort();
 
         /// <summary>
         /// Set when the tests load, before any test reads Constants (whose URLs are made from it).
@@ -42,15 +40,6 @@ namespace ServiceTool.Tests
         internal static void PointTheAppAtTheServerPort()
         {
             Settings.ServerUrl = "http://127.0.0.1:" + ServerPort + "/";
-        }
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>

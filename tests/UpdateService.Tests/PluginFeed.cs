@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
+using TestHelpers;
 
 namespace UpdateService.Tests
 {
@@ -9,51 +9,32 @@ namespace UpdateService.Tests
     /// </summary>
     sealed class PluginFeed : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly LoopbackServer server;
 
         public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
-        public string BaseUrl { get; }
+        public string BaseUrl => server.Url;
 
         public PluginFeed()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
-            listener.Prefixes.Add(BaseUrl);
-            listener.Start();
-            Task.Run(Serve);
+            server = new LoopbackServer(Serve);
         }
 
-        private async Task Serve()
+        private Task Serve(HttpListenerContext context)
         {
-            while (listener.IsListening)
+            string path = context.Request.Url.AbsolutePath.TrimStart('/');
+            Requests.Enqueue(path);
+            if (Files.TryGetValue(path, out byte[] body))
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                string path = context.Request.Url.AbsolutePath.TrimStart('/');
-                Requests.Enqueue(path);
-                if (Files.TryGetValue(path, out byte[] body))
-                {
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
-                context.Response.Close();
+                context.Response.OutputStream.Write(body, 0, body.Length);
             }
+            else
+            {
+                context.Response.StatusCode = 404;
+            }
+            return Task.CompletedTask;
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose() => server.Dispose();
     }
 }
