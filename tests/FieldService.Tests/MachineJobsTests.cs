@@ -1,5 +1,7 @@
 using System.Text.Json.Nodes;
 using ConsoleForms;
+using ServiceApp.Core.ViewModels;
+using TestHelpers;
 using Xunit;
 
 namespace FieldService.Tests
@@ -24,7 +26,7 @@ namespace FieldService.Tests
             ExampleHost.Opened(command).Split('\n').Single(l => l.StartsWith("[open attachment] ")).Substring("[open attachment] ".Length).Trim();
 
         [Fact]
-        public void TheOverviewGroupsTheMachinesByTechnologyAndFindsThemByTechnology()
+        public void TheOverviewGroupsTheMachinesAndFiltersThemByTechnologyAndLocationOverARefresh()
         {
             app.StartOnServer("tester");
             ExampleHost.WaitFor("- Technology punching | <TechnologyPunching> | Punch 5000");
@@ -34,6 +36,12 @@ namespace FieldService.Tests
 
             Assert.Contains("Punch 5000 | <ChevronRight> | A100002", screen);
             Assert.DoesNotContain("A100001", screen);
+
+            ConsolePlatform.Execute("pick LocationFilterPicker = Hall 2");
+            ConsolePlatform.Execute("tap Settings");
+            ConsolePlatform.Execute("back");
+            Assert.True(Poll.Until(() => !ExampleHost.Shown<MachineOverviewViewModel>().IsRefreshing, 5000));
+            Assert.Contains("pick : Hall 2 (", ConsolePlatform.Screen());
         }
 
         [Fact]
@@ -86,7 +94,7 @@ namespace FieldService.Tests
             ConsolePlatform.Execute("tap AddMedia");
             ConsolePlatform.Execute("tap Valdano load image gallery");
             ConsolePlatform.Execute("tap glass.jpg");
-            app.Server.FailNext("/machinelogbook/addattachment", 500);
+            app.Proxy.FailNext("/machinelogbook/addattachment", 500);
 
             var screen = ConsolePlatform.Execute("tap Logbook save");
 

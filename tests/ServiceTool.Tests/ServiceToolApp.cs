@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using ConsoleForms;
 using ServiceApp;
@@ -10,6 +8,7 @@ using ServiceApp.Core.Common;
 using ServiceApp.Example;
 using ServiceApp.View;
 using SQLite;
+using TestHelpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -32,7 +31,7 @@ namespace ServiceTool.Tests
         /// A free loopback port, the app's server for the whole run (the app makes its URLs once):
         /// nothing answers there unless a test starts the server stand-in on it.
         /// </summary>
-        public static readonly int ServerPort = FreePort();
+        public static readonly int ServerPort = LoopbackServer.FreePort();
 
         /// <summary>
         /// Set when the tests load, before any test reads Constants (whose URLs are made from it).
@@ -41,15 +40,6 @@ namespace ServiceTool.Tests
         internal static void PointTheAppAtTheServerPort()
         {
             Settings.ServerUrl = "http://127.0.0.1:" + ServerPort + "/";
-        }
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>
@@ -76,7 +66,7 @@ namespace ServiceTool.Tests
 
         public static string WaitFor(string text, int timeoutMs = 5000)
         {
-            ConsolePlatform.WaitFor(s => s.Contains(text), timeoutMs);
+            Poll.Until(() => ConsolePlatform.Screen().Contains(text), timeoutMs);
             return ConsolePlatform.Screen();
         }
 
