@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 namespace TestHelpers
 {
     /// <summary>
-    /// An HTTP server on a free port of 127.0.0.1, for the tests' own servers: it hands each request,
-    /// one at a time, to the answer and then closes the response.
+    /// An HTTP server on a free port of 127.0.0.1, for the tests' own servers: it hands each request
+    /// to the answer, without waiting for the ones before, and then closes the response.
     /// </summary>
     sealed class LoopbackServer : IDisposable
     {
@@ -49,8 +49,11 @@ namespace TestHelpers
                 {
                     return;
                 }
-                await answer(context);
-                context.Response.Close();
+                _ = Task.Run(async () =>
+                {
+                    await answer(context);
+                    context.Response.Close();
+                });
             }
         }
 
