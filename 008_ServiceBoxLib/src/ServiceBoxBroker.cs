@@ -386,7 +386,8 @@ namespace ServiceBoxLib
         private IPAddress GetBroadcastIPAddress(IPAddress localAddress, bool isuAP = true)
         {
             IPAddress address = localAddress ?? IPAddress.Broadcast;
-            if (address == IPAddress.Broadcast)
+            // A loopback address has neither gateway nor broadcast: its box is on this machine.
+            if (address == IPAddress.Broadcast || IPAddress.IsLoopback(address))
             {
                 return address;
             }

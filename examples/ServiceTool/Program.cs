@@ -11,7 +11,9 @@ namespace ServiceApp.Example
     /// <summary>
     /// MainActivity's part: the Forms platform, the platform services (files and preferences,
     /// clipboard), the static database and the app, handed to the console platform. Arguments:
-    /// the data folder and the web server's URL (the server stand-in on this machine).
+    /// the data folder and the web server's URL (the server stand-in on this machine). The service
+    /// module's network is this machine; the environment variable WIFI_INTERFACE names the
+    /// interface that stands for its Wi-Fi (lo for the module stand-in).
     /// </summary>
     public static class Program
     {
@@ -24,6 +26,7 @@ namespace ServiceApp.Example
         public static App Start(string dataFolder, string serverUrl)
         {
             Settings.ServerUrl = serverUrl;
+            Settings.ServiceModuleAddressPrefix = "127.0.0.1";
             ConsolePlatform.Init();
             DependencyService.RegisterSingleton<IPlatformService>(new ConsolePlatformService(dataFolder));
             DependencyService.RegisterSingleton<IClipboardService>(new ConsoleClipboardService());

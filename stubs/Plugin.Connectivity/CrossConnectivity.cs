@@ -1,5 +1,7 @@
 // Stand-in for Xam.Plugin.Connectivity (not served): the connection types of this machine's
-// network interfaces that are up (wireless as WiFi, wired as Desktop), and their changes.
+// network interfaces that are up (wireless as WiFi, wired as Desktop), and their changes. The
+// interface named by the host's environment variable WIFI_INTERFACE (such as lo, where a service
+// module stand-in answers) stands for Wi-Fi.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,10 +45,12 @@ namespace Plugin.Connectivity
 
             public IEnumerable<ConnectionType> ConnectionTypes =>
                 NetworkInterface.GetAllNetworkInterfaces()
-                    .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                    .Select(n => n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 ? ConnectionType.WiFi
+                    .Where(n => n.OperationalStatus == OperationalStatus.Up && (n.NetworkInterfaceType != NetworkInterfaceType.Loopback || IsWifi(n)))
+                    .Select(n => n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 || IsWifi(n) ? ConnectionType.WiFi
                         : n.NetworkInterfaceType == NetworkInterfaceType.Ethernet ? ConnectionType.Desktop : ConnectionType.Other)
                     .Distinct().ToList();
+
+            private static bool IsWifi(NetworkInterface n) => n.Name == Environment.GetEnvironmentVariable("WIFI_INTERFACE");
 
             public event EventHandler<ConnectivityTypeChangedEventArgs> ConnectivityTypeChanged
             {

@@ -83,7 +83,7 @@ namespace ServiceModuleLibrary
                 AppFactory.Resolve<ILoggerService>().LogInfo("StartBroker(), Waiting for ServiceBoxes CollectionChanged Event from ServiceBox Lib...");
 
                 // Get Connected Service Module IP Address to Scan.
-                string serviceModuleIPAddress = GetConnectedServiceModuleIPAddress("192.168.10");
+                string serviceModuleIPAddress = GetConnectedServiceModuleIPAddress(Settings.ServiceModuleAddressPrefix);
 
                 // Start the broker only if service module IP address is not empty.
                 if (!string.IsNullOrEmpty(serviceModuleIPAddress))

@@ -36,6 +36,12 @@ namespace ServiceApp.Core.Common
         public static string ServerUrl = "https://service-sw-<Target>.appliance-service.example/";
         public static bool IsLogWrite = true;
 
+        /// <summary>
+        /// The start of the local address on the service module's network: the broker is started
+        /// on that address. A host off a device points it at this machine.
+        /// </summary>
+        public static string ServiceModuleAddressPrefix = "192.168.10";
+
         public static bool SimulateDeviceDisconnect = false;
         /// <summary>
         /// This is the delay in seconds used when a simulated disconnect is enabled.
