@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Threading;
+using ServiceModule;
 using Xunit;
 using ZalreLin;
 using ZalreLin.Common;

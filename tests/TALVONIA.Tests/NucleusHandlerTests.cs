@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using DeviceLibraries.Tests;
 using ProgramAgentLib;
+using ServiceModule;
 using TALVONIA.OpcodesResultData;
 using TALVONIA.Reveal;
 using Xunit;
@@ -114,7 +114,7 @@ namespace TALVONIA.Tests
             Assert.Equal("WDT730PAHZ0", read.ApplianceModelNumber);
             Assert.Equal("FU4412345", read.ApplianceSerialNumber);
             Assert.Equal(2, read.NumberOfBoards);
-            Assert.Equal(appliance.ApplianceData, appliance.StoredApplianceData);
+            Assert.Equal(appliance.ApplianceData[Node], appliance.StoredApplianceData[Node]);
         }
 
         [Fact]

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using DeviceLibraries.Tests;
+using ServiceModule;
 using TALVONIA.OpcodesResultData;
 using TALVONIA.Reveal;
 using Xunit;

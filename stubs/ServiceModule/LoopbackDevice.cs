@@ -1,16 +1,17 @@
+// Part of the service-module stand-in: the bus between the module and the emulated appliance.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using ZalreLin;
 using ZalreLin.Packets;
 
-namespace DeviceLibraries.Tests
+namespace ServiceModule
 {
     /// <summary>
-    /// An IDevice on this machine: the test puts the appliance's messages in Incoming and answers
-    /// what the code sends through OnSend.
+    /// An IDevice on this machine: the appliance's messages are put in Incoming, and what is sent
+    /// to the appliance goes to OnSend.
     /// </summary>
-    class LoopbackDevice : IDevice
+    public class LoopbackDevice : IDevice
     {
         public BlockingCollection<IMessage> Incoming { get; } = new BlockingCollection<IMessage>();
         public Action<byte, byte, byte[]> OnSend { get; set; }
