@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using ConsoleForms;
+using DatasetReadWrite;
 using ServiceApp;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
@@ -12,6 +14,7 @@ using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;
 using ServiceApp.Example;
 using ServiceApp.View.DiagSequence;
+using ServiceModule;
 using Xamarin.Forms;
 using Xunit;
 
@@ -58,6 +61,13 @@ namespace ServiceTool.Tests
         /// An Intel HEX record file with a gap: 01 02 at address 0 and 05 06 at address 4.
         /// </summary>
         const string FirmwareRecordFile = ":020000000102FB\n:020004000506EF\n:00000001FF\n";
+
+        /// <summary>
+        /// A setting file of 48 bytes: its first section names it (DW_ACU_SF, release SF-0002),
+        /// then 0xFF up to its CRC.
+        /// </summary>
+        const string SettingFile = ":100000000001000B44575F4143555F534620534660\n:100010002D30303032202020010203001E003C0031\n"
+            + ":10002000FFFFFFFFFFFFFFFFFFFFFFFF8D092C52C8\n:00000001FF\n";
 
         private static long lastCommand;
         private readonly int connectTimeout = Settings.ServiceModuleConnectTimeout;
@@ -234,6 +244,31 @@ namespace ServiceTool.Tests
             Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
         }
 
+        /// <summary>
+        /// Off demo mode the job goes through the device libraries and the app's MQTT broker to the
+        /// service-module stand-in on this machine (lo stands for Wi-Fi), whose appliance keeps the
+        /// file and reports the release number written in it.
+        /// </summary>
+        [Fact]
+        public void SettingFileUpdateOffDemoModeWritesTheFileIntoTheApplianceBehindTheServiceModule()
+        {
+            Environment.SetEnvironmentVariable("WIFI_INTERFACE", "lo");
+            using var module = new WifiServiceModule("2.0.4");
+            Download("860000000014", settingFile: SettingFile);
+            ServiceToolApp.StartAtHome();
+            Tap("item 860000000014");
+
+            Tap("tap " + LocalizationResource.SettingUpdateTitle);
+            Tap("tap OK");
+            Assert.Matches(@"SF-0000\s+.*\s+SF-860000000014", ServiceToolApp.Expect(LocalizationResource.SettingUpdateConfirmationMessage, 60000));
+            Tap("tap OK");
+
+            Assert.Contains("SF-0002", ServiceToolApp.Expect(LocalizationResource.SettingUpdateSuccessText, 60000));
+            Tap("tap OK");
+            Assert.Equal(new RecordFile(new MemoryStream(Encoding.ASCII.GetBytes(SettingFile))).MemoryRecord.Data.Select(d => d.Value),
+                module.Appliance.Flash.OrderBy(p => p.Key).Select(p => p.Value));
+        }
+
         [Fact]
         public void ApplianceFirmwareUpdateFromTheAdvancedFeaturesShowsBothVersionsThenUpdates()
         {
@@ -256,7 +291,8 @@ namespace ServiceTool.Tests
 
         /// <summary>
         /// Off demo mode the firmware update turns the downloaded record file into a binary image
-        /// and serves its folder for the appliance to fetch (demo mode only fakes the progress).
+        /// and serves its folder for the appliance to fetch (demo mode only fakes the progress);
+        /// the server of one update gives way to the next.
         /// </summary>
         [Fact]
         public void FirmwareRecordFileIsServedAsABinaryImageOnThisMachine()
@@ -274,6 +310,12 @@ namespace ServiceTool.Tests
                 using var http = new HttpClient();
                 byte[] served = http.GetByteArrayAsync(baseUrl + Path.GetFileName(firmware.BinaryFilePath)).Result;
                 Assert.Equal(new byte[] { 0x01, 0x02, 0xFF, 0xFF, 0x05, 0x06 }, served);
+
+                // A later start (the service module's update, say) serves its own folder there.
+                string folder = Directory.CreateTempSubdirectory("servicemodule").FullName;
+                File.WriteAllText(Path.Combine(folder, "module.bin"), "module");
+                Assert.Equal(baseUrl, platform.StartWebService(folder, "127.0.0.1"));
+                Assert.Equal("module", http.GetStringAsync(baseUrl + "module.bin").Result);
             }
             finally
             {
@@ -365,7 +407,7 @@ namespace ServiceTool.Tests
         /// region, and its test script, setting file and (unless told) firmware, each in the
         /// download folder of its type with a wallet row.
         /// </summary>
-        static void Download(string modelNo, string acceptedModelHex = ApplianceModelHex, bool firmware = true)
+        static void Download(string modelNo, string acceptedModelHex = ApplianceModelHex, bool firmware = true, string settingFile = null)
         {
             var model = new ModelImport { ModelNo = modelNo, Description = "Dishwasher " + modelNo, Hash = "1", ImportStatus = true, ImportDate = DateTime.Now };
             AppFactory.GetDb().InsertModelImportDataAsync(model).Wait();
@@ -373,7 +415,7 @@ namespace ServiceTool.Tests
             var files = new List<(string Type, string Name, string Content)>
             {
                 ("TS", modelNo + "_TS.json", ScriptTemplate.Replace('\'', '"').Replace("MODEL_HEX", acceptedModelHex)),
-                ("SF", modelNo + "_SF.bin", "settings of " + modelNo),
+                ("SF", modelNo + "_SF.bin", settingFile ?? "settings of " + modelNo),
             };
             if (firmware)
             {

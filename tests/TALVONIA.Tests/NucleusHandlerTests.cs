@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -21,12 +20,6 @@ namespace TALVONIA.Tests
     {
         const byte Node = ApplianceEmulator.Node;
         const int Timeout = 2000;
-
-        // 32 bytes: two sections (the second with its count LSB first), 0xFF up to the CRC.
-        const string SettingFile =
-            ":1000000000100004A1A2A3A4A5A601200300B1B280\n" +
-            ":10001000B3B4FFFFFFFFFFFFFFFFFFFFC1C2C3C479\n" +
-            ":00000001FF\n";
 
         // 20 bytes 0x10..0x23 at 0x2000.
         const string FirmwareFile =
@@ -52,12 +45,6 @@ namespace TALVONIA.Tests
         {
             broker.Dispose();
             nucleus.Dispose();
-        }
-
-        class RecordingProgress : ISettingFileProgress
-        {
-            public List<SettingFileProgressArgs> Reports { get; } = new List<SettingFileProgressArgs>();
-            public void Report(SettingFileProgressArgs value) => Reports.Add(value);
         }
 
         static byte[] Ascii(string s) => Encoding.ASCII.GetBytes(s);
@@ -129,23 +116,6 @@ namespace TALVONIA.Tests
             Assert.Equal(RequestDataResult.READY, faults.RequestResult);
             Assert.Equal(appliance.FaultCodes.Select(f => (f[0], f[1], f[2], f[3])),
                 faults.AllFaultCodes.Select(f => (f.FaultIndex, f.Code, f.SubCode, f.EngineeringCode)));
-        }
-
-        [Fact]
-        public async Task SettingFileDownloadWritesTheFileAndReportsCompletion()
-        {
-            var progress = new RecordingProgress();
-            byte[] image = new byte[] { 0x00, 0x10, 0x00, 0x04, 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xA6, 0x01, 0x20, 0x03, 0x00, 0xB1, 0xB2, 0xB3, 0xB4 }
-                .Concat(Enumerable.Repeat((byte)0xFF, 10)).Concat(new byte[] { 0xC1, 0xC2, 0xC3, 0xC4 }).ToArray();
-
-            using (var stream = new MemoryStream(Ascii(SettingFile)))
-            {
-                await nucleus.SettingFileDownload(progress, stream, Node, false, true, Timeout);
-            }
-
-            Assert.Equal(SFDownloadState.DOWNLOAD_COMPLETE, progress.Reports.Last().State);
-            Assert.Equal(image, appliance.Flash.OrderBy(p => p.Key).Select(p => p.Value));
-            Assert.Equal(appliance.SettingFileAddress, appliance.Flash.Keys.Min());
         }
 
         [Fact]

@@ -6,9 +6,9 @@ namespace ServiceModuleLibrary
 {
     /// <summary>
     /// Hands out the helper of each handler. The service box helper is one per process; the
-    /// Nucleus and Reveal helpers work over the device of the connected service box and are made
-    /// again when it changes. With Settings.UseMockServiceLib on, the mock helpers stand in for
-    /// the service module and the appliance.
+    /// Nucleus and Reveal helpers work over the device of the connected service box, one at a
+    /// time, and are made again when it changes. With Settings.UseMockServiceLib on, the mock
+    /// helpers stand in for the service module and the appliance.
     /// </summary>
     public static class ServiceModuleFactory
     {
@@ -56,11 +56,17 @@ namespace ServiceModuleLibrary
                     _revealHelper = null;
                     _helpersDevice = device;
                 }
+                // Both helpers take the device's messages, and a message taken by one is lost to
+                // the other: only the helper asked for is kept.
                 if (handler == HANDLER.NUCLEUS_HANDLER)
                 {
+                    _revealHelper?.Dispose();
+                    _revealHelper = null;
                     if (_nucleusHelper == null) _nucleusHelper = new NucleusHelper(device);
                     return _nucleusHelper;
                 }
+                _nucleusHelper?.Dispose();
+                _nucleusHelper = null;
                 if (_revealHelper == null) _revealHelper = new RevealHelper(device);
                 return _revealHelper;
             }

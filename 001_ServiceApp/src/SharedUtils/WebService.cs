@@ -43,7 +43,9 @@ namespace SharedUtils
 				return null;
 			}
 
-			// Port 8000 is fixed; the returned URL is what the module fetches files from.
+			// Port 8000 is fixed; the returned URL is what the module fetches files from. A server
+			// still running from an earlier update holds the port, so it is stopped first.
+			StopWebService();
 			var url = "http://" + ipAddress + ":8000/";
 			AppFactory.Resolve<ILoggerService>().LogInfo("WebService::StartWebService, URL : " + url);
 
