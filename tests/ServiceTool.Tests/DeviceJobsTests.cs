@@ -257,7 +257,9 @@ namespace ServiceTool.Tests
             using var module = new WifiServiceModule("2.0.4");
             Download("860000000014", settingFile: SettingFile);
             ServiceToolApp.StartAtHome();
+            ServiceToolApp.WaitFor("860000000014");
             Tap("item 860000000014");
+            Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
 
             Tap("tap " + LocalizationResource.SettingUpdateTitle);
             Tap("tap OK");
