@@ -32,10 +32,6 @@ namespace ServiceModule
         uint iapAddress;
         byte from;
 
-        /// <summary>When set, the appliance answers nothing.</summary>
-        public bool Silent { get; set; }
-        public List<RevealPacket> Requests { get; } = new List<RevealPacket>();
-
         public Dictionary<byte, byte[]> ApplianceData { get; } = new Dictionary<byte, byte[]> { [Node] = new byte[41], [HmiNode] = new byte[41] };
         public Dictionary<byte, byte[]> StoredApplianceData { get; } = new Dictionary<byte, byte[]>();
         public byte Mode { get; private set; }
@@ -110,12 +106,6 @@ namespace ServiceModule
             On(9, 1, r => { Mode = 0; SubMode = 0; return Publish(9, 1, r.PayLoad[2]); });
         }
 
-        /// <summary>Answers a request with one feedback packet of the given opcode and payload.</summary>
-        public void Reply(byte api, byte opcode, byte replyOpcode, params byte[] payload)
-        {
-            On(api, opcode, r => Publish(api, replyOpcode, payload));
-        }
-
         public void On(byte api, byte opcode, Func<RevealPacket, RevealPacket[]> answer)
         {
             lock (gate)
@@ -151,7 +141,7 @@ namespace ServiceModule
 
         void OnSend(byte target, byte sap, byte[] payload)
         {
-            if (Silent || (target != Node && target != HmiNode && target != Broadcast) || payload.Length < 2)
+            if ((target != Node && target != HmiNode && target != Broadcast) || payload.Length < 2)
             {
                 return;
             }
@@ -165,7 +155,6 @@ namespace ServiceModule
                     {
                         return;
                     }
-                    Requests.Add(request);
                     bool known = table.TryGetValue((request.API, request.OpCode), out var answer);
                     RequestDataResult reason = known ? RequestDataResult.READY : RequestDataResult.UNSUP_OP_CODE;
                     Send(sap, new RevealPacket(1, 1, Node, 0, true, new[] { (byte)reason, request.API, request.OpCode }).ToMessagePayload());

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -9,6 +10,7 @@ using TALVONIA.OpcodesResultData;
 using TALVONIA.Reveal;
 using Xunit;
 using ZalreLin.Common;
+using ZalreLin.Packets;
 
 namespace TALVONIA.Tests
 {
@@ -32,10 +34,20 @@ namespace TALVONIA.Tests
         readonly ApplianceEmulator appliance;
         readonly MessageHandlerBroker broker = new MessageHandlerBroker();
         readonly NucleusHandler nucleus;
+        readonly List<RevealPacket> requests = new List<RevealPacket>();
 
         public NucleusHandlerTests()
         {
             appliance = new ApplianceEmulator(device);
+            var answer = device.OnSend;
+            device.OnSend = (target, sap, payload) =>
+            {
+                if (sap == RevealPacket.SAP)
+                {
+                    requests.Add(new RevealPacket { API = payload[0], FullOpcode = payload[1], PayLoad = payload.Skip(2).ToArray() });
+                }
+                answer(target, sap, payload);
+            };
             nucleus = new NucleusHandler(device, true);
             broker.AddHandler(nucleus);
             broker.Start(device);
@@ -49,11 +61,17 @@ namespace TALVONIA.Tests
 
         static byte[] Ascii(string s) => Encoding.ASCII.GetBytes(s);
 
+        /// <summary>The appliance answers the request with one feedback packet of the given opcode and payload.</summary>
+        void Reply(byte api, byte opcode, byte replyOpcode, params byte[] payload)
+        {
+            appliance.On(api, opcode, r => new[] { new RevealPacket(api, replyOpcode, Node, 0, true, payload) });
+        }
+
         [Fact]
         public async Task DiscoveryReportsTheNodeAndItsApis()
         {
-            appliance.Reply(3, 1, 2, 0x34, 0x12);
-            appliance.Reply(3, 3, 4, 1, 3, 7, 9, 11, 18, 19);
+            Reply(3, 1, 2, 0x34, 0x12);
+            Reply(3, 3, 4, 1, 3, 7, 9, 11, 18, 19);
 
             RevealNodes nodes = await nucleus.GetRevealNodes(Node, Timeout);
             RevealApis apis = await nucleus.GetRevealApis(Node, Timeout);
@@ -67,7 +85,7 @@ namespace TALVONIA.Tests
         [Fact]
         public async Task ProjectDataIsParsedFromTheReply()
         {
-            appliance.Reply(19, 5, 5, new byte[] { 0, 1 }
+            Reply(19, 5, 5, new byte[] { 0, 1 }
                 .Concat(Ascii("DW_ACU_APP")).Concat(Ascii("01.02.0003")).Concat(Ascii("20240615"))
                 .Concat(new byte[] { 1, 2, 3, (byte)MicroVendorname.Renesas, (byte)MicroSpecific.RENESAS_RX130, (byte)PlatformType.Dishwasher, (byte)DeviceType.ACU, 0x81, 0x0B })
                 .Concat(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF, 0x00 }).Concat(Ascii("CLASSB-0001")).ToArray());
@@ -129,7 +147,7 @@ namespace TALVONIA.Tests
             }
 
             Assert.Equal(PAEngine.PA_STATE_TYPE.PA_STATE_COMPLETED, progress.State);
-            Assert.Contains(appliance.Requests, r => r.API == 9 && r.OpCode == 1 && r.PayLoad[2] == (byte)ResetMode.ENTER_IAP);
+            Assert.Contains(requests, r => r.API == 9 && r.OpCode == 1 && r.PayLoad[2] == (byte)ResetMode.ENTER_IAP);
             Assert.Equal(Enumerable.Range(0x10, 20).Select(i => (byte)i), appliance.IapFlash.OrderBy(p => p.Key).Select(p => p.Value));
             Assert.Equal(0x2000u, appliance.IapFlash.Keys.Min());
         }
@@ -137,7 +155,7 @@ namespace TALVONIA.Tests
         [Fact]
         public async Task SilentApplianceGivesTimeout()
         {
-            appliance.Silent = true;
+            device.OnSend = null;
 
             ProjectData project = await nucleus.GetProjectData(Node, 0, 0, 300);
 
