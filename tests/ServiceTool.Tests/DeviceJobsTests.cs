@@ -231,6 +231,7 @@ namespace ServiceTool.Tests
         {
             Download("860000000007");
             OpenInDemoMode("860000000007");
+            ServiceToolApp.Expect("SF-860000000007");
 
             Tap("tap " + LocalizationResource.SettingUpdateTitle);
             Assert.Equal("SF-860000000007", ((ConsoleClipboardService)DependencyService.Get<IClipboardService>()).Text);
@@ -260,6 +261,7 @@ namespace ServiceTool.Tests
             ServiceToolApp.WaitFor("860000000014");
             Tap("item 860000000014");
             Assert.IsType<DiagHomePage>(ServiceToolApp.Top());
+            ServiceToolApp.Expect("SF-860000000014");
 
             Tap("tap " + LocalizationResource.SettingUpdateTitle);
             Tap("tap OK");
