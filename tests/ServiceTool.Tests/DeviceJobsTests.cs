@@ -14,6 +14,7 @@ using ServiceApp.Core.Model;
 using ServiceApp.Core.Resources.Strings;
 using ServiceApp.Example;
 using ServiceApp.View.DiagSequence;
+using TestHelpers;
 using ServiceModule;
 using Xamarin.Forms;
 using Xunit;
@@ -482,7 +483,8 @@ namespace ServiceTool.Tests
 
         /// <summary>
         /// A command as a person gives it: the app ignores a second tap on the same control within
-        /// half a second (EventDebouncer).
+        /// half a second (EventDebouncer), and a control that the next page has not shown yet is
+        /// tapped once it is there.
         /// </summary>
         static string Tap(string command)
         {
@@ -491,7 +493,8 @@ namespace ServiceTool.Tests
             {
                 Thread.Sleep((int)wait);
             }
-            string screen = ConsolePlatform.Execute(command);
+            string screen = null;
+            Poll.Until(() => !(screen = ConsolePlatform.Execute(command)).StartsWith("(not found:") && !screen.StartsWith("no such item:"), 10000);
             Interlocked.Exchange(ref lastCommand, Environment.TickCount64);
             return screen;
         }
