@@ -26,6 +26,7 @@ namespace FieldService.Tests
 
             ExampleHost.WaitFor("Patrec recognized articles");
             ExampleHost.WaitFor("Nozzle 2.0 mm\n                  <ComponentUnknown>");
+            ExampleHost.WaitFor("Nozzle 1.5 mm\n                  <ComponentUsed>");
             var screen = ConsolePlatform.Screen();
             Assert.Contains("Nozzles\n            <GreenArrow>\n            Protective glasses", screen);
             Assert.Contains("Nozzle 1.5 mm\n                  <ComponentUsed>\n                  1234567", screen);
