@@ -48,7 +48,7 @@ namespace Squirrel
             }
             using (var client = new HttpClient())
             {
-                return new UpdateManager(await client.GetStringAsync(new Uri(uri, "RELEASES")));
+                return new UpdateManager(await client.GetStringAsync(new Uri(repoUrl.TrimEnd('/') + "/RELEASES")));
             }
         }
 
