@@ -299,6 +299,8 @@ namespace ConsoleForms
             }
             IReadOnlyList<Page> modals = mainPage.Navigation.ModalStack;
             Page front = modals.Count > 0 ? modals[modals.Count - 1] : mainPage;
+            // Back leaves the app only from a first page: no navigation shown has a page to go back to.
+            bool firstPage = ScreenText.ShownPages(Application.Current, true).OfType<NavigationPage>().All(n => n.Navigation.NavigationStack.Count < 2);
             if (front.SendBackButtonPressed())
             {
                 return null;
@@ -308,7 +310,7 @@ namespace ConsoleForms
                 mainPage.Navigation.PopModalAsync();
                 return null;
             }
-            return "(first page: back would leave the app)";
+            return firstPage ? "(first page: back would leave the app)" : null;
         }
     }
 
