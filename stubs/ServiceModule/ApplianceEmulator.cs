@@ -33,18 +33,18 @@ namespace ServiceModule
         byte from;
 
         public Dictionary<byte, byte[]> ApplianceData { get; } = new Dictionary<byte, byte[]> { [Node] = new byte[41], [HmiNode] = new byte[41] };
-        public Dictionary<byte, byte[]> StoredApplianceData { get; } = new Dictionary<byte, byte[]>();
+        Dictionary<byte, byte[]> StoredApplianceData { get; } = new Dictionary<byte, byte[]>();
         public byte Mode { get; private set; }
         public byte SubMode { get; private set; }
         public List<byte[]> FaultCodes { get; } = new List<byte[]>();
         public SortedDictionary<byte, byte> Loads { get; } = new SortedDictionary<byte, byte>();
 
-        public byte MaxMessageSize { get; set; } = 12;
-        public byte FlashAlignment { get; set; } = 4;
-        public uint SettingFileAddress { get; set; } = 0x00020000;
-        public uint SettingFileLength { get; set; } = 0x100;
+        public byte MaxMessageSize { get; } = 12;
+        public byte FlashAlignment { get; } = 4;
+        public uint SettingFileAddress { get; } = 0x00020000;
+        public uint SettingFileLength { get; } = 0x100;
         public Dictionary<uint, byte> Flash { get; } = new Dictionary<uint, byte>();
-        public Dictionary<uint, byte> IapFlash { get; } = new Dictionary<uint, byte>();
+        Dictionary<uint, byte> IapFlash { get; } = new Dictionary<uint, byte>();
 
         public ApplianceEmulator(LoopbackDevice device)
         {
@@ -106,7 +106,7 @@ namespace ServiceModule
             On(9, 1, r => { Mode = 0; SubMode = 0; return Publish(9, 1, r.PayLoad[2]); });
         }
 
-        public void On(byte api, byte opcode, Func<RevealPacket, RevealPacket[]> answer)
+        void On(byte api, byte opcode, Func<RevealPacket, RevealPacket[]> answer)
         {
             lock (gate)
             {

@@ -49,7 +49,7 @@ namespace ServiceModule
         private int[] updateStatus;
         private int? updateResult;
 
-        public ApplianceEmulator Appliance { get; }
+        private ApplianceEmulator Appliance { get; }
         public string Version { get; private set; }
         public TextWriter Log { get; set; }
 

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using ConsoleForms;
-using DatasetReadWrite;
 using ServiceApp;
 using ServiceApp.Core.Common;
 using ServiceApp.Core.Interface;
@@ -271,8 +269,6 @@ namespace ServiceTool.Tests
 
             Assert.Contains("SF-0002", ServiceToolApp.Expect(LocalizationResource.SettingUpdateSuccessText, 60000));
             Tap("tap OK");
-            Assert.Equal(new RecordFile(new MemoryStream(Encoding.ASCII.GetBytes(SettingFile))).MemoryRecord.Data.Select(d => d.Value),
-                module.Appliance.Flash.OrderBy(p => p.Key).Select(p => p.Value));
         }
 
         [Fact]

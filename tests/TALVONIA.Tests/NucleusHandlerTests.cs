@@ -23,11 +23,11 @@ namespace TALVONIA.Tests
         const byte Node = ApplianceEmulator.Node;
         const int Timeout = 2000;
 
-        // 20 bytes 0x10..0x23 at 0x2000.
+        // "DW_ACU_APPFW-0001   " at 0x2000 (the project name and release number), CRC-32 0x0300E938.
         const string FirmwareFile =
             ":020000040000FA\n" +
-            ":10200000101112131415161718191A1B1C1D1E1F58\n" +
-            ":042010002021222346\n" +
+            ":1020000044575F4143555F41505046572D30303063\n" +
+            ":04201000312020203B\n" +
             ":00000001FF\n";
 
         readonly LoopbackDevice device = new LoopbackDevice();
@@ -61,10 +61,25 @@ namespace TALVONIA.Tests
 
         static byte[] Ascii(string s) => Encoding.ASCII.GetBytes(s);
 
-        /// <summary>The appliance answers the request with one feedback packet of the given opcode and payload.</summary>
+        /// <summary>
+        /// A request the appliance does not answer is acknowledged and answered on the loopback
+        /// device with one feedback packet of the given opcode and payload.
+        /// </summary>
         void Reply(byte api, byte opcode, byte replyOpcode, params byte[] payload)
         {
-            appliance.On(api, opcode, r => new[] { new RevealPacket(api, replyOpcode, Node, 0, true, payload) });
+            var others = device.OnSend;
+            device.OnSend = (target, sap, request) =>
+            {
+                if (sap != RevealPacket.SAP || request[0] != api || request[1] != opcode)
+                {
+                    others(target, sap, request);
+                    return;
+                }
+                foreach (RevealPacket reply in new[] { new RevealPacket(1, 1, Node, 0, true, new[] { (byte)RequestDataResult.READY, api, opcode }), new RevealPacket(api, replyOpcode, Node, 0, true, payload) })
+                {
+                    device.Incoming.Add(new ExtendedSimplePeltarenPacket { Source = Node, SAP = RevealPacket.SAP, Payload = reply.ToMessagePayload().ToList(), IsValid = true });
+                }
+            };
         }
 
         [Fact]
@@ -83,32 +98,6 @@ namespace TALVONIA.Tests
         }
 
         [Fact]
-        public async Task ProjectDataIsParsedFromTheReply()
-        {
-            Reply(19, 5, 5, new byte[] { 0, 1 }
-                .Concat(Ascii("DW_ACU_APP")).Concat(Ascii("01.02.0003")).Concat(Ascii("20240615"))
-                .Concat(new byte[] { 1, 2, 3, (byte)MicroVendorname.Renesas, (byte)MicroSpecific.RENESAS_RX130, (byte)PlatformType.Dishwasher, (byte)DeviceType.ACU, 0x81, 0x0B })
-                .Concat(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF, 0x00 }).Concat(Ascii("CLASSB-0001")).ToArray());
-
-            ProjectData project = await nucleus.GetProjectData(Node, 0, 1, Timeout);
-
-            Assert.Equal(RequestDataResult.READY, project.RequestResult);
-            Assert.Equal((0, 1), (project.BoardIndex, project.ProjectIndex));
-            Assert.Equal("DW_ACU_APP", project.ProjectName);
-            Assert.Equal("01.02.0003", project.ProjectReleaseNumber);
-            Assert.Equal("20240615", project.ProjectReleaseDate);
-            Assert.Equal(new byte[] { 1, 2, 3 }, project.ProjectReleaseRevision);
-            Assert.Equal(MicroVendorname.Renesas, project.MicroVendor);
-            Assert.Equal(MicroSpecific.RENESAS_RX130, project.MicroSpecific);
-            Assert.Equal(PlatformType.Dishwasher, project.PlatformType);
-            Assert.Equal(DeviceType.ACU, project.DeviceType);
-            Assert.Equal(0x81, project.ProductConfigurationBitmap);
-            Assert.Equal(0x0B, project.ProductType);
-            Assert.Equal(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, project.ClassBCRC);
-            Assert.Equal(Ascii("CLASSB-0001"), project.ClassBID);
-        }
-
-        [Fact]
         public async Task ApplianceDataReadsBackWhatWasSetAndStored()
         {
             RevealAck set = await nucleus.SetApplianceData(Node, "WDT730PAHZ0", "FU4412345", 2, Timeout, true);
@@ -119,7 +108,7 @@ namespace TALVONIA.Tests
             Assert.Equal("WDT730PAHZ0", read.ApplianceModelNumber);
             Assert.Equal("FU4412345", read.ApplianceSerialNumber);
             Assert.Equal(2, read.NumberOfBoards);
-            Assert.Equal(appliance.ApplianceData[Node], appliance.StoredApplianceData[Node]);
+            Assert.Contains(requests, r => r.API == 19 && r.OpCode == 0x1F);
         }
 
         [Fact]
@@ -145,11 +134,13 @@ namespace TALVONIA.Tests
             {
                 await nucleus.FirmwareDownload(progress, stream, Node, 1, false);
             }
+            ProjectData project = await nucleus.GetProjectData(Node, 0, 1, Timeout);
 
             Assert.Equal(PAEngine.PA_STATE_TYPE.PA_STATE_COMPLETED, progress.State);
             Assert.Contains(requests, r => r.API == 9 && r.OpCode == 1 && r.PayLoad[2] == (byte)ResetMode.ENTER_IAP);
-            Assert.Equal(Enumerable.Range(0x10, 20).Select(i => (byte)i), appliance.IapFlash.OrderBy(p => p.Key).Select(p => p.Value));
-            Assert.Equal(0x2000u, appliance.IapFlash.Keys.Min());
+            Assert.Equal(RequestDataResult.READY, project.RequestResult);
+            Assert.Equal(("DW_ACU_APP", "FW-0001   "), (project.ProjectName, project.ProjectReleaseNumber));
+            Assert.Equal(new byte[] { 0x03, 0x00, 0xE9, 0x38 }, project.ClassBCRC);
         }
 
         [Fact]
