@@ -9,7 +9,9 @@
 //       set-nodeUpdate {node-info, crc32, url}      fetches the .bin, checks its CRC-32 and installs it on the node
 //                                                   ("node,start address,erase type,payload size"): pub-nodeUpdateStatus
 //                                                   [received, download offset, installation offset, bytes written]
-//                                                   and pub-nodeUpdateResult (0, or 4 not fetched, 5 CRC, 10 node)
+//                                                   once fetched, after each payload written and once installed, a
+//                                                   second apart, then pub-nodeUpdateResult (0, or 4 not fetched,
+//                                                   5 CRC, 10 node)
 //       get-nodeUpdateStatus                        the last update's status and result
 //       set-wifiUpdate {crc32, url}                 fetches its own firmware, checks its CRC-32 and runs the version
 //                                                   written in it (x.y.z): its ID is published with that version
@@ -216,10 +218,15 @@ namespace ServiceModule
             }
             else
             {
-                await Answer("{\"pub-nodeUpdateStatus\":[" + string.Join(",", updateStatus) + "]}");
-                Appliance.Install(Convert.ToUInt32(nodeInfo[1], 16), image);
+                await PublishNodeUpdateStatus();
+                // The node is written a payload at a time; the bytes written so far are published after each.
+                while (updateStatus[3] < image.Length)
+                {
+                    updateStatus[3] = Math.Min(updateStatus[3] + int.Parse(nodeInfo[3]), image.Length);
+                    Appliance.Install(Convert.ToUInt32(nodeInfo[1], 16), image.Take(updateStatus[3]).ToArray());
+                    await PublishNodeUpdateStatus();
+                }
                 updateStatus[2] = (int)(DateTime.UtcNow - received).TotalSeconds;
-                updateStatus[3] = image.Length;
                 updateResult = 0;
             }
             await ReportNodeUpdate();
@@ -229,9 +236,19 @@ namespace ServiceModule
         {
             if (updateStatus != null)
             {
-                await Answer("{\"pub-nodeUpdateStatus\":[" + string.Join(",", updateStatus) + "]}");
+                await PublishNodeUpdateStatus();
                 await Answer("{\"pub-nodeUpdateResult\":" + updateResult + "}");
             }
+        }
+
+        /// <summary>
+        /// Publishes the update's status, then lets a second pass before the next message: the app
+        /// waits for one status at a time.
+        /// </summary>
+        private async Task PublishNodeUpdateStatus()
+        {
+            await Answer("{\"pub-nodeUpdateStatus\":[" + string.Join(",", updateStatus) + "]}");
+            await Task.Delay(1000);
         }
 
         private async Task UpdateModule(JsonElement update)
