@@ -400,10 +400,10 @@ namespace ServiceApp.Core.Controller
 
             string manualcheckResponse = "Failed";
 
-            if (specResponseData != null)
+            if (specResponseData != null && specResponseData.IsResponseSuccess)
             {
                 // The page shows the raw value, or "Failed" when there is no script request or no
-                // response.
+                // successful response.
                 manualcheckResponse = specResponseData.Value.ToString();
             }
 
