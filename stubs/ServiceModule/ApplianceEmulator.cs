@@ -67,6 +67,14 @@ namespace ServiceModule
                 return Publish(12, 3, Loads.SelectMany(l => new[] { l.Key, l.Value }).ToArray());
             });
             On(12, 3, r => Publish(12, 3, Loads.SelectMany(l => new[] { l.Key, l.Value }).ToArray()));
+            // PC control (NUCLEUS scripts): its heartbeat (API 11) keeps control engaged and is
+            // only acknowledged; SetLoad (API 5: load id, size, data) switches one of the loads
+            // above to its first data byte; a variable (API 10: variable id) is a load's state
+            // under its id, published as (id, state), and one the appliance does not hold is not
+            // answered.
+            On(11, 8, r => None);
+            On(5, 1, r => { Loads[r.PayLoad[0]] = r.PayLoad[2]; return None; });
+            On(10, 1, r => Loads.TryGetValue(r.PayLoad[0], out byte state) ? Publish(10, 2, r.PayLoad[0], state) : None);
             // API 18: saved fault codes, 0xFF for all of them; clearing publishes those left.
             On(18, 5, r => Publish(18, 5, FaultCodes.Where(f => r.PayLoad[0] == 0xFF || f[0] == r.PayLoad[0]).SelectMany(f => f).ToArray()));
             On(18, 3, r =>
