@@ -16,6 +16,7 @@ using ServiceApp.Example;
 using ServiceApp.View.DiagSequence;
 using TestHelpers;
 using ServiceModule;
+using ServiceToolServer;
 using Xamarin.Forms;
 using Xunit;
 
@@ -275,6 +276,48 @@ namespace ServiceTool.Tests
                 module.Appliance.Flash.OrderBy(p => p.Key).Select(p => p.Value));
         }
 
+        /// <summary>
+        /// The sample's NUCLEUS model, downloaded from the server stand-in, off demo mode: its
+        /// steps read the appliance behind the service-module stand-in (its setting file, the door
+        /// lock that step 2 switches on, and a water temperature that it does not hold).
+        /// </summary>
+        [Fact]
+        public void NucleusFunctionalTestOffDemoModeReadsItsResultsFromTheApplianceBehindTheServiceModule()
+        {
+            Environment.SetEnvironmentVariable("WIFI_INTERFACE", "lo");
+            using var server = new ServiceToolWebServer(Path.Combine(AppContext.BaseDirectory, "sample"), ServiceToolApp.ServerPort);
+            using var module = new WifiServiceModule("2.0.4");
+            ServerJobsTests.LogInToHome();
+            Tap("tab Automatic");
+            Tap("scan 822222222222000000000000");
+            ServiceToolApp.Expect(LocalizationResource.SettingUpdateTitle + " / WM-SF-0002");
+            Tap("tap " + LocalizationResource.DiagnosticButtonText);
+            Tap("tap OK");
+            ServiceToolApp.Expect(LocalizationResource.FunctionalTestButtonText, 60000);
+            StartFunctionalTest("Setting file", 30000);
+
+            Tap("tap " + LocalizationResource.StartButtonText);
+            Assert.Contains(LocalizationResource.LatestSFPartNoText + "WM-SF-0002", ServiceToolApp.Expect(LocalizationResource.AcuSFPartNoText + "SF-0000"));
+            Tap("tap " + LocalizationResource.NextButtonText);
+            Tap("tap " + LocalizationResource.StartButtonText);
+            Tap("tap " + LocalizationResource.SuccessButtonText);
+            Assert.Equal(1, module.Appliance.Loads[3]);
+            Tap("tap " + LocalizationResource.NextButtonText);
+            Tap("tap " + LocalizationResource.StartButtonText);
+            ServiceToolApp.Expect("The door is locked");
+            Tap("tap " + LocalizationResource.NextButtonText);
+            Tap("tap " + LocalizationResource.StartButtonText);
+            ServiceToolApp.Expect("Wait while the water heats up");
+            Assert.Matches(@"\n\s+Failed\n", ServiceToolApp.Expect("[" + LocalizationResource.SuccessButtonText + "]", 20000));
+            Tap("tap " + LocalizationResource.FaildButtonText);
+            ServiceToolApp.Expect("The water did not heat up");
+            Tap("tap " + LocalizationResource.NextButtonText);
+
+            string report = ServiceToolApp.Expect("- Heater |");
+            Assert.Equal(3, Regex(report, "<status_success>").Count);
+            Assert.Matches(@"- Heater \|.*<status_error>", report);
+        }
+
         [Fact]
         public void ApplianceFirmwareUpdateFromTheAdvancedFeaturesShowsBothVersionsThenUpdates()
         {
@@ -472,13 +515,13 @@ namespace ServiceTool.Tests
         /// <summary>
         /// The functional test's step list, and the step it starts from after the safety warning.
         /// </summary>
-        static void StartFunctionalTest(string step)
+        static void StartFunctionalTest(string step, int timeoutMs = 10000)
         {
             Tap("tap " + LocalizationResource.FunctionalTestButtonText);
             Tap("tap OK");
             Tap("item " + step);
             Tap("tap OK");
-            ServiceToolApp.Expect("[" + LocalizationResource.StartButtonText + "]");
+            ServiceToolApp.Expect("[" + LocalizationResource.StartButtonText + "]", timeoutMs);
         }
 
         /// <summary>

@@ -26,11 +26,11 @@ namespace ServiceTool.Tests
         public void DiagnosticsListsTheModelsOfTheRegionOnly()
         {
             ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
-            Download("811111111111", Constants.RegionId.EMEA);
+            Download("851111111111", Constants.RegionId.EMEA);
             Download("411111111111", Constants.RegionId.US);
             ServiceToolApp.StartAtHome();
 
-            string screen = ServiceToolApp.WaitFor("811111111111");
+            string screen = ServiceToolApp.WaitFor("851111111111");
             Assert.DoesNotContain("411111111111", screen);
         }
 
@@ -38,17 +38,17 @@ namespace ServiceTool.Tests
         public void ScannedBarcodeOfTheRegionOpensItsModelAndAnotherIsRefused()
         {
             ServiceToolApp.SetPreference(Constants.REGION, "EMEA");
-            Download("822222222222", Constants.RegionId.EMEA);
+            Download("852222222222", Constants.RegionId.EMEA);
             ServiceToolApp.StartAtHome();
             ConsolePlatform.Execute("tab Automatic");
 
             ConsolePlatform.Execute("scan 422222222222000000000000");
             Assert.Contains("Scanned value 422222222222000000000000 This does not seem to be a valid model number.", ServiceToolApp.WaitFor("-- popup --"));
             ConsolePlatform.Execute("tap OK");
-            ConsolePlatform.Execute("scan 822222222222000000000000");
+            ConsolePlatform.Execute("scan 852222222222000000000000");
 
             Assert.True(Poll.Until(() => ServiceToolApp.Top() is DiagHomePage, 5000));
-            Assert.Equal("822222222222", AppState.AppIdent.ModelName);
+            Assert.Equal("852222222222", AppState.AppIdent.ModelName);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace ServiceTool.Tests
             ConsolePlatform.Execute("tap Log in");
         }
 
-        static void LogInToHome()
+        internal static void LogInToHome()
         {
             StartAtLogin();
             LogIn();
