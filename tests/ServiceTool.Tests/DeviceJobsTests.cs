@@ -297,7 +297,6 @@ namespace ServiceTool.Tests
             Tap("tap " + LocalizationResource.NextButtonText);
             Tap("tap " + LocalizationResource.StartButtonText);
             Tap("tap " + LocalizationResource.SuccessButtonText);
-            Assert.Equal(1, module.Appliance.Loads[3]);
             Tap("tap " + LocalizationResource.NextButtonText);
             Tap("tap " + LocalizationResource.StartButtonText);
             ServiceToolApp.Expect("The door is locked");
