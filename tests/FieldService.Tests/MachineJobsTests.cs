@@ -71,10 +71,10 @@ namespace FieldService.Tests
             ConsolePlatform.Execute("tap AddMedia");
             ConsolePlatform.Execute("tap Valdano load image gallery");
             ConsolePlatform.Execute("tap lens.jpg");
-            var screen = ConsolePlatform.Execute("tap Logbook save");
+            ConsolePlatform.Execute("tap Logbook save");
 
-            Assert.Contains("Logbook type info\n", screen);
-            Assert.Contains("Lens cleaned / Cleaned the lens after the collision.", screen);
+            ExampleHost.WaitFor("Logbook type info\n");
+            Assert.Contains("Lens cleaned / Cleaned the lens after the collision.", ConsolePlatform.Screen());
             var entry = app.Server.Section("logbook").OfType<JsonObject>().Single(e => (string)e["title"] == "Lens cleaned");
             Assert.Equal("A100001", (string)entry["machineNumber"]);
             Assert.Equal("Tom", (string)entry["contact"]["firstName"]);
