@@ -73,8 +73,8 @@ namespace FieldService.Tests
             ConsolePlatform.Execute("tap lens.jpg");
             ConsolePlatform.Execute("tap Logbook save");
 
-            ExampleHost.WaitFor("Logbook type info\n");
-            Assert.Contains("Lens cleaned / Cleaned the lens after the collision.", ConsolePlatform.Screen());
+            ExampleHost.WaitFor("Lens cleaned / Cleaned the lens after the collision.");
+            Assert.Contains("Logbook type info\n", ConsolePlatform.Screen());
             var entry = app.Server.Section("logbook").OfType<JsonObject>().Single(e => (string)e["title"] == "Lens cleaned");
             Assert.Equal("A100001", (string)entry["machineNumber"]);
             Assert.Equal("Tom", (string)entry["contact"]["firstName"]);
