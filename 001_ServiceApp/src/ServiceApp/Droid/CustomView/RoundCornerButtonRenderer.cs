@@ -84,7 +84,7 @@ namespace ServiceApp.Droid.CustomView
         private void ButtonImagePositionChange(Button buttonObj, Android.Widget.Button button, int buttonBg)
         {
             button.SetAllCaps(false);
-            if ((int)global::Android.OS.Build.VERSION.SdkInt < 21)
+            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
             {
                 button.StateListAnimator = null;
             }
