@@ -28,7 +28,7 @@ namespace ServiceApp.Droid.CustomView
 
                 Android.Widget.Button button = Control;
                 button.SetAllCaps(false);
-                if ((int)global::Android.OS.Build.VERSION.SdkInt < 21)
+                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
                 {
                     button.StateListAnimator = null;
                 }
