@@ -52,9 +52,7 @@ namespace ServiceModuleLibrary
         /// <returns> IP Address</returns>
         public string GetConnectedServiceBoxIPAddress()
         {
-            // Throws if no box has been found yet, since _connectedBox is read without a null
-            // check.
-            if (_connectedBox.IsConnected)
+            if (_connectedBox != null && _connectedBox.IsConnected)
             {
                 return _connectedBox.ServiceBoxInformation.IPAddress;
             }
@@ -286,7 +284,7 @@ namespace ServiceModuleLibrary
         public bool UpdateServiceModFirmware(string crcValue, string url)
         {
             bool mStatus = false;
-            if (_connectedBox.IsConnected)
+            if (_connectedBox != null && _connectedBox.IsConnected)
             {
                 AppFactory.Resolve<ILoggerService>().LogInfo("Update ServiceModule Firmware - CRC value : " + crcValue + " Update URL : " + url);
 
