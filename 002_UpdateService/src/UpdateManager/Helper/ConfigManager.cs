@@ -186,8 +186,10 @@ public class ConfigManager(ApplicationInfo applicationInfo)
                 return TimeSpan.Parse(stringValue);
             if (targetType == typeof(Uri))
                 return new Uri(stringValue);
+            if (targetType != null && typeof(JToken).IsAssignableFrom(targetType))
+                return JToken.Parse(stringValue);
 
-            return Convert.ChangeType(stringValue, targetType!);
+            return Convert.ChangeType(stringValue, targetType!, CultureInfo.InvariantCulture);
         }
         catch
         {
