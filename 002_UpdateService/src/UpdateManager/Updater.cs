@@ -71,7 +71,10 @@ public class Updater : IUpdater
     /// <exception cref="UpdaterException">AssemblyId of library could not be found/license could not be found/can't find plugin on CDN-platform</exception>
     private async Task<string> MakeBaseUrl(ApplicationInfo applicationInfo)
     {
-        Repository repository = await GetRepository(applicationInfo.BaseUrl);
+        Repository repository = await GetRepository(applicationInfo.BaseUrl) ?? throw new ServerException(
+            "Repository could not be received from server",
+            ResponseStatus.ServerError,
+            new InvalidOperationException("Repository could not be received from server"));
 
         var licenseId = FileSystem.GetLicenseFromManifest(applicationInfo.PathToApplicationFolder, Log);
         var assemblyId = FileSystem.GetLibraryAssemblyId(applicationInfo, Log);
@@ -237,7 +240,7 @@ public class Updater : IUpdater
 
                     return new Response<Assembling>
                     {
-                        Data = releases.Assemblies.FirstOrDefault(),
+                        Data = newVersions.FirstOrDefault(),
                         Status = ResponseStatus.Success,
                         Message = "Update completed",
                         IsNeedToRestartApp = true
