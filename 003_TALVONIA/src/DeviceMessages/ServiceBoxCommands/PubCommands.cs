@@ -12,7 +12,7 @@ namespace TALVONIA.DeviceMessages.ServiceBoxCommands
 
         private class PubNodeUpdateResult
         {
-            [JsonProperty(PropertyName = pubNodeUpdateResult)]
+            [JsonProperty(PropertyName = pubNodeUpdateResult, Required = Required.Always)]
             public int ResultCode { get; set; }
         };
 
@@ -25,8 +25,8 @@ namespace TALVONIA.DeviceMessages.ServiceBoxCommands
                 try
                 {
                     // Returns false for a non-device message, for bad JSON, or for a null result.
-                    // Deserialize errors are swallowed. JSON without the key still succeeds, and
-                    // ResultCode is then 0.
+                    // Deserialize errors are swallowed. JSON without the key is a deserialize
+                    // error, so the method then returns false.
                     if (JsonConvert.DeserializeObject(deviceMessage.ToJson(), typeof(PubNodeUpdateResult)) is PubNodeUpdateResult packets)
                     {
                         ResultCode = packets.ResultCode;
@@ -48,7 +48,7 @@ namespace TALVONIA.DeviceMessages.ServiceBoxCommands
 
         private class PubNodeUpdateStatus
         {
-            [JsonProperty(PropertyName = pubNodeUpdateStatus)]
+            [JsonProperty(PropertyName = pubNodeUpdateStatus, Required = Required.Always)]
             public int[] Status = new int[4];
         }
 
