@@ -483,7 +483,8 @@ namespace TALVONIA
         }
 
         /// <summary>
-        /// The steps run in order: deselect all, select the given indices, set the period, then
+        /// The steps run in order: deselect all, select the given indices, configure on-change
+        /// behavior when requested, set the period, then
         /// enable. The first ack that is not Success is returned at once and the later steps are
         /// skipped. Every step uses its default timeout.
         /// </summary>
@@ -501,6 +502,18 @@ namespace TALVONIA
             if (cmdResult.RequestResult != RequestDataResult.READY)
             {
                 return cmdResult;
+            }
+
+            if (onChangeBehavior)
+            {
+                foreach (VariableInfo info in variableStreamInfo)
+                {
+                    cmdResult = await ConfigureOnChangeBehavior(target, (byte)info.Index, Convert.ToByte(onChangeBehavior));
+                    if (cmdResult.RequestResult != RequestDataResult.READY)
+                    {
+                        return cmdResult;
+                    }
+                }
             }
 
             cmdResult = await SetupPeriodicPublication(target, method, milliSecondPeriod);
