@@ -127,10 +127,11 @@ namespace TALVONIA
 
                         if (revealData != null)
                         {
-                            // A non-READY chunk result is dropped and no new read is queued, so
-                            // the loop can end without reaching WRITE_DATA_COMPLETE.
+                            // A non-READY chunk result is reported as DOWNLOAD_ERROR and no new
+                            // read is queued, so the loop ends without reaching WRITE_DATA_COMPLETE.
                             if (revealData.RequestResult != TALVONIA.Reveal.RequestDataResult.READY)
                             {
+                                progress.Report(new OpcodesResultData.SettingFileProgressArgs(progressPercent, revealData.RequestResult.ToString(), elapsedMs, SFDownloadState.DOWNLOAD_ERROR));
                                 continue;
                             }
 
