@@ -519,6 +519,7 @@ namespace TALVONIA
             if (result.RequestResult != RequestDataResult.READY)
             {
                 lliData.RequestResult = result.RequestResult ;
+                return lliData;
             }
 
             index = result.GiIds.ToList().IndexOf(GiId);
