@@ -55,11 +55,11 @@ namespace TALVONIA.OpcodesResultData
                      incomingMessages)
             {
                 AcuCRC = BitConverter.ToUInt16(packet.PayLoad, 0);
-                AcuAddress = BitConverter.ToUInt32(packet.PayLoad, 3);
-                AcuLength = BitConverter.ToUInt32(packet.PayLoad, 7);
-                HmiCRC = BitConverter.ToUInt16(packet.PayLoad, 11);
-                HmiAddress = BitConverter.ToUInt32(packet.PayLoad, 13);
-                HmiLength = BitConverter.ToUInt32(packet.PayLoad, 17);
+                AcuAddress = BitConverter.ToUInt32(packet.PayLoad, 2);
+                AcuLength = BitConverter.ToUInt32(packet.PayLoad, 6);
+                HmiCRC = BitConverter.ToUInt16(packet.PayLoad, 10);
+                HmiAddress = BitConverter.ToUInt32(packet.PayLoad, 12);
+                HmiLength = BitConverter.ToUInt32(packet.PayLoad, 16);
                 // Address and length bytes at 20 and 24 are stored raw, in the order received.
                 SettingFileAddress = packet.PayLoad.Skip(20).Take(4).ToArray();
                 SettingFileLength = packet.PayLoad.Skip(24).Take(4).ToArray();
