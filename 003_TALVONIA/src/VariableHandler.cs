@@ -52,16 +52,17 @@ namespace TALVONIA
                         // waiting delay ends early instead of running out its full
                         // PublicationPeriod.
                         periodicDataCancellationToken = new System.Threading.CancellationTokenSource();
+                        System.Threading.CancellationTokenSource loopCancellation = periodicDataCancellationToken;
                         byte count = 0;
                         Task.Run(async () =>
                         {
                             // The loop checks the flag before each wait, so after disabling, at
                             // most the publication already in progress still finishes.
-                            while (isPeriodicDataEnabled)
+                            while (isPeriodicDataEnabled && !loopCancellation.IsCancellationRequested)
                             {
                                 // Cancellation surfaces from Wait as an AggregateException, which
                                 // ends this background loop without being observed.
-                                Task.Delay(PublicationPeriod, periodicDataCancellationToken.Token).Wait();
+                                Task.Delay(PublicationPeriod, loopCancellation.Token).Wait();
                                 await PublishDeviceVariables(count);
                                 // The package counter is a byte, so it wraps from 255 back to 0.
                                 count++;
@@ -397,11 +398,11 @@ namespace TALVONIA
             // of their old index.
             uint start = numOfVars.NumberOfFixedVariables + 1u;
 
-            foreach (uint item in diffOffsets.Select(i => i.VariableInfo.Index))
+            foreach (List<VariableData> group in diffOffsets.Select(d => MachineVariables.Where(i => i.Source == target && i.VariableInfo.Index == d.VariableInfo.Index).ToList()).ToList())
             {
                 // Every entry of the old index is rewritten, selected or not, so all array
                 // elements and offsets of one variable move to the new index together.
-                foreach (VariableData varData in MachineVariables.Where(i => i.Source == target && i.VariableInfo.Index == item))
+                foreach (VariableData varData in group)
                 {
                     varData.VariableInfo.Index = start;
                 }
@@ -1047,14 +1048,20 @@ namespace TALVONIA
                                         {
                                             variableStreamPacketList.Sort();
 
-                                            if (variableStreamPacketList.IsValid)
+                                            try
                                             {
-                                                // Blocks the parsing thread until the decode is
-                                                // done, so a following stream cannot be decoded at
-                                                // the same time as this one.
-                                                SetMachineVariableFromStream(revealPackage.Source, variableStreamPacketList.StreamData.ToArray()).Wait();
+                                                if (variableStreamPacketList.IsValid)
+                                                {
+                                                    // Blocks the parsing thread until the decode is
+                                                    // done, so a following stream cannot be decoded at
+                                                    // the same time as this one.
+                                                    SetMachineVariableFromStream(revealPackage.Source, variableStreamPacketList.StreamData.ToArray()).Wait();
+                                                }
                                             }
-                                            variableStreamPacketList.Clear();
+                                            finally
+                                            {
+                                                variableStreamPacketList.Clear();
+                                            }
                                         }
 
                                         break;
@@ -1398,7 +1405,12 @@ namespace TALVONIA
                     return BitConverter.GetBytes((float)value);
                 }
 
-                // Types with no branch here, double included, give null, and ToByteArray then
+                if (value is double)
+                {
+                    return BitConverter.GetBytes((double)value);
+                }
+
+                // Types with no branch here give null, and ToByteArray then
                 // hands that null on to FixEndianess.
                 return null;
             }
