@@ -51,8 +51,8 @@ namespace TALVONIA
         {
             lock (messageQueueHandle)
             {
-                messageQueue.Clear();
-                this.receivedMessages.Clear();
+                if (messageQueue != null) messageQueue.Clear();
+                this.ReceivedMessages.Clear();
             }
         }
 
@@ -117,11 +117,19 @@ namespace TALVONIA
         public bool Wait(int timeout, string id)
         {
 
-            // Read without the lock, so it can race with CompareTo removing the entry.
-            WaitableMessage<T> message = this.messageQueue.FirstOrDefault(i => i.ID.Equals(id));
+            // Read under the lock; CompareTo may still remove the entry before the wait starts.
+            WaitableMessage<T> message;
+            lock (messageQueueHandle)
+            {
+                message = this.messageQueue == null ? null : this.messageQueue.FirstOrDefault(i => i.ID.Equals(id));
+            }
             if (message == null)
             {
-                var received = this.ReceivedMessages.Any(i => i.ID.Equals(id));
+                bool received;
+                lock (messageQueueHandle)
+                {
+                    received = this.ReceivedMessages.Any(i => i.ID.Equals(id));
+                }
                 if (!received)
                 {
                     return false;
@@ -135,11 +143,12 @@ namespace TALVONIA
 
         public WaitableMessage<T> DequeueReceivedMessage(string id)
         {
-            // The lookup runs outside the lock. If the ID is absent, Remove(null) does nothing and
+            // The lookup runs inside the lock. If the ID is absent, Remove(null) does nothing and
             // null is returned.
-            WaitableMessage<T> message = this.ReceivedMessages.FirstOrDefault(i => i.ID.Equals(id));
+            WaitableMessage<T> message;
             lock (messageQueueHandle)
             {
+                message = this.ReceivedMessages.FirstOrDefault(i => i.ID.Equals(id));
                 this.ReceivedMessages.Remove(message);
             }
             return message;
@@ -232,7 +241,7 @@ namespace TALVONIA
         public override string ToString()
         {
             return
-                "MissedIds: " + string.Join(";", MissedMessagesIDs)
+                "MissedIds: " + string.Join(";", MissedMessagesIDs ?? new List<string>())
                 + ", ReceivedMessages: " + string.Join(";", new List<WaitableMessage<T>>(this.ReceivedMessages));
         }
     }//eof class
