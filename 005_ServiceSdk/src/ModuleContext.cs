@@ -50,8 +50,8 @@ public sealed class ModuleContext
 
     private Lazy<T> CreateLazyFor<T>() where T : class
     {
-        // With LazyThreadSafetyMode.None, the first access takes no lock.
-        return new Lazy<T>(() => (T)this.services.GetService(typeof(T))!, LazyThreadSafetyMode.None);
+        // With LazyThreadSafetyMode.ExecutionAndPublication, the first access resolves the service once under a lock.
+        return new Lazy<T>(() => (T)this.services.GetService(typeof(T))!, LazyThreadSafetyMode.ExecutionAndPublication);
     }
 
     [PublicAPI]
