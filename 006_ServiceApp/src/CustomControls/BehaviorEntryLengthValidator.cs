@@ -26,8 +26,8 @@ namespace ServiceApp.CustomControls
         {
             var entry = (Entry)sender;
 
-            // Text null after a clear would throw here.
-            if (entry.Text.Length > EntryLength)
+            // Text may be null after a clear.
+            if (entry.Text != null && entry.Text.Length > EntryLength)
             {
                 // Unsubscribing first stops the revert from re-entering this handler.
                 entry.TextChanged -= EntryTextChanged;
