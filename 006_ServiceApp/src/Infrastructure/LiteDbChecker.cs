@@ -20,7 +20,7 @@ namespace ServiceApp.Infrastructure
                 if (!System.IO.File.Exists(dbPath))
                     return false;
 
-                using (var db = new LiteDatabase($"Filename={dbPath};Mode=Shared"))
+                using (var db = new LiteDatabase($"Filename={dbPath};Connection=Shared"))
                 {
                     // Listing collections forces LiteDB to actually read the file, so a locked or
                     // corrupt file fails here rather than later.
