@@ -194,18 +194,27 @@ public static class PluginBackupManager
 
     internal static void MarkLegacyRestoreCandidate(string contentDir, string installedVersion)
     {
-        var candidate = Path.Combine(
-            Path.GetDirectoryName(GetBackupPath(contentDir))!, LegacyCandidateName);
-        WriteDurableJson(
-            candidate,
-            new LegacyCandidate(Guid.NewGuid().ToString("N"), installedVersion),
-            true);
+        var backup = GetBackupPath(contentDir);
+        using var mutex = AcquireInstallationLock(backup);
+        try
+        {
+            var candidate = Path.Combine(
+                Path.GetDirectoryName(backup)!, LegacyCandidateName);
+            WriteDurableJson(
+                candidate,
+                new LegacyCandidate(Guid.NewGuid().ToString("N"), installedVersion),
+                true);
 
-        var retired = Path.Combine(Path.GetDirectoryName(candidate)!, LegacyRetiredName);
-        // A fresh candidate clears any earlier retirement, including a sticky "*", so the new
-        // marker can be matched.
-        if (File.Exists(retired))
-            File.Delete(retired);
+            var retired = Path.Combine(Path.GetDirectoryName(candidate)!, LegacyRetiredName);
+            // A fresh candidate clears any earlier retirement, including a sticky "*", so the new
+            // marker can be matched.
+            if (File.Exists(retired))
+                File.Delete(retired);
+        }
+        finally
+        {
+            mutex.ReleaseMutex();
+        }
     }
 
     internal static string GetLegacyBackupPath()
