@@ -38,7 +38,7 @@ public static class PluginManager
             // keep IsLoaded false.
             if (plugin.PageType == null)
             {
-                App.Logger.Info($"Инициализация модуля {plugin.PageName} отменена: главная страница не найдена в сборке {plugin.Assembly.FullName}");
+                App.Logger.Info($"Инициализация модуля {plugin.PageName} отменена: главная страница не найдена в сборке {plugin.Assembly?.FullName}");
                 continue;
             }
 
