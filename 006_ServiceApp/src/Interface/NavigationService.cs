@@ -136,8 +136,8 @@ namespace ServiceApp.Interface
                     break;
                 App.Navigation.RemovePage(App.Navigation.NavigationStack[count]);
             }
-            // The pop is skipped when two or fewer pages remain.
-            if (App.Navigation.NavigationStack.Count > 2)
+            // The pop is skipped when one or fewer pages remain.
+            if (App.Navigation.NavigationStack.Count > 1)
             {
                 await App.Navigation.PopAsync();
             }
