@@ -43,12 +43,16 @@ namespace ServiceApp.Interface
         }
 
         /// <summary>
-        /// Pops whatever popup is on top when the flag is set, and does not clear the flag. A later
-        /// call can therefore pop another popup.
+        /// Pops whatever popup is on top when the flag is set, and clears the flag. A later
+        /// call therefore does nothing.
         /// </summary>
         public Task HideLoader()
         {
-            if (IsLoaderVisible) return PopupNavigation.Instance.PopAsync(true);
+            if (IsLoaderVisible)
+            {
+                IsLoaderVisible = false;
+                return PopupNavigation.Instance.PopAsync(true);
+            }
             return Task.CompletedTask;
         }
 
