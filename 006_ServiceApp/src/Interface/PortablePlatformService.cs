@@ -129,11 +129,11 @@ namespace ServiceApp.Interface
         }
 
         /// <summary>
-        /// needEncryption is ignored; false is always passed on.
+        /// needEncryption is passed on to the platform implementation.
         /// </summary>
         public bool WriteFile(string filePath, Stream content, bool needEncryption = false)
         {
-            return DependencyService.Get<IPlatformService>().WriteFile(filePath, content, false);
+            return DependencyService.Get<IPlatformService>().WriteFile(filePath, content, needEncryption);
         }
 
         public void WriteLog(string content)
