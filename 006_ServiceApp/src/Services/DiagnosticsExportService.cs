@@ -262,24 +262,27 @@ public class DiagnosticsExportService : IDiagnosticsExportService
             if (!Directory.Exists(logBase)) continue;
 
             // The last folder name, for example "Logs", becomes the prefix. Both roots end in
-            // "Logs", so they share it.
+            // "Logs", so a name the other root already took also gets the parent folder's name.
             var folderName = Path.GetFileName(logBase.TrimEnd(Path.DirectorySeparatorChar)) ?? "Logs";
 
             foreach (var file in Directory.EnumerateFiles(logBase, "*.log", SearchOption.TopDirectoryOnly))
             {
                 var name = Path.GetFileName(file);
+                var entryName = folderName + "_" + name;
+                if (list.Any(e => e.entryName == entryName))
+                    entryName = Path.GetFileName(Path.GetDirectoryName(logBase)) + "_" + entryName;
                 // Last write time is local time, so the day boundary follows the workstation
                 // clock.
                 var lastWrite = File.GetLastWriteTime(file).Date;
 
                 if (lastWrite.Equals(dateOnly))
                 {
-                    list.Add((file, folderName + "_" + name));
+                    list.Add((file, entryName));
                 }
 
                 if (TryParseDateFromFileName(name, datePattern, out var fileDate) && fileDate == dateOnly)
                 {
-                    list.Add((file, folderName + "_" + name));
+                    list.Add((file, entryName));
                 }
             }
         }
@@ -636,7 +639,11 @@ public class DiagnosticsExportService : IDiagnosticsExportService
                 if (!lastWrite.Equals(DateTime.Now.Date)) continue;
 
                 var name = Path.GetFileName(file);
-                list.Add((file, Path.Combine(LogsSubdirInZip, folderName + "_" + name)));
+                var entryName = Path.Combine(LogsSubdirInZip, folderName + "_" + name);
+                // A name the other root already took also gets the parent folder's name.
+                if (list.Any(e => e.entryName == entryName))
+                    entryName = Path.Combine(LogsSubdirInZip, Path.GetFileName(Path.GetDirectoryName(logBase)) + "_" + folderName + "_" + name);
+                list.Add((file, entryName));
             }
         }
 
