@@ -113,13 +113,16 @@ namespace ServiceApp.Services
             {
                 // All keys from this assembly's last report are removed first, so identifiers it
                 // no longer reports disappear. If two assemblies report the same
-                // Source+Identifier, the later report owns the entry and the earlier one's stale
-                // key can later remove it.
+                // Source+Identifier, the later report owns the entry, and the entry is removed
+                // only when no other assembly still reports it.
                 if (_keysByAssembly.TryGetValue(assemblyId, out var previousKeys) && previousKeys.Count > 0)
                 {
                     foreach (var key in previousKeys)
                     {
-                        _registry.TryRemove(key, out _);
+                        if (!_keysByAssembly.Any(kv => kv.Key != assemblyId && kv.Value.Contains(key)))
+                        {
+                            _registry.TryRemove(key, out _);
+                        }
                     }
                 }
 
