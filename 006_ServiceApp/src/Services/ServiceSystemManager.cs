@@ -30,7 +30,7 @@ public class ServiceSystemManager : IServiceSystemManager
     private const int _connectTimeoutMs = 5000;
     /// <summary>
     /// Total attempts per request, including the first; only the last failure escapes as an
-    /// exception.
+    /// exception, or the first one after a Submit was written.
     /// </summary>
     private const int _retryCount = 3;
     private readonly ILoggerService _loggerService;
@@ -260,6 +260,7 @@ public class ServiceSystemManager : IServiceSystemManager
         ApplyAuthToken(request);
         for (var attempt = 1; attempt <= _retryCount; attempt++)
         {
+            var written = false;
             try
             {
                 // Connections are shared per client id, so IoLock serialises each write/read pair;
@@ -271,6 +272,7 @@ public class ServiceSystemManager : IServiceSystemManager
                 {
                     var requestJson = JsonSerializer.Serialize(request, ServiceJson.Options);
                     await connection.Writer.WriteLineAsync(requestJson);
+                    written = true;
                     var responseJson = await connection.Reader.ReadLineAsync();
                     // A null line means the stream closed; this is turned into an exception so the
                     // retry path reconnects.
@@ -284,6 +286,13 @@ public class ServiceSystemManager : IServiceSystemManager
                 {
                     connection.IoLock.Release();
                 }
+            }
+            catch (Exception) when (written && request.RequestType == RequestType.Submit)
+            {
+                // A submit that already reached the controller is not sent again; the connection is
+                // dropped so the next request reconnects.
+                _hub.RemoveConnection("SERVICE_SYSTEM_CONTROLLER");
+                throw;
             }
             catch (Exception) when (attempt < _retryCount)
             {
