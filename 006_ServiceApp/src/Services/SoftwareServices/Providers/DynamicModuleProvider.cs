@@ -110,9 +110,9 @@ public class DynamicModuleProvider : IDynamicModuleProvider
                     "Installed"));
             }
 
-            // Success is reported whenever InstallOrUpdatePlugin returns, regardless of its own
-            // result flag; only its message is passed on.
-            return new SoftwareResponse(true, result.Item2 ?? string.Empty);
+            // Success follows the result flag of InstallOrUpdatePlugin, and its message is passed
+            // on.
+            return new SoftwareResponse(result.Item1, result.Item2 ?? string.Empty);
         }
         catch (Exception ex)
         {
