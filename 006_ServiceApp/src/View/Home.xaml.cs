@@ -88,8 +88,7 @@ namespace ServiceApp.View
             }
             else
             {
-                base.OnBackButtonPressed();
-                return false;
+                return base.OnBackButtonPressed();
             }
 
         }
