@@ -41,8 +41,7 @@ namespace ZalreLin.Packets
         /// </summary>
         public List<byte> Payload
         {
-            // The list is created on first access. Changes made through the returned list do not
-            // clear the cached CRC; only assigning a new list does.
+            // The list is created on first access.
             get { if (payload == null) payload = new List<byte>(); return payload; }
             set { isCrcCalculated = false; payload = value; }
         }
@@ -82,8 +81,10 @@ namespace ZalreLin.Packets
                 this.source = swpacketarray[0];
                 this.destination = swpacketarray[1];
                 this.sap = swpacketarray[2];
-                // Bytes are appended to any payload already present, not replacing it.
+                // Bytes replace any payload already present.
+                this.Payload.Clear();
                 this.Payload.AddRange(swpacketarray.Skip(3).ToArray());
+                this.isCrcCalculated = false;
                 return true;
             }
             else
@@ -128,28 +129,19 @@ namespace ZalreLin.Packets
             {
                 res.Add(n);
             }
-            // A CRC cached by an earlier call or by SetWideMessage is reused without being
-            // recomputed.
-            if (isCrcCalculated)
+            // The CRC is recomputed on every call so it matches the current header and payload.
+            // CRC-16 starts at 0xFFFF and runs over the header and payload bytes. It is
+            // appended low byte first.
+            ushort crc = 65535;
+            for (int n = 1; n < res.Count; n++)
             {
-                res.Add(crc1);
-                res.Add(crc2);
+                crc = Crc16.FastCRCUpd(crc, res[n]);
             }
-            else
-            {
-                // CRC-16 starts at 0xFFFF and runs over the header and payload bytes. It is
-                // appended low byte first.
-                ushort crc = 65535;
-                for (int n = 1; n < res.Count; n++)
-                {
-                    crc = Crc16.FastCRCUpd(crc, res[n]);
-                }
-                crc1 = (byte)(crc & 0xFF);
-                crc2 = (byte)((crc >> 8) & 0xFF);
-                res.Add(crc1);
-                res.Add(crc2);
-                isCrcCalculated = true;
-            }
+            crc1 = (byte)(crc & 0xFF);
+            crc2 = (byte)((crc >> 8) & 0xFF);
+            res.Add(crc1);
+            res.Add(crc2);
+            isCrcCalculated = true;
             return res.ToArray();
         }
 
