@@ -26,7 +26,7 @@ namespace ServiceBoxLib.Packets.ServiceBoxCommands
 
         class PubBusConfiguration
         {
-            [JsonProperty(PropertyName = pubConfigureBus)]
+            [JsonProperty(PropertyName = pubConfigureBus, Required = Required.Always)]
             public BusConfiguration BusConfiguration = new BusConfiguration();
         }
 
@@ -42,9 +42,8 @@ namespace ServiceBoxLib.Packets.ServiceBoxCommands
                 // Convert the message back to a JSON object and try to parse it
                 try
                 {
-                    // The non-generic overload returns a JObject, not PubBusConfiguration, so this
-                    // cast gives null and the method returns false.
-                    pubBusConfig = JsonConvert.DeserializeObject(dm.ToJson()) as PubBusConfiguration;
+                    // Deserialize into PubBusConfiguration so the bus configuration is read from the message.
+                    pubBusConfig = JsonConvert.DeserializeObject<PubBusConfiguration>(dm.ToJson());
 
                     if (pubBusConfig != null)
                     {
