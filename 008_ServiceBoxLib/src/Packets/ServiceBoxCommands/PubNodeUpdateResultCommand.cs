@@ -10,7 +10,7 @@ namespace ServiceBoxLib.Packets.ServiceBoxCommands
 
         class PubNodeUpdateResult
         {
-            [JsonProperty(PropertyName = pubNodeUpdateResult)]
+            [JsonProperty(PropertyName = pubNodeUpdateResult, Required = Required.Always)]
             public int ResultCode { get; set; }
         }
 
@@ -24,9 +24,9 @@ namespace ServiceBoxLib.Packets.ServiceBoxCommands
                 // Convert the message back to a JSON object and try to parse it
                 try
                 {
-                    // The non-generic deserialize produces a JObject, so the cast to
-                    // PubNodeUpdateResult gives null.
-                    var x = JsonConvert.DeserializeObject(dm.ToJson()) as PubNodeUpdateResult;
+                    // Deserialize directly into PubNodeUpdateResult; a message without
+                    // the result property throws and is not treated as a match.
+                    var x = JsonConvert.DeserializeObject<PubNodeUpdateResult>(dm.ToJson());
 
                     if (x != null)
                     {
