@@ -10,7 +10,7 @@ namespace ServiceBoxLib.Packets.ServiceBoxCommands
         
         class PubNodeUpdateStatus
         {
-            [JsonProperty(PropertyName = pubNodeUpdateStatus)]
+            [JsonProperty(PropertyName = pubNodeUpdateStatus, Required = Required.Always)]
             public int[] Status = new int[4];
         }
         
@@ -27,10 +27,10 @@ namespace ServiceBoxLib.Packets.ServiceBoxCommands
                 // Convert the message back to a JSON object and try to parse it
                 try
                 {
-                    // The non-generic deserialize produces a JObject, so the cast gives null; a
-                    // typed result with fewer than four entries would throw and be swallowed as
+                    // The typed deserialize fills the status entries; a typed result with fewer
+                    // than four entries would throw and be swallowed as
                     // false.
-                    var x = JsonConvert.DeserializeObject(dm.ToJson()) as PubNodeUpdateStatus;
+                    var x = JsonConvert.DeserializeObject<PubNodeUpdateStatus>(dm.ToJson());
                     
                     if(x != null)
                     {
