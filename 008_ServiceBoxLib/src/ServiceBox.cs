@@ -168,6 +168,7 @@ namespace ServiceBoxLib
                     connectedMqtt.Disconnect();
                 }
                 connectedMqtt = client;
+                connectedMqtt.MqttMsgPublishReceived -= ConnectedMqtt_MqttMsgPublishReceived;
                 connectedMqtt.MqttMsgPublishReceived += ConnectedMqtt_MqttMsgPublishReceived;
 
                 bool connected = await Task.Run(() =>
@@ -456,9 +457,15 @@ namespace ServiceBoxLib
         {
             // The local socket binds to the client port, so a second send while one is in progress
             // fails on the bind.
-            using (var udpClient = new UdpClient(ServiceBoxConstants.ClientUDPPort))
+            try
             {
-                await udpClient.SendAsync(data, data.Length, endPoint);
+                using (var udpClient = new UdpClient(ServiceBoxConstants.ClientUDPPort))
+                {
+                    await udpClient.SendAsync(data, data.Length, endPoint);
+                }
+            }
+            catch (SocketException)
+            {
             }
         }
 
