@@ -163,6 +163,7 @@ namespace ServiceBoxLib
             // Binds UDP port 5550; replies to the probe sent to port 5551 arrive here. A second
             // broker in the same process fails to bind.
             this.udpListener = new UdpClient(5550);
+            var listener = this.udpListener;
             // The async lambda makes this Task finish at its first await, so udpListenerTask.Wait
             // in Close does not wait for the loop to end.
             this.udpListenerTask = new Task(async () =>
@@ -171,7 +172,7 @@ namespace ServiceBoxLib
                 {
                     try
                     {
-                        var result = await udpListener.ReceiveAsync();
+                        var result = await listener.ReceiveAsync();
                         ExtendedUdpMessage msg = new ExtendedUdpMessage();
                         msg.Data = result.Buffer;
                         msg.Source = result.RemoteEndPoint.Address;
@@ -200,7 +201,7 @@ namespace ServiceBoxLib
                     catch (ObjectDisposedException)
                     {
                         this.logger?.Info("Udp listener has been closed");
-                        this.isRunning = false;
+                        break;
                     }
                     catch (Exception ex)
                     {
