@@ -279,9 +279,14 @@ namespace ServiceApp.Core.Common
                     }
                 }
 
-                // The value is rounded to decimalPoints places through decimal. A NaN or infinite
-                // float throws OverflowException on the decimal cast.
-                return Math.Round((decimal)BitConverter.ToSingle(byteArr.ToArray(), 0), decimalPoints).ToString();
+                // The value is rounded to decimalPoints places through decimal. A NaN, infinite or
+                // out-of-range float is returned unrounded as float text.
+                float floatValue = BitConverter.ToSingle(byteArr.ToArray(), 0);
+                if (float.IsNaN(floatValue) || float.IsInfinity(floatValue) || Math.Abs(floatValue) >= (float)decimal.MaxValue)
+                {
+                    return floatValue.ToString();
+                }
+                return Math.Round((decimal)floatValue, decimalPoints).ToString();
             }
 
             return null;
@@ -404,9 +409,8 @@ namespace ServiceApp.Core.Common
                     {
                         for (int j = 0; j < checkList.Length; j++)
                         {
-                            // This compares only whether both strings parse as int, not their
-                            // values.
-                            if (int.TryParse(checkList[j], out intAcceptableValue) == int.TryParse(dataBytes, out intResult))
+                            // This compares the parsed numeric values of both strings.
+                            if (double.TryParse(checkList[j], out double doubleAcceptableValue) && double.TryParse(dataBytes, out double doubleResult) && doubleAcceptableValue == doubleResult)
                             {
                                 validResult = true;
                                 break;
