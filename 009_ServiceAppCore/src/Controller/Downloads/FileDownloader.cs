@@ -57,7 +57,7 @@ namespace ServiceApp.Core.Controller.Downloads
                 }
                 else //File is already mapped with this Model.(Process - check whether file is updateddata, if yes then download and Update the filerecord)
                 {
-                    returnVal = await DownloadAndUpdateAsync(modelImportId, modelNo, serverModelFileRec.fileType, serverModelFileRec, dbFileList[0]);
+                    returnVal = await DownloadAndUpdateAsync(modelImportId, modelNo, serverModelFileRec.fileType, serverModelFileRec, dbFileList.Find(x => x.ModelImportId == modelImportId));
                 }
             }
             return returnVal;
@@ -124,11 +124,11 @@ namespace ServiceApp.Core.Controller.Downloads
             DownloadFileRecord returnVal = new DownloadFileRecord();
             if (FileNameHashComparison(existingFileRec.FileName, existingFileRec.Hash, serverModelFileRec.fileName, serverModelFileRec.fileHash) == ServerModelStatus.Nochange)
             {
-                // Same content as the shared file, so only a mapping row is added and the existing
-                // local path is reused without downloading.
+                // Same content as the shared file, so only this model's mapping row for the type is
+                // added or replaced and the existing local path is reused without downloading.
                 var fileRec = PopulateFileRecordData(modelImportId, fileType, existingFileRec.LocalPath, existingFileRec.Status, serverModelFileRec);
 
-                await AppFactory.GetDb().InsertFileRecordAsync(fileRec);
+                await InsertOrUpdateFileRecordWallet(fileRec);
                 returnVal.Status = DownloadResultStatus.Success;
                 returnVal.FilePath = existingFileRec.LocalPath;
                 returnVal.FileWriteStatus = existingFileRec.Status;
