@@ -80,7 +80,7 @@ namespace ServiceApp.Core.Controller
         {
             // Command entry: sends opcode 1 on the same node and API as the read entry and leaves
             // every response field empty.
-            DTC dtc = new DTC() { DtcDetails = new DtcDetails() { TestName = "Read Error Codes", Feature = "READ DTC" }, CommandorFBKorMonitor = "CMD", Request = new Request() { Node = "3", API = "33", OPCode = "1", Bytes = "" }, Response = new VSIResponse() { Feedbackvaluetype = "", Valuename = "", Unit = "", BytePosition = "", ByteLength = "" } };
+            DTC dtc = new DTC() { DtcDetails = new DtcDetails() { TestName = "Clear Error Codes", Feature = "CLEAR DTC" }, CommandorFBKorMonitor = "CMD", Request = new Request() { Node = "3", API = "33", OPCode = "1", Bytes = "" }, Response = new VSIResponse() { Feedbackvaluetype = "", Valuename = "", Unit = "", BytePosition = "", ByteLength = "" } };
             return dtc;
         }
         private void FillTestScripts(VSITestdata testData)
