@@ -286,6 +286,7 @@ namespace ServiceApp.Core.Controller
             catch (Exception ex)
             {
                 AppFactory.Resolve<ILoggerService>().LogError("DiagSequenceController::ShowAutoAutoPage() ", ex);
+                throw;
             }
         }
 
@@ -531,7 +532,14 @@ namespace ServiceApp.Core.Controller
 
             for (int i = 0; i < DiagUtil.modelDiagDetailsList.Count; i++)
             {
-                await _db.InsertModelDiagDetailAsync(DiagUtil.modelDiagDetailsList[i]);
+                try
+                {
+                    await _db.InsertModelDiagDetailAsync(DiagUtil.modelDiagDetailsList[i]);
+                }
+                catch (Exception ex)
+                {
+                    AppFactory.Resolve<ILoggerService>().LogError("DiagSequenceController::UpdateDiagDetails(), Detail insert failed", ex);
+                }
             }
 
             var serBox = AppFactory.GetServiceModInstance(HANDLER.SERVICEBOX_HANDLER);
