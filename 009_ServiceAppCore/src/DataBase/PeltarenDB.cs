@@ -577,13 +577,13 @@ namespace ServiceApp.Core.DataBase
         {
             // modelImportId is an int, so building it into the SQL text only adds a number. Read
             // error details are linked to the model through ReadError and ModelDiag.
-            return database.ExecuteAsync("DELETE FROM [ReadErrorDetail] WHERE ReadErrorId = (SELECT ReadErrorId FROM [ReadError] error inner join [ModelDiag] diag where error.ModelDiagId = diag.ModelDiagId and diag.ModelImportId ="+modelImportId+")");
+            return database.ExecuteAsync("DELETE FROM [ReadErrorDetail] WHERE ReadErrorId IN (SELECT ReadErrorId FROM [ReadError] error inner join [ModelDiag] diag where error.ModelDiagId = diag.ModelDiagId and diag.ModelImportId ="+modelImportId+")");
         }
 
         public Task<int> ClearError(int modelImportId)
         {
             // Read errors are matched to the model through its ModelDiag rows.
-            return database.ExecuteAsync("DELETE FROM [ReadError] WHERE ModelDiagId = (SELECT ModelDiagId FROM [ModelDiag] where ModelImportId =" + modelImportId + ")");
+            return database.ExecuteAsync("DELETE FROM [ReadError] WHERE ModelDiagId IN (SELECT ModelDiagId FROM [ModelDiag] where ModelImportId =" + modelImportId + ")");
         }
 
         #endregion ReadError
@@ -660,14 +660,14 @@ namespace ServiceApp.Core.DataBase
         #endregion Dashboard
 
         /// <summary>
-        /// The region map row is requested first, then the model row is updated. The returned task
-        /// reflects only the model update.
+        /// The region map row is inserted first, then the model row is updated. The returned task
+        /// completes after both and carries the model update's row count.
         /// </summary>
-        public Task<int> UpdateModelAndInsertModelRegionMapData(ModelImport model)
+        public async Task<int> UpdateModelAndInsertModelRegionMapData(ModelImport model)
         {
-           InsertRegionMapTable(model.ModelImportId);
+           await InsertRegionMapTable(model.ModelImportId);
 
-            return database.UpdateAsync(model);
+            return await database.UpdateAsync(model);
         }
 
         /// <summary>
@@ -675,7 +675,7 @@ namespace ServiceApp.Core.DataBase
         /// local time. If the pair already exists, the table's ON CONFLICT REPLACE rule swaps in
         /// the new row, which refreshes MapLoadDate.
         /// </summary>
-        private void InsertRegionMapTable(int modelImportId)
+        private Task<int> InsertRegionMapTable(int modelImportId)
         {
             // save the model and region relation data in map region table
             RegionModelMap regionModelMap = new RegionModelMap
@@ -685,7 +685,7 @@ namespace ServiceApp.Core.DataBase
                 MapLoadDate = System.DateTime.Now
             };
 
-           InsertRegionModelMapAsync(regionModelMap);
+           return InsertRegionModelMapAsync(regionModelMap);
         }
 
         public Task<int> UpdateFlashDownloadFileData(FlashWallet flash)
