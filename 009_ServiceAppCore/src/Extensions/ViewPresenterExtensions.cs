@@ -75,16 +75,17 @@ namespace ServiceApp.Core.Extensions
                     if (PageHasViewModelOfType(pageLast, attributeOnlyWhenLast.ViewModelType))
                     {
                         navigation.RemovePage(pageLast);
+                        break;
                     }
                 }
 
                 foreach (var attributeAlways in attributesWithAlways)
                 {
-                    // The snapshot is taken before any removals, so a page the OnlyWhenLast loop
-                    // already removed can be reached again here.
+                    // The snapshot is taken before any removals, so a page already removed is
+                    // skipped here.
                     foreach (var formsPage in navigationStack.Take(navigationStack.Count - 1))
                     {
-                        if (PageHasViewModelOfType(formsPage, attributeAlways.ViewModelType))
+                        if (navigation.NavigationStack.Contains(formsPage) && PageHasViewModelOfType(formsPage, attributeAlways.ViewModelType))
                         {
                             navigation.RemovePage(formsPage);
                         }
