@@ -227,9 +227,9 @@ namespace ServiceApp.Core.Repositories
         private async Task<IEnumerable<ServiceCall>> LoadSentServiceCalls(
             ICollection<ServiceCall> serviceCallsToFilter, bool fetchFromSis)
         {
-            // Offline, the previously loaded list stands in for the server response; it may still
-            // contain drafts that were merged earlier.
-            var serviceCallResults = fetchFromSis ? await serviceCallService.GetServiceCalls() : serviceCalls?.ToList() ?? new List<ServiceCall>();
+            // Offline, the remote calls of the previously loaded list stand in for the server
+            // response; drafts merged earlier are left out, as the current drafts come from disk.
+            var serviceCallResults = fetchFromSis ? await serviceCallService.GetServiceCalls() : serviceCalls?.Where(s => !s.IsDraft).ToList() ?? new List<ServiceCall>();
             foreach (var serviceCall in serviceCallResults)
             {
                 var lastCallStored = serviceCallsToFilter.FirstOrDefault(c => c.CallId == serviceCall.CallId);
