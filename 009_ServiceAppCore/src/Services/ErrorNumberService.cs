@@ -41,14 +41,14 @@ namespace ServiceApp.Core.Services
 
         /// <summary>
         /// Products without sources fall back to MMC only. Sources are tried in the product's order
-        /// and the first match wins. With IgnorePatternWhitespace, the literal space in the
-        /// TruControl pattern is ignored, so "1234 5678" does not match it.
+        /// and the first match wins. The literal space in the TruControl pattern is matched,
+        /// so "1234 5678" matches it.
         /// </summary>
         public ErrorSource GetErrorSource(string errorNumber, Product product)
         {
             return
                 (product?.ErrorSources ?? new[] { ErrorSource.MMC })
-                .FirstOrDefault(source => Regex.IsMatch(errorNumber, RegexPatterns[source], RegexOptions.IgnorePatternWhitespace));
+                .FirstOrDefault(source => Regex.IsMatch(errorNumber, RegexPatterns[source]));
         }
     }
 }
