@@ -23,7 +23,7 @@ namespace ServiceApp.Core.Services
         {
             try
             {
-                SecureStorage.SetAsync(key, value);
+                SecureStorage.SetAsync(key, value).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -48,18 +48,18 @@ namespace ServiceApp.Core.Services
             return hasValue;
         }
 
-        public Task<string> GetValue(string key)
+        public async Task<string> GetValue(string key)
         {
             try
             {
-                return SecureStorage.GetAsync(key);
+                return await SecureStorage.GetAsync(key);
             }
             catch (Exception ex)
             {
                 logger.LogDebug(ex, $"Failed to get value for key: {key}");
             }
             // Null here matches what a missing key returns, so callers cannot tell the two apart.
-            return Task.FromResult<string>(null);
+            return null;
         }
 
         public void RemoveValue(string key)
