@@ -93,6 +93,8 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
         /// </summary>
         private async void OnTimedEvent()
         {
+            try
+            {
             while (true)
             {
                 var instance = AppFactory.GetServiceModInstance(HANDLER.SERVICEBOX_HANDLER);
@@ -103,7 +105,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
                     // responsive through the steps that follow.
                     instance.SendCommandDisableLowPowerMode();
 
-                    ShowNextPage(PageName.DiagPage);
+                    await ShowNextPage(PageName.DiagPage);
                     return;
                 }
 
@@ -112,11 +114,16 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
                 // connection checks before the error page opens.
                 if ((--_connectTimeout) == 0)
                 {
-                    ShowNextPage(PageName.DeviceConnectionErrorPage);
+                    await ShowNextPage(PageName.DeviceConnectionErrorPage);
                     return;
                 }
 
                 await Task.Delay(TimeSpan.FromSeconds(1));
+            }
+            }
+            catch (Exception exception)
+            {
+                AppFactory.Resolve<ILoggerService>().LogError("DeviceConnectionPageViewModel::OnTimedEvent()", exception);
             }
         }
 
@@ -142,7 +149,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
         /// Routes to the error page after a timeout; otherwise offers a module firmware update
         /// first and only continues to the requested step when no update is needed.
         /// </summary>
-        private async void ShowNextPage(PageName pageName)
+        private async Task ShowNextPage(PageName pageName)
         {
             if (pageName == PageName.DeviceConnectionErrorPage)
             {
