@@ -43,9 +43,9 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
             {
                 SetValue(value);
 
-                // Fewer than three characters means no filter. A null value throws here, because
-                // Length is read before any null check.
-                if (value.Length < 3)
+                // Fewer than three characters means no filter. A null value also means no filter,
+                // because it is checked before Length is read.
+                if (value == null || value.Length < 3)
                 {
                     // The full list is restored only when the shown list is shorter than it, so
                     // clearing the search after a narrowing search brings every step back.
