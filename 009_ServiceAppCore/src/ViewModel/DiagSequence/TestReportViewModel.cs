@@ -127,11 +127,10 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
             {
                 string title = LocalizationResource.OperationSuccessText;
                 string message = string.IsNullOrEmpty(diagnoseStepDetails.ErrorDetail) ? LocalizationResource.NoData : diagnoseStepDetails.ErrorDetail;
-                // When ResponseData is present, the message becomes ErrorDetail even if that is
-                // null or empty, which replaces the NoData text.
-                if (diagnoseStepDetails.ResponseData != null)
+                // With no error detail, the response data is shown when there is any.
+                if (string.IsNullOrEmpty(diagnoseStepDetails.ErrorDetail) && !string.IsNullOrEmpty(diagnoseStepDetails.ResponseData))
                 {
-                    message = (diagnoseStepDetails.ErrorDetail);
+                    message = diagnoseStepDetails.ResponseData;
                 }
                 AppFactory.Resolve<IPopupService>().ShowSuccess(title, message, null);
             }
