@@ -429,6 +429,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
                     DeviceDisconnected(LocalizationResource.ACUFirmUpdateDisconnectFailedMessage);
                     return;
                 }
+                _isServiceBoxConnected = true;
                 //if disconnection state handled, the call resume from appliance.
                 AppFactory.Resolve<ILoggerService>().LogInfo("Calling ResumeApplianceFirmwareUpdate()");
                 // Resumes with the same callback instance used by FirmwareDownloadViaHTTP, so
@@ -673,6 +674,7 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
             catch (Exception ex)
             {
                 AppFactory.Resolve<ILoggerService>().LogError("UpdateServiceModFirmware Error", ex);
+                await ServiceModuleUpdateFailed();
             }
             finally
             {
