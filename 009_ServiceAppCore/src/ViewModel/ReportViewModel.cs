@@ -86,11 +86,13 @@ namespace ServiceApp.Core.ViewModel
         /// </summary>
         private async void RefreshReportList()
         {
-            // The continuation reads t.Result, so a faulted query throws inside it; the collection
+            // A faulted or cancelled query leaves the empty state in place; the collection
             // is replaced rather than filled so bindings get one change notification.
             await AppFactory.GetDb().GetReportData()
-                .ContinueWith(t =>
+                .ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (t.IsFaulted || t.IsCanceled)
+                        return;
                     if (t.Result.Count > 0)
                     {
                         ReportList = new ObservableCollection<ReportData>(t.Result);
@@ -103,7 +105,7 @@ namespace ServiceApp.Core.ViewModel
                         IsListViewVisibility = false;
                         noDataLayoutVisibility = true;
                     }
-                });
+                }));
         }
     }
 }
