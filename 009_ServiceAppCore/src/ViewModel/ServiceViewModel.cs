@@ -114,7 +114,7 @@ namespace ServiceApp.Core.ViewModel
 
         void GetFilteredList()
         {
-            if (SearchString == null)
+            if (SearchString == null || _serviceFullList == null)
             {
                 return;
             }
@@ -140,7 +140,7 @@ namespace ServiceApp.Core.ViewModel
 
             // The continuation replaces ServiceList and then copies it into _serviceFullList, so
             // the full list is taken from the fresh result before any filter runs.
-            await AppFactory.GetDb().GetModelsWithRegionAsync(AppState.RegionId).ContinueWith(t =>
+            await AppFactory.GetDb().GetModelsWithRegionAsync(AppState.RegionId).ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
             {
                 ServiceList = new ObservableCollection<ModelImport>(t.Result);
                 if (t.Result.Count > 0)
@@ -154,7 +154,7 @@ namespace ServiceApp.Core.ViewModel
                     noDataLayoutVisibility = true;
                 }
                 UpdateLocal();
-            });
+            }));
         }
 
         public async void Diagnostics()
