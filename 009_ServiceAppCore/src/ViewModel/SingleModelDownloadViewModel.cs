@@ -130,8 +130,8 @@ namespace ServiceApp.Core.ViewModel
             AppFactory.IsLocalDbUpdated = true;
             var result = await AppFactory.GetDb().GetParticularModelusingModelNoAsync(ModelNumber, AppState.RegionId);
 
-            // Only the first row is used. With no row nothing here changes, and the controls keep
-            // their downloading state.
+            // Only the first row is used. With no row the error state is shown, with OK and retry
+            // enabled.
             if (result != null && result.Count > 0)
             {
                 AppState.AppIdent = new ApplianceIdentifier { ModelName = result[0].ModelNo };
@@ -150,6 +150,10 @@ namespace ServiceApp.Core.ViewModel
                     await AppFactory.Resolve<IPopupService>().ClosePopup();
                     await ShowPage(PageName.DiagHomePage, DiagFunctionality.Diagnosis);
                 });
+            }
+            else
+            {
+                NoInternetHandling(LocalizationResource.ServerErrorText);
             }
         }
 
