@@ -185,6 +185,7 @@ namespace ServiceApp.Core.ViewModels.Components
             if (!IsErrorNumberAlreadyEntered(errorNumber))
             {
                 errorEntries.Add(new ErrorNumberEntry(errorNumber));
+                RaisePropertyChanged(nameof(HasErrors));
             }
 
             // Cleared after a valid entry whether or not it was new, so the user can type the next
@@ -202,6 +203,7 @@ namespace ServiceApp.Core.ViewModels.Components
         public void RemoveErrorNo(ErrorNumberEntry errorNumberEntryNumber)
         {
             errorEntries.Remove(errorNumberEntryNumber);
+            RaisePropertyChanged(nameof(HasErrors));
         }
 
         private bool IsErrorNumberAlreadyEntered(string errorNumber)
