@@ -87,11 +87,10 @@ namespace ServiceApp.Core.ViewModels
             
             var updatedItem = ServiceCallRepo.GetStored(ServiceCall.CallId);
 
-            // Assigns the backing field directly, so SetProperty is skipped and no PropertyChanged
-            // is raised; bound views keep the old object until something else notifies. A null
-            // lookup keeps the current ServiceCall.
+            // Assigns through the property so PropertyChanged is raised and bound views show the
+            // refreshed object. A null lookup keeps the current ServiceCall.
             if (updatedItem != null)
-                serviceCall = updatedItem;
+                ServiceCall = updatedItem;
         }
 
         public async Task HandleApiException(ApiException ex)
