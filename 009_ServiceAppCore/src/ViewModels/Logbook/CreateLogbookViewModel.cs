@@ -32,6 +32,7 @@ namespace ServiceApp.Core.ViewModels.Logbook
         private IList<LogbookEventType> eventTypes;
         private Product product;
         private Models.Logbook logbook;
+        private bool entryCreated;
 
         public AttachmentMediaUploadViewModel MediaUploadViewModel { get; }
 
@@ -150,7 +151,11 @@ namespace ServiceApp.Core.ViewModels.Logbook
         {
             userDialogs.ShowLoading(AppResources.alert_loading_title);
             // Replaced by the entry the service returns, because attachment uploads need its Id.
-            logbook = await logbookService.CreateEntry(logbook, product);
+            if (!entryCreated)
+            {
+                logbook = await logbookService.CreateEntry(logbook, product);
+                entryCreated = true;
+            }
             await MediaUploadViewModel.UploadAttachments(logbook);
             userDialogs.HideLoading();
         }
