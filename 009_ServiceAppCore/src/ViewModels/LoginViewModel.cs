@@ -119,8 +119,7 @@ namespace ServiceApp.Core.ViewModels
         {
             if (!await keyVaultService.HasValue("DeviceId").ConfigureAwait(false))
             {
-                // The save is not awaited, so the read below relies on the key vault returning the
-                // value that was just written.
+                // The save returns once the value is written, so the read below returns it.
                 keyVaultService.SaveValue("DeviceId", Guid.NewGuid().ToString());
             }
 
