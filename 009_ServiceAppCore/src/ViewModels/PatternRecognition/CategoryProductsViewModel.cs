@@ -91,8 +91,7 @@ namespace ServiceApp.Core.ViewModels.PatternRecognition
                     async () =>
                     {
                         // Only articles whose match state is still unknown (null) are sent to the
-                        // service. Articles already marked keep their value unless the loop below
-                        // overwrites them.
+                        // service. Articles already marked keep their value.
                         var externalMats = Articles.Where(spareInfo => !spareInfo.IsCurrentEquipmentMatching.HasValue).Select(spareInfo => spareInfo.MatNo).ToList();
                         if (externalMats.Any())
                         {
@@ -103,10 +102,9 @@ namespace ServiceApp.Core.ViewModels.PatternRecognition
 
                             foreach (var prodInfo in Articles)
                             {
-                                // Every article is overwritten, including ones that already had a
-                                // value. An article missing from the response, or reported as
-                                // unused, becomes false.
-                                prodInfo.IsCurrentEquipmentMatching = materialUsageList.TryGetValue(prodInfo.MatNo, out var dto) && dto.IsUsed;
+                                // Only articles without a value are set. An article missing from
+                                // the response, or reported as unused, becomes false.
+                                prodInfo.IsCurrentEquipmentMatching ??= materialUsageList.TryGetValue(prodInfo.MatNo, out var dto) && dto.IsUsed;
                             }
                         }
                     },
