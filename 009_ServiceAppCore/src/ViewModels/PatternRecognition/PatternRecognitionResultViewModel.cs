@@ -188,7 +188,7 @@ namespace ServiceApp.Core.ViewModels.PatternRecognition
                         {
                             analyticsService.LogEvent(AnalyticsConstants.Events.PatternRecognition.RecognizedObject);
                             var matMatches = (await patternRecognitionService.GetMaterialUsage(matNos, patRecParameter.EquipmentNumber)).ToDictionary(dto => dto.MaterialNumber);
-                            foreach (var spareInfoForMatNo in SpareInfoForMatNos)
+                            foreach (var spareInfoForMatNo in SpareInfoForMatNos.Where(spareInfo => !spareInfo.IsCurrentEquipmentMatching.HasValue))
                             {
                                 // A spare missing from the usage result is marked as not matching
                                 // rather than left unknown.
@@ -216,8 +216,8 @@ namespace ServiceApp.Core.ViewModels.PatternRecognition
         }
 
         /// <summary>
-        /// With a service call the screen closes and the new scan result is handled elsewhere;
-        /// otherwise a fresh result screen opens once the scan finishes.
+        /// With a service call this screen closes first; either way a fresh result screen opens
+        /// once the scan finishes.
         /// </summary>
         private void Retake()
         {
