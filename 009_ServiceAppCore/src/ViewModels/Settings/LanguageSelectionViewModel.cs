@@ -90,11 +90,6 @@ namespace ServiceApp.Core.ViewModels.Settings
             // tapped one, then resets itself to null so the same row can be tapped again.
             set
             {
-                // The old language is read from the flags before SetProperty, since the backing
-                // field is null between taps.
-                var oldLanguage = GetSelectedLanguage()?.Language;
-                var newLanguage = value?.Language;
-
                 if (!SetProperty(ref selectedLanguage, value))
                 {
                     return;
@@ -105,12 +100,12 @@ namespace ServiceApp.Core.ViewModels.Settings
                 {
                     return;
                 }
-                var languageByOldName = GetLanguageByName(oldLanguage);
+                var languageByOldName = GetSelectedLanguage();
                 if (languageByOldName != null)
                 {
                     languageByOldName.IsSelected = false;
                 }
-                var languageByNewName = GetLanguageByName(newLanguage);
+                var languageByNewName = value;
                 if (languageByNewName != null)
                 {
                     languageByNewName.IsSelected = true;
