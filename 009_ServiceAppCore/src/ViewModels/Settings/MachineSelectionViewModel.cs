@@ -195,7 +195,7 @@ namespace ServiceApp.Core.ViewModels.Settings
                 filteredProducts = this.productRepo.GetStoredProducts(false);
             }
 
-            string[] selection = this.machineSelectionRepo.MachineSelection?.ToArray();
+            string[] selection = this.SelectedMachines?.ToArray();
 
             this.AvailableProducts = filteredProducts.Select(
                 product => new MachineSelection
