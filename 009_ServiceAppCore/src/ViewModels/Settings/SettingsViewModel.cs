@@ -137,15 +137,21 @@ namespace ServiceApp.Core.ViewModels.Settings
         }
 
         /// <summary>
-        /// The loading dialog must be hidden before navigating; if Logout throws it stays open and
-        /// navigation does not happen.
+        /// The loading dialog must be hidden before navigating; it is also hidden if Logout throws,
+        /// in which case navigation does not happen.
         /// </summary>
         private async Task Logout()
         {
             this.userDialogs.ShowLoading(AppResources.alert_loading_title);
-            await this.authenticationService.Logout();
-            this.analyticsService.LogEvent(AnalyticsConstants.Events.Logout);
-            this.userDialogs.HideLoading();
+            try
+            {
+                await this.authenticationService.Logout();
+                this.analyticsService.LogEvent(AnalyticsConstants.Events.Logout);
+            }
+            finally
+            {
+                this.userDialogs.HideLoading();
+            }
             await this.NavigationService.Navigate<LoginViewModel>();
             // Logged after navigation to login has completed.
             this.analyticsService.LogOpenMenu("logout");
