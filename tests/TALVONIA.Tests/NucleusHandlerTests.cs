@@ -152,5 +152,15 @@ namespace TALVONIA.Tests
 
             Assert.Equal(RequestDataResult.TIMEOUT, project.RequestResult);
         }
+
+        [Fact]
+        public async Task LliDataByGiIdGivesTheTimeoutOfTheGiConfiguration()
+        {
+            device.OnSend = null;
+
+            LLIData lli = await nucleus.GetLLIDataByGiId(Node, 3, 300);
+
+            Assert.Equal(RequestDataResult.TIMEOUT, lli.RequestResult);
+        }
     }
 }
