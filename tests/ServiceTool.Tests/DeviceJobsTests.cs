@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using ConsoleForms;
 using ServiceApp;
@@ -270,6 +271,25 @@ namespace ServiceTool.Tests
 
             Assert.Contains("SF-0002", ServiceToolApp.Expect(LocalizationResource.SettingUpdateSuccessText, 60000));
             Tap("tap OK");
+        }
+
+        /// <summary>
+        /// Off demo mode with the service module's UDP port held by another program: the connect
+        /// request is dropped, and the module, which joins the app's broker by itself, connects.
+        /// </summary>
+        [Fact]
+        public void ConnectingOffDemoModeWhileTheConnectPortIsInUseOpensTheDiagnosisMenu()
+        {
+            Environment.SetEnvironmentVariable("WIFI_INTERFACE", "lo");
+            using var portInUse = new UdpClient(5551);
+            using var module = new WifiServiceModule("2.0.4");
+            Download("860000000031");
+            ServiceToolApp.StartAtHome();
+            ServiceToolApp.WaitFor("860000000031");
+            Tap("item 860000000031");
+            Tap("tap " + LocalizationResource.DiagnosticButtonText);
+            Tap("tap OK");
+            ServiceToolApp.Expect(LocalizationResource.FunctionalTestButtonText, 60000);
         }
 
         /// <summary>
