@@ -152,6 +152,10 @@ namespace ServiceApp.Services
 
             foreach (var plugin in App.Plugins)
             {
+                // A module whose assembly failed to load has no name or id to update by.
+                if (plugin.Assembly == null)
+                    continue;
+
                 var pluginName = plugin.Assembly.GetName().Name;
                 // The module id comes from the assembly's GuidAttribute; without that attribute
                 // assemblyId is null, and that null goes into ApplicationInfo and the breadcrumb
