@@ -119,11 +119,11 @@ namespace ServiceApp.ViewModels.Windows
                 if (!ignoreMainPage && plugin.IsMainPage)
                     continue;
 
-                var pguid = plugin.Assembly.GetCustomAttributes(typeof(GuidAttribute), false)
+                var pguid = plugin.Assembly?.GetCustomAttributes(typeof(GuidAttribute), false)
                            .Cast<GuidAttribute>().FirstOrDefault();
 
-                // Null when the assembly has no GuidAttribute; two such plugins share a null Uid,
-                // so only the first of them is added.
+                // Null when the assembly is missing or has no GuidAttribute; two such plugins share
+                // a null Uid, so only the first of them is added.
                 var assemblyId = pguid?.Value;
 
                 if (MenuItems.Any(i => i is NavigationViewItem item && item.Uid == assemblyId))
