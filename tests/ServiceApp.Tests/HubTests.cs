@@ -130,5 +130,33 @@ namespace ServiceApp.Tests
             Assert.Equal("ipconfig", requests[0].Command.Argument);
             SharedContext.Hub.RemoveConnection(ServiceHub._serviceClientId);
         }
+
+        /// <summary>
+        /// The controller takes the command and its pipe closes before it answers; the command is
+        /// not sent again to the controller that connects next.
+        /// </summary>
+        [Fact]
+        public async Task CommandWhoseAnswerIsLostIsNotSubmittedAgain()
+        {
+            var now = DateTimeOffset.UtcNow;
+            var first = await ConnectAsync(SharedContext.Hub);
+            Assert.True((await HelloAsync(first, ServiceHub._serviceClientId, now, Hmac(ServiceHub._serviceClientId, "n1", now))).Accepted);
+            var submit = SharedContext.Manager.SubmitAsync(new ServiceCommand { Argument = "ipconfig" }, "UTILITY");
+            await first.Reader.ReadLineAsync();
+            first.Dispose();
+            await Task.WhenAny(submit, Task.Delay(1000));
+
+            using var second = await ConnectAsync(SharedContext.Hub);
+            Assert.True((await HelloAsync(second, ServiceHub._serviceClientId, now, Hmac(ServiceHub._serviceClientId, "n1", now))).Accepted);
+            var resent = Task.Run(async () =>
+            {
+                await second.Reader.ReadLineAsync();
+                await second.Writer.WriteLineAsync(JsonSerializer.Serialize(new ServiceResponse { Success = true }, Json));
+            });
+
+            await Assert.ThrowsAnyAsync<Exception>(() => submit);
+            Assert.False(resent.IsCompleted);
+            SharedContext.Hub.RemoveConnection(ServiceHub._serviceClientId);
+        }
     }
 }
