@@ -68,6 +68,18 @@ namespace ServiceApp.Tests
             Assert.Equal("Логи за 14.02.2024 не найдены.", nothing.Message);
         }
 
+        [Fact]
+        public async Task SameNamedLogsOfBothRootsAreBothPacked()
+        {
+            var day = new DateTime(2024, 4, 7);
+            Write(DocsInBoxLogs, "service-2024-04-07.log");
+            Write(IikoLogs, "service-2024-04-07.log");
+
+            var result = await Service().ExportLogsAsync(day, null, null, false);
+
+            Assert.Equal(["CashServer_Logs_service-2024-04-07.log", "Logs_service-2024-04-07.log"], Entries(result.ZipPath));
+        }
+
         /// <summary>
         /// The report asks the launched UTM module over the event bus and packs its answer with the
         /// system data, the plugin config, the metrics and today's logs; what could not be had is
