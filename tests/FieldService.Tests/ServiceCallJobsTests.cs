@@ -235,6 +235,20 @@ namespace FieldService.Tests
         }
 
         [Fact]
+        public void ATruControlNumberWithASpaceIsAdded()
+        {
+            Run("tap Create service call");
+            Run("pick Call reason = Programming");
+            Run("pick Machine = Laser 3030");
+            Run("type Optional = A1B2 C3D4");
+
+            var screen = Run("tap Add");
+
+            Assert.DoesNotContain("Optional: \"A1B2 C3D4\"", screen);
+            Assert.Contains("A1B2 C3D4", screen);
+        }
+
+        [Fact]
         public void ACallIsClosed()
         {
             Run("item Cutting head collision");
