@@ -106,6 +106,29 @@ namespace FieldService.Tests
         }
 
         [Fact]
+        public void SavingAgainAfterAFailedUploadWritesTheEntryOnce()
+        {
+            File.WriteAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.Create), "spare-lens.jpg"), new byte[] { 0xFF, 0xD8, 7, 0xFF, 0xD9 });
+            OpenMachine();
+            ConsolePlatform.Execute("tap Add machine log");
+            ConsolePlatform.Execute("pick Logbook type = info");
+            ConsolePlatform.Execute("type Logbook title = Lens replaced");
+            ConsolePlatform.Execute("type Logbook description = Replaced the lens.");
+            ConsolePlatform.Execute("tap AddMedia");
+            ConsolePlatform.Execute("tap Valdano load image gallery");
+            ConsolePlatform.Execute("tap spare-lens.jpg");
+            app.Proxy.FailNext("/machinelogbook/addattachment", 500);
+            ConsolePlatform.Execute("tap Logbook save");
+            ConsolePlatform.Execute("tap OK");
+
+            ConsolePlatform.Execute("tap Logbook save");
+
+            ExampleHost.WaitFor("Lens replaced / Replaced the lens.");
+            var entry = app.Server.Section("logbook").OfType<JsonObject>().Single(e => (string)e["title"] == "Lens replaced");
+            Assert.Single(entry["attachments"].AsArray());
+        }
+
+        [Fact]
         public void TheServiceReportsOfAMachineAndOfItsMissionDownload()
         {
             OpenMachine();
