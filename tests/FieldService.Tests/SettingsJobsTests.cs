@@ -118,6 +118,27 @@ namespace FieldService.Tests
         }
 
         [Fact]
+        public void PortugalIsChosenApartFromBrazil()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            app.Server.FindUser("tester")["myValdanoType"] = "Global";
+            OpenSettings();
+            try
+            {
+                ConsolePlatform.Execute("item Language");
+                ConsolePlatform.Execute("item Portuguese");
+                ConsolePlatform.Execute("tap Save changes");
+
+                ExampleHost.WaitFor("== Machines ==");
+                Assert.Equal("pt-PT", Mvx.IoCProvider.Resolve<ICultureHelper>().GetUICulture().Name);
+            }
+            finally
+            {
+                Mvx.IoCProvider.Resolve<ICultureHelper>().SetCulture(culture);
+            }
+        }
+
+        [Fact]
         public void TheAppInformationShowsTheHelp()
         {
             OpenSettings();
