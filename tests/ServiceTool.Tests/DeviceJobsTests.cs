@@ -227,6 +227,24 @@ namespace ServiceTool.Tests
             Assert.Contains("Model number mismatch", Tap("item Model number"));
         }
 
+        /// <summary>
+        /// Step 4 checked as FLOAT: the bytes "E750" of the model number read about 2931.3, not the
+        /// accepted 1.5, so the step fails when its time runs out.
+        /// </summary>
+        [Fact]
+        public void FloatCheckFailsAReadingOtherThanTheAcceptedValue()
+        {
+            Download("860000000015");
+            string script = AppFactory.GetDb().GetFileRecordAsync("", "TS", Model("860000000015").ModelImportId).Result[0].LocalPath;
+            File.WriteAllText(script, File.ReadAllText(script).Replace("\"CheckType\":\"\",\"AcceptableValues\":\"WEE750H0H\"", "\"CheckType\":\"FLOAT\",\"AcceptableValues\":\"1.5\"")
+                .Replace("\"ASCII\",\"Valuename\":\"Model\",\"BytePosition\":\"1\",\"ByteLength\":\"9\"", "\"FLOAT\",\"Valuename\":\"Model\",\"BytePosition\":\"3\",\"ByteLength\":\"4\""));
+            ConnectForDiagnosis("860000000015");
+            StartFunctionalTest("Model number on the bus");
+
+            Tap("tap " + LocalizationResource.StartButtonText);
+            ServiceToolApp.Expect("Bus fault", 20000);
+        }
+
         [Fact]
         public void SettingFileUpdateShowsBothVersionsThenUpdates()
         {
