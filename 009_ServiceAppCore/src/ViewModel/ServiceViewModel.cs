@@ -42,9 +42,9 @@ namespace ServiceApp.Core.ViewModel
             set
             {
                 SetValue(value);
-                // Under three characters no filter applies: the full list is restored only if a
-                // filter had shrunk it. A null value throws on Length.
-                if (value.Length < 3)
+                // Under three characters, or null, no filter applies: the full list is restored
+                // only if a filter had shrunk it.
+                if (value == null || value.Length < 3)
                 {
                     // _serviceFullList is null until the first load finishes, so it counts as 0
                     // and nothing is restored.
