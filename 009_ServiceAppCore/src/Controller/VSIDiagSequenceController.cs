@@ -552,7 +552,14 @@ namespace ServiceApp.Core.Controller
 			// database here, after the appliance has been asked to leave diagnostic mode.
 			for (int iterate = 0; iterate < DiagUtil.modelDiagDetailsList.Count; iterate++)
 			{
-				await _db.InsertModelDiagDetailAsync(DiagUtil.modelDiagDetailsList[iterate]);
+				try
+				{
+					await _db.InsertModelDiagDetailAsync(DiagUtil.modelDiagDetailsList[iterate]);
+				}
+				catch (Exception ex)
+				{
+					AppFactory.Resolve<ILoggerService>().LogError("DiagSequenceController::UpdateDiagDetails(), Detail insert failed", ex);
+				}
 			}
 			var serviceboxCommun = AppFactory.GetServiceModInstance(HANDLER.SERVICEBOX_HANDLER);
 
