@@ -304,6 +304,25 @@ namespace ServiceTool.Tests
         }
 
         [Fact]
+        public void AStoredSuccessStepWithoutPassTextShowsItsResponseData()
+        {
+            LogInToHome();
+            var model = new ModelImport { ModelNo = "835000000002", Description = "Dishwasher D835", Hash = "1", ImportStatus = true, ImportDate = DateTime.Now };
+            AppFactory.GetDb().InsertModelImportDataAsync(model).Wait();
+            var diag = new ModelDiag { AppLoginId = AppState.AppLoginId, ModelImportId = model.ModelImportId, DiagStartDate = DateTime.Now.AddMinutes(-5), DiagEndDate = DateTime.Now };
+            AppFactory.GetDb().InsertModelDiagAsync(diag).Wait();
+            // As a step whose script has no pass text is stored: the value read, no detail.
+            AppFactory.GetDb().InsertModelDiagDetailAsync(new ModelDiagDetail { ModelDiagId = diag.ModelDiagId, StepId = 1, StepName = "Model number", Status = "status_success", ResponseData = "WEE750H0H", ErrorDetail = "", StepDiagDate = DateTime.Now }).Wait();
+
+            ConsolePlatform.Execute("tab Reports");
+            ConsolePlatform.Execute("item 835000000002");
+            ServiceToolApp.Expect("Model number", 5000);
+            ConsolePlatform.Execute("tap status_success");
+
+            Assert.Contains("WEE750H0H", ServiceToolApp.WaitFor("-- popup --"));
+        }
+
+        [Fact]
         public void HelpShowsTheHelpTextAndBackReturnsHome()
         {
             LogInToHome();
