@@ -184,7 +184,7 @@ namespace TALVONIA
 
             // This reads the node's full load table once per call and then filters it, which costs
             // a round trip to target.
-            List<LoadData> ldi = (await GetAllLoadData(target)).LoadAllData.ToList();
+            List<LoadData> allLoads = (await GetAllLoadData(target)).LoadAllData.ToList();
             List<LoadData> result = new List<LoadData>();
     
             LoadData[] aux = new LoadData[loadIds.Length];
@@ -192,8 +192,8 @@ namespace TALVONIA
             // loadIds. Ids that repeat in the table add more than one entry.
             for (int i = 0; i < loadIds.Length; i++)
             {
-                var a = ldi.Where((ik) => { return ik.LoadId == loadIds[i]; }).Select(ik => new LoadData { LoadId = ik.LoadId, DataSize = ik.DataSize, Data = ik.Data }).ToArray();
-                result.AddRange(a);
+                var matchingLoads = allLoads.Where((load) => { return load.LoadId == loadIds[i]; }).Select(load => new LoadData { LoadId = load.LoadId, DataSize = load.DataSize, Data = load.Data }).ToArray();
+                result.AddRange(matchingLoads);
                 aux = result.ToArray();
             }      
             

@@ -75,7 +75,7 @@ namespace TALVONIA
             return resultData as RevealAck;
         }
 
-        public async Task<OpcodesResultData.RevealAck> SetRegulatoryCode(byte target, byte xx, int timeout = 2000)
+        public async Task<OpcodesResultData.RevealAck> SetRegulatoryCode(byte target, byte regulatoryCode, int timeout = 2000)
         {
             // This method shares its id prefix with DisableAutoFactory. Only the counter suffix
             // separates the two.
@@ -88,7 +88,7 @@ namespace TALVONIA
             // well.
             var waitableMessage = api001WaitableMessages.RevealAck("ACK" + id, 0x8D, 0x15);
             waitableMessageQueue.AddToMessageQueue(waitableMessage, false);
-            var packet = new RevealPacket(0x8D, 0x15, 0x00, target, new byte[] { 0x14, xx });
+            var packet = new RevealPacket(0x8D, 0x15, 0x00, target, new byte[] { 0x14, regulatoryCode });
             this.idCount++;
             await revealHandler.SetData(requestResults, packet, waitableMessageQueue, timeout);
             return resultData as RevealAck;

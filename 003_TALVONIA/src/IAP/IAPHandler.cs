@@ -295,9 +295,9 @@ namespace TALVONIA.IAP
                    // bytes 0x01, 0xF4.
                    List<byte> resetBytes = new List<byte>(BitConverter.GetBytes(timerReset));
                    if (BitConverter.IsLittleEndian) resetBytes.Reverse();
-                   byte[] test = new byte[] { resetBytes[0], resetBytes[1], 0x02 };
+                   byte[] resetPayload = new byte[] { resetBytes[0], resetBytes[1], 0x02 };
 
-                   RevealPacket packet = new RevealPacket(0x09, 0x01, 0x00, target, test);
+                   RevealPacket packet = new RevealPacket(0x09, 0x01, 0x00, target, resetPayload);
                    //Sending API 009 (Reset ECM Watchdog Timer)
 
                    if (!device.SendMessage(0x0F, RevealPacket.SAP, packet.ToMessagePayload()))

@@ -75,10 +75,10 @@ namespace TALVONIA.OpcodesResultData
                 // bytes.
                 for (int offSet = 0; offSet < data.PayLoadLength; offSet += 5)
                 {
-                    var temp = new GIData();
-                    temp.GIIndex = data.PayLoad[offSet];
-                    temp.ConvertedData = data.PayLoad.Skip(offSet + 1).Take(4).ToArray();
-                    tempAllGIData.Add(temp);
+                    var giEntry = new GIData();
+                    giEntry.GIIndex = data.PayLoad[offSet];
+                    giEntry.ConvertedData = data.PayLoad.Skip(offSet + 1).Take(4).ToArray();
+                    tempAllGIData.Add(giEntry);
                 }
                 GIallData = tempAllGIData.ToArray();
             }
@@ -106,12 +106,12 @@ namespace TALVONIA.OpcodesResultData
                 int offSet = 0;
                 while (offSet < data.PayLoadLength)
                 {
-                    var temp = new HmiGIData();
-                    temp.GI = data.PayLoad[offSet];
-                    temp.DataSize = data.PayLoad[offSet + 1];
-                    hmiDataSize = temp.DataSize;
-                    temp.Data = data.PayLoad.Skip(offSet + 2).Take(temp.DataSize).ToArray();
-                    tempAllHmiGIData.Add(temp);
+                    var hmiGIEntry = new HmiGIData();
+                    hmiGIEntry.GI = data.PayLoad[offSet];
+                    hmiGIEntry.DataSize = data.PayLoad[offSet + 1];
+                    hmiDataSize = hmiGIEntry.DataSize;
+                    hmiGIEntry.Data = data.PayLoad.Skip(offSet + 2).Take(hmiGIEntry.DataSize).ToArray();
+                    tempAllHmiGIData.Add(hmiGIEntry);
                     // With size 4 at offset 0 the next record starts at offset 6.
                     offSet = offSet + 2 + hmiDataSize;
                 }

@@ -64,13 +64,13 @@ namespace TALVONIA.OpcodesResultData
                 while (offSet < data.PayLoadLength)
                 {
 
-                    var temp = new LLIData();
-                    temp.Type = data.PayLoad[offSet];
-                    temp.Position = data.PayLoad[offSet + 1];
-                    temp.DataSize = data.PayLoad[offSet + 2];
-                    currentSize = temp.DataSize;
-                    temp.Data = data.PayLoad.Skip(offSet + 3).Take(currentSize).ToArray();
-                    tempAllLLiData.Add(temp);
+                    var lliEntry = new LLIData();
+                    lliEntry.Type = data.PayLoad[offSet];
+                    lliEntry.Position = data.PayLoad[offSet + 1];
+                    lliEntry.DataSize = data.PayLoad[offSet + 2];
+                    currentSize = lliEntry.DataSize;
+                    lliEntry.Data = data.PayLoad.Skip(offSet + 3).Take(currentSize).ToArray();
+                    tempAllLLiData.Add(lliEntry);
                     // With size 2 at offset 0 the next record starts at offset 5.
                     offSet += 3 + currentSize;
                     dataIndex++;

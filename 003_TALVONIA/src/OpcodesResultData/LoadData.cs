@@ -69,14 +69,14 @@ namespace TALVONIA.OpcodesResultData
                 while (currentOffSet < data.PayLoadLength)
                 {
 
-                    var temp = new LoadData();
-                    temp.LoadId = data.PayLoad[currentOffSet];
-                    temp.Consistency = data.PayLoad[currentOffSet + 1];
-                    temp.DataSize = data.PayLoad[currentOffSet + 3];
-                    temp.Status = data.PayLoad[currentOffSet + 2];
-                    temp.Data = data.PayLoad.Skip(currentOffSet + 4).Take(temp.DataSize).ToArray();
-                    tempAllLoadData.Add(temp);
-                    currentSize = temp.DataSize;
+                    var loadEntry = new LoadData();
+                    loadEntry.LoadId = data.PayLoad[currentOffSet];
+                    loadEntry.Consistency = data.PayLoad[currentOffSet + 1];
+                    loadEntry.DataSize = data.PayLoad[currentOffSet + 3];
+                    loadEntry.Status = data.PayLoad[currentOffSet + 2];
+                    loadEntry.Data = data.PayLoad.Skip(currentOffSet + 4).Take(loadEntry.DataSize).ToArray();
+                    tempAllLoadData.Add(loadEntry);
+                    currentSize = loadEntry.DataSize;
                     // Next record starts after its header and data; for example, size 3 at offset
                     // 0 moves the offset to 7.
                     currentOffSet += 4 + currentSize;

@@ -26,33 +26,33 @@ namespace TALVONIA.OpcodesResultData
         public bool ParseData(IEnumerable<RevealPacket> incomingData)
         {
            
-            VariableStreamPacketList dd = new VariableStreamPacketList();
+            VariableStreamPacketList packetList = new VariableStreamPacketList();
 
             foreach (var item in incomingData)
             {
                 var variableStreamPacket = new VariableStreamPacket();
                 variableStreamPacket.VariableStreamDataParser(item);
-                dd.Add(variableStreamPacket);
+                packetList.Add(variableStreamPacket);
                 
             }
 
             // Sorting by StreamIndex puts the header packet (index 0) first and the checksum
             // packet (index 65535) last, so the concatenated stream is in device order.
-            dd.Sort();
+            packetList.Sort();
 
             // A checksum mismatch is only recorded here; parsing continues and the method still
             // returns true.
-            Checksum = dd.IsValid;
+            Checksum = packetList.IsValid;
 
-            var b = dd.StreamData.ToArray();
+            var streamBytes = packetList.StreamData.ToArray();
 
             int offset = 0;
             // Each record is one index byte followed by the values of every VariableInfo sharing
             // that index, packed back to back. Example: index 3 with a UInt16 and a Byte takes 1 +
             // 2 + 1 = 4 bytes.
-            for (int m = 0; m < b.Length; )
+            for (int m = 0; m < streamBytes.Length; )
             {
-                var index = b[m];
+                var index = streamBytes[m];
                 var varInfoList = VariableInfoList.Where(varinfo => varinfo.Index == index).ToList();
 
                 int offsetData = 1;
@@ -62,7 +62,7 @@ namespace TALVONIA.OpcodesResultData
                 {
                     // If the stream ends early, Take returns fewer bytes than VarSize, and the
                     // VariableData constructor may then throw for multi-byte types.
-                    var data = b.Skip(m + offsetData).Take((int)varInfoList[k].VarSize).ToArray();
+                    var data = streamBytes.Skip(m + offsetData).Take((int)varInfoList[k].VarSize).ToArray();
                     data = data.FixEndianess(IsLittleEndian);
                     VariableData.Add(new VariableData(varInfoList[k], data));
                     offset += varInfoList[k].VarSize;
