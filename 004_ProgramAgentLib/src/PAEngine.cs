@@ -739,7 +739,7 @@ namespace ProgramAgentLib
                                 SoftwareVersion.SetReleaseDate(iap_pkt.Payload[9], iap_pkt.Payload[8], iap_pkt.Payload[10]);
                                 for (byte i = 0; i < 12; i++)
                                 {
-                                    Part_Number_Fbd[i] = (byte)(iap_pkt.Payload[(11 + i)]);
+                                    Part_Number_Fbd[i] = iap_pkt.Payload[11 + i];
                                 }
                                 if (DebugLog)
                                 {

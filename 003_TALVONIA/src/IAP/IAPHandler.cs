@@ -207,7 +207,7 @@ namespace TALVONIA.IAP
                 /* Set Service Parameter */
                 /*************************/
 
-                agentEngine.SetCCBBaud((IAPPacket.SPEED)IAPPacket.SPEED.B115200);
+                agentEngine.SetCCBBaud(IAPPacket.SPEED.B115200);
 
                 agentEngine.Destn_Node = target;
                 agentEngine.PacketSize = 130;
@@ -310,7 +310,7 @@ namespace TALVONIA.IAP
 
                    // Waits the same number of milliseconds as the timer value sent, e.g. 500 gives
                    // a 500 ms pause.
-                   Task.Delay((int)timerReset).Wait();
+                   Task.Delay(timerReset).Wait();
                   
                    if (agentEngine.StartRecord(memoryRecord, fullChipErase))
                    {

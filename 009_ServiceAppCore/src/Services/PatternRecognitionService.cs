@@ -86,8 +86,7 @@ namespace ServiceApp.Core.Services
         public async Task<IEnumerable<Infoformatnos>> GetMatNosForCategoryId(int categoryId)
         {
             var categoryResult = await GetMatNosByCategoryId(categoryId);
-            var result = await GetSparesInfoForMatNos(categoryResult);
-            return result;
+            return await GetSparesInfoForMatNos(categoryResult);
         }
 
         /// <summary>
@@ -110,8 +109,7 @@ namespace ServiceApp.Core.Services
                 allMatNos.AddRange(categoryResult);
             }
 
-            var result = await GetSparesInfoForMatNos(allMatNos);
-            return result;
+            return await GetSparesInfoForMatNos(allMatNos);
         }
 
         public async Task<IEnumerable<PatRecCategory>> GetLocalizedCategories(IEnumerable<string> categoryNames)
@@ -137,8 +135,7 @@ namespace ServiceApp.Core.Services
         private async Task<IEnumerable<Infoformatnos>> GetSparesInfoForMatNos(IEnumerable<PatRecCategoryResponse> categoryResult)
         {
             var allMatNos = categoryResult.Select(p => p.MatNo).ToList();
-            var result = await GetSparesInfoForMatNos(allMatNos);
-            return result;
+            return await GetSparesInfoForMatNos(allMatNos);
         }
 
         private async Task<IEnumerable<PatRecCategoryResponse>> GetMatNosByCategoryId(int categoryId)

@@ -26,8 +26,7 @@ namespace ServiceApp.Core.Services
                 FilterSubEquipments = true
             };
 
-            var products = await apiClient.PostRequestAuthenticated<IEnumerable<Product>, GetProductsRequest>("/servicecall/getproducts", request);
-            return products;
+            return await apiClient.PostRequestAuthenticated<IEnumerable<Product>, GetProductsRequest>("/servicecall/getproducts", request);
         }
     }
 }

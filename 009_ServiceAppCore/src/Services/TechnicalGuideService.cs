@@ -24,8 +24,7 @@ namespace ServiceApp.Core.Services
         {
             // Only the two-letter language code is sent; for example, "de-AT" becomes "de".
             var request = new TechnicalGuideAllForCaseRequest(call.CallId, cultureInfo.TwoLetterISOLanguageName);
-            var response = await apiClient.PostRequestAuthenticated<List<TechnicalGuide>, TechnicalGuideAllForCaseRequest>("/technicalguide/getallforcase", request);
-            return response;
+            return await apiClient.PostRequestAuthenticated<List<TechnicalGuide>, TechnicalGuideAllForCaseRequest>("/technicalguide/getallforcase", request);
         }
 
         /// <summary>
