@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using ServiceApp.Core.Converters.Json;
+using ServiceApp.Core.Infrastructure;
 using ServiceApp.Core.Models.Enums;
 using ServiceApp.Core.Resources;
 using System;
@@ -158,7 +159,7 @@ namespace ServiceApp.Core.Models
         /// the check works before and after ErrorType is resolved.
         /// </summary>
         [JsonIgnore]
-        public bool IsSoftwareServiceCall => ErrorTypeId == -100 || ErrorType?.Id == -100;
+        public bool IsSoftwareServiceCall => ErrorTypeId == Constants.ErrorType.Software || ErrorType?.Id == Constants.ErrorType.Software;
 
         [JsonIgnore]
         public bool HasPendingMediaUploads

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using ServiceApp.Core.Infrastructure;
 using ServiceApp.Core.Infrastructure.Exceptions;
 using ServiceApp.Core.Interfaces;
 using ServiceApp.Core.Models;
@@ -214,7 +215,7 @@ namespace ServiceApp.Core.Repositories
             {
                 // Age is measured from CreationDate, not from closing; a call closed on day 31
                 // after creation is hidden at once.
-                serviceCallResults.RemoveAll(s => s.State == ServiceCallState.CallClosed && (DateTime.Now - s.CreationDate).TotalDays > 30);
+                serviceCallResults.RemoveAll(s => s.State == ServiceCallState.CallClosed && (DateTime.Now - s.CreationDate).TotalDays > Constants.CountrySettings.NumberOfDaysToShowClosedCalls);
             }
 
             return serviceCallResults;

@@ -6,6 +6,7 @@ using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
 using ServiceApp.Core.DependencyService;
 using ServiceApp.Core.Helper;
+using ServiceApp.Core.Infrastructure;
 using ServiceApp.Core.Infrastructure.Exceptions;
 using ServiceApp.Core.Infrastructure.Messages;
 using ServiceApp.Core.Interfaces;
@@ -270,11 +271,11 @@ namespace ServiceApp.Core.ViewModels
         /// These ids are the fault types the screen treats specially: software, spare-part related,
         /// and programming. Changing them changes which sections appear.
         /// </summary>
-        public bool IsErrorTypeSoftware => errorType?.Id == -100;
+        public bool IsErrorTypeSoftware => errorType?.Id == Constants.ErrorType.Software;
 
         public bool IsErrorTypeSparePartRelated => errorType?.Id == 50 || errorType?.Id == 140;
 
-        public bool IsErrorTypeProgramming => errorType?.Id == 80;
+        public bool IsErrorTypeProgramming => errorType?.Id == Constants.ErrorType.Programming;
 
         /// <summary>
         /// Spare-part recognition needs a spare-part fault type and a selected product, and it must
@@ -632,7 +633,7 @@ namespace ServiceApp.Core.ViewModels
                 && s.State != ServiceCallState.CallDraft
                 && s.AffectedEquipmentMainText == ServiceCall.AffectedEquipmentMainText
                 && s.AffectedEquipmentSubText == ServiceCall.AffectedEquipmentSubText
-                && (DateTime.Now - s.CreationDate).TotalHours < 48);
+                && (DateTime.Now - s.CreationDate).TotalHours < Constants.CountrySettings.MaxTwoOpenCasesPer48Hours);
             // A single similar call already triggers the warning. Together with this new call,
             // that makes two.
             return count >= 1;
