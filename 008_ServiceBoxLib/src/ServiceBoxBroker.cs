@@ -162,7 +162,7 @@ namespace ServiceBoxLib
             }
             // Binds UDP port 5550; replies to the probe sent to port 5551 arrive here. A second
             // broker in the same process fails to bind.
-            this.udpListener = new UdpClient(5550);
+            this.udpListener = new UdpClient(ServiceBoxConstants.BrokerUDPPort);
             var listener = this.udpListener;
             // The async lambda makes this Task finish at its first await, so udpListenerTask.Wait
             // in Close does not wait for the loop to end.
@@ -215,7 +215,7 @@ namespace ServiceBoxLib
         {
             // The byte count comes from the string length, which equals the UTF-8 byte count only
             // because the text is ASCII.
-            udpListener.SendAsync(Encoding.UTF8.GetBytes("hello"), "hello".Length, new IPEndPoint(GetBroadcastIPAddress(localIP, isuAP), 5551)).Wait();
+            udpListener.SendAsync(Encoding.UTF8.GetBytes("hello"), "hello".Length, new IPEndPoint(GetBroadcastIPAddress(localIP, isuAP), ServiceBoxConstants.ClientUDPPort)).Wait();
         }
         public void Close()
         {
