@@ -117,7 +117,7 @@ namespace ZalreLin.Packets
         {
             // 0xED is the start byte and is left out of the CRC.
             List<byte> res = new List<byte> { 0xED };
-            byte Destination = (byte)((byte)(this.Destination & 0x0F));
+            byte Destination = (byte)(this.Destination & 0x0F);
             Destination |= (byte)((this.Source << 4) & 0xF0);
             res.Add(Destination);
             // Only the low 4 bits of the count fit, so payloads above 15 bytes wrap, e.g. 17 gives
