@@ -95,31 +95,31 @@ namespace ServiceApp.Core.ViewModel.DiagSequence
         {
             try
             {
-            while (true)
-            {
-                var instance = AppFactory.GetServiceModInstance(HANDLER.SERVICEBOX_HANDLER);
-
-                if (instance.IsConnected())
+                while (true)
                 {
-                    // Low power mode is turned off before moving on, so the module stays
-                    // responsive through the steps that follow.
-                    instance.SendCommandDisableLowPowerMode();
+                    var instance = AppFactory.GetServiceModInstance(HANDLER.SERVICEBOX_HANDLER);
 
-                    await ShowNextPage(PageName.DiagPage);
-                    return;
+                    if (instance.IsConnected())
+                    {
+                        // Low power mode is turned off before moving on, so the module stays
+                        // responsive through the steps that follow.
+                        instance.SendCommandDisableLowPowerMode();
+
+                        await ShowNextPage(PageName.DiagPage);
+                        return;
+                    }
+
+                    // The countdown starts at Settings.ServiceModuleConnectTimeout and drops by one
+                    // per pass, with a one-second wait between passes, so a value of 30 gives about 30
+                    // connection checks before the error page opens.
+                    if ((--_connectTimeout) == 0)
+                    {
+                        await ShowNextPage(PageName.DeviceConnectionErrorPage);
+                        return;
+                    }
+
+                    await Task.Delay(TimeSpan.FromSeconds(1));
                 }
-
-                // The countdown starts at Settings.ServiceModuleConnectTimeout and drops by one
-                // per pass, with a one-second wait between passes, so a value of 30 gives about 30
-                // connection checks before the error page opens.
-                if ((--_connectTimeout) == 0)
-                {
-                    await ShowNextPage(PageName.DeviceConnectionErrorPage);
-                    return;
-                }
-
-                await Task.Delay(TimeSpan.FromSeconds(1));
-            }
             }
             catch (Exception exception)
             {
