@@ -43,11 +43,10 @@ namespace ZalreLin.Packets
         {
             // The list is created on first access.
             get { if (payload == null) payload = new List<byte>(); return payload; }
-            set { isCrcCalculated = false; payload = value; }
+            set { payload = value; }
         }
         private byte crc1;
         private byte crc2;
-        private bool isCrcCalculated;
         
         /// <summary>
         /// Constructor, all attributes are null.
@@ -84,7 +83,6 @@ namespace ZalreLin.Packets
                 // Bytes replace any payload already present.
                 this.Payload.Clear();
                 this.Payload.AddRange(swpacketarray.Skip(3).ToArray());
-                this.isCrcCalculated = false;
                 return true;
             }
             else
@@ -141,7 +139,6 @@ namespace ZalreLin.Packets
             crc2 = (byte)((crc >> 8) & 0xFF);
             res.Add(crc1);
             res.Add(crc2);
-            isCrcCalculated = true;
             return res.ToArray();
         }
 
@@ -168,18 +165,15 @@ namespace ZalreLin.Packets
                     Payload.Add(wide_data[i + 3]);
                 }
                 // The two bytes after the payload are kept as the CRC. If they are missing, the
-                // index throws and the CRC is marked as not calculated, so GetWideMessage will
-                // compute it.
+                // index throws and is ignored; GetWideMessage computes the CRC itself.
                 try
                 {
                     this.crc1 = wide_data[i + 3];
                     this.crc2 = wide_data[i + 4];
-                    this.isCrcCalculated = true;
                 }
 
                 catch
                 {
-                    this.isCrcCalculated = false;
                 }
                 res = true;
             }
