@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ProgramAgentLib;
 using ServiceModule;
+using TALVONIA.DeviceMessages;
 using TALVONIA.OpcodesResultData;
 using TALVONIA.Reveal;
 using Xunit;
@@ -151,6 +152,19 @@ namespace TALVONIA.Tests
             ProjectData project = await nucleus.GetProjectData(Node, 0, 0, 300);
 
             Assert.Equal(RequestDataResult.TIMEOUT, project.RequestResult);
+        }
+
+        [Fact]
+        public async Task CancellationReleasesEveryPendingDeviceMessageWaitAsCancelled()
+        {
+            var messages = new DeviceMessageHandler(device);
+            Task<DeviceMessageResult> status = messages.WaitDeviceMessage(new WaitableDeviceMessage("status"), Timeout);
+            Task<DeviceMessageResult> result = messages.WaitDeviceMessage(new WaitableDeviceMessage("result"), Timeout);
+
+            await messages.RequestCancellation();
+
+            Assert.Equal(DeviceMessageRequestResult.CANCELLED, (await status).RequestResult);
+            Assert.Equal(DeviceMessageRequestResult.CANCELLED, (await result).RequestResult);
         }
 
         [Fact]

@@ -129,8 +129,9 @@ namespace TALVONIA.DeviceMessages
                     messageMatch.RequestResult = cancelAllWaits.IsCancellationRequested ? DeviceMessageRequestResult.CANCELLED : DeviceMessageRequestResult.TIMEOUT;
                 }
                 waitableMessageQueueQueue.Remove(queue);
-                //Reset Cancellation Token
-                cancelAllWaits = new CancellationTokenSource();
+                //Reset Cancellation Token once the last wait is done, so every released wait sees the cancel
+                if (waitableMessageQueueQueue.Count == 0)
+                    cancelAllWaits = new CancellationTokenSource();
             }
             return messageMatch;
         }
