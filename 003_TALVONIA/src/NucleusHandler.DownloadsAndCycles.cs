@@ -434,7 +434,7 @@ namespace TALVONIA
                                 api007DataFlashAlignment = flashAlignResult.FlashAlignment;
 
                                 //adding 0xFF as needed to the binary file to make the end of the file align with 
-                                int padding = binFileData.Count % api007DataFlashAlignment;
+                                int padding = (api007DataFlashAlignment - binFileData.Count % api007DataFlashAlignment) % api007DataFlashAlignment;
                                 if(isBinary)                                //add padding to binary file
                                 {
                                     for (int ii = 0; ii < padding; ii++)

@@ -168,6 +168,20 @@ namespace TALVONIA.Tests
         }
 
         [Fact]
+        public async Task BinarySettingFileIsPaddedUpToTheFlashAlignment()
+        {
+            // 51 bytes with the appliance's alignment of 4 need one 0xFF to end aligned.
+            byte[] file = Enumerable.Repeat((byte)0x5A, 51).ToArray();
+
+            using (var stream = new MemoryStream(file))
+            {
+                await nucleus.SettingFileDownload(new SettingFileProgress(), stream, Node, true);
+            }
+
+            Assert.Equal(file.Concat(new byte[] { 0xFF }), appliance.Flash.OrderBy(p => p.Key).Select(p => p.Value));
+        }
+
+        [Fact]
         public async Task LliDataByGiIdGivesTheTimeoutOfTheGiConfiguration()
         {
             device.OnSend = null;
