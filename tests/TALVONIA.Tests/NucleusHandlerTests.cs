@@ -182,6 +182,19 @@ namespace TALVONIA.Tests
         }
 
         [Fact]
+        public async Task PeriodicAnalogDataKeepsEveryRecordOfAPacket()
+        {
+            Task<StreamAnalogDdata> stream = nucleus.PublishPeriodicAnalogdata(Node, 0, new bool[8], 300);
+            var packet = new RevealPacket(0xDD, 9, Node, 0, true, new byte[] { 0, 1, 10, 0, 0, 0, 0, 2, 20, 0, 0, 0 });
+            device.Incoming.Add(new ExtendedSimplePeltarenPacket { Source = Node, SAP = RevealPacket.SAP, Payload = packet.ToMessagePayload().ToList(), IsValid = true });
+
+            StreamAnalogDdata analog = await stream;
+
+            Assert.Contains(analog.StreamAnalogData, a => a.AnalogChannel == 1 && a.AnalogDataValue == 10);
+            Assert.Contains(analog.StreamAnalogData, a => a.AnalogChannel == 2 && a.AnalogDataValue == 20);
+        }
+
+        [Fact]
         public async Task LliDataByGiIdGivesTheTimeoutOfTheGiConfiguration()
         {
             device.OnSend = null;

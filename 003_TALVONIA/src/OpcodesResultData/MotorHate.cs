@@ -88,20 +88,18 @@ namespace TALVONIA.OpcodesResultData
         {
             foreach (var data in incomingMessages)
             {
-                // A single AnalogData is reused across the inner loop, so each packet adds one
-                // entry holding its last six-byte record; earlier records in the same packet are
-                // overwritten.
-                AnalogData analogData = new AnalogData();
-                // Steps in six-byte records; a 12-byte payload visits offsets 0 and 6. A trailing
-                // partial record gives fewer than four value bytes and throws.
+                // Steps in six-byte records, adding one entry per record; a 12-byte payload visits
+                // offsets 0 and 6. A trailing partial record gives fewer than four value bytes and
+                // throws.
                 for (int i = 0; i < data.PayLoad.Length; i += 6)
                 {
+                    AnalogData analogData = new AnalogData();
                     analogData.MotorIndex = data.PayLoad[i];
                     analogData.AnalogChannel = data.PayLoad[i + 1];
                     analogData.AnalogDataValueBytes = data.PayLoad.Skip(i + 2).Take(4).ToArray();
                     analogData.AnalogDataValue = BitConverter.ToInt32(analogData.AnalogDataValueBytes, 0);
+                    StreamAnalogData.Add(analogData);
                 }
-                StreamAnalogData.Add(analogData);
             }
             return true;
         }
