@@ -68,5 +68,15 @@ namespace TALVONIA.Tests
                 Assert.Equal(new byte[] { 0, 0, 0, 2 }, metadata.ConnectivityID);
             }
         }
+
+        [Fact]
+        public void AllFixedVariableMetadataKeepsTheRecordsOfEveryPacket()
+        {
+            var metadata = new AllFixedVariableMetadata();
+
+            metadata.ParseData(new[] { new RevealPacket { PayLoad = new byte[] { 1, 1, 0, 0, 0, 0, 1 } }, new RevealPacket { PayLoad = new byte[] { 2, 1, 1, 0, 0, 0, 2 } } });
+
+            Assert.Equal(new byte[] { 1, 2 }, metadata.VariablesMetadata.Select(m => m.Index));
+        }
     }
 }

@@ -492,10 +492,10 @@ namespace TALVONIA.OpcodesResultData
 
         public bool ParseData(IEnumerable<RevealPacket> incomingData)
         {
+            // Reset once, so the entries of every packet are kept.
+            this.VariablesMetadata = new List<VariableMetadata>();
             foreach (var item in incomingData)
             {
-                // Reset for each packet, so only the last packet's entries are kept.
-                this.VariablesMetadata = new List<VariableMetadata>();
                 // Walks the payload in 7-byte records. A trailing partial record still creates an
                 // entry and throws if it is under 3 bytes; a 1-2 byte remainder fails on byte 1 or
                 // 2.
