@@ -696,13 +696,13 @@ namespace TALVONIA
 
             var regulationsResponse = await GetRegulationsData(target, 2000);
 
-            // Failed reads are recorded in the result but do not stop the method, which still goes
-            // on to use the response data.
+            // A failed read is returned at once in the result.
             if (regulationsResponse.RequestResult != RequestDataResult.READY)
             {
                 result.API = 11;
                 result.Opcode = 4;
                 result.RequestResult = regulationsResponse.RequestResult;
+                return result;
             }
             var regulations = regulationsResponse.Regulations;
 
@@ -713,6 +713,7 @@ namespace TALVONIA
                 result.API = 11;
                 result.Opcode = 12;
                 result.RequestResult = functionIdsResponse.RequestResult;
+                return result;
             }
 
             compartments.AddRange(functionIdsResponse.FunctionIdsInfo.CompartmentNumber);
@@ -797,6 +798,7 @@ namespace TALVONIA
                 result.API = 11;
                 result.Opcode = 4;
                 result.RequestResult = regulationsResponse.RequestResult;
+                return result;
             }
 
             var regulations = regulationsResponse.Regulations;
@@ -808,6 +810,7 @@ namespace TALVONIA
                 result.API = 11;
                 result.Opcode = 12;
                 result.RequestResult = functionIdsResponse.RequestResult;
+                return result;
             }
 
             var pauseIndex = Array.FindIndex(functionIdsResponse.FunctionIdsInfo.FunctionIds, item => item == 1);
@@ -846,6 +849,7 @@ namespace TALVONIA
                 result.API = 11;
                 result.Opcode = 4;
                 result.RequestResult = regulationsResponse.RequestResult;
+                return result;
             }
 
             var regulations = regulationsResponse.Regulations;
@@ -857,6 +861,7 @@ namespace TALVONIA
                 result.API = 11;
                 result.Opcode = 12;
                 result.RequestResult = functionIdsResponse.RequestResult;
+                return result;
             }
 
             var pauseIndex = Array.FindIndex(functionIdsResponse.FunctionIdsInfo.FunctionIds, item => item == 1);

@@ -195,6 +195,16 @@ namespace TALVONIA.Tests
         }
 
         [Fact]
+        public async Task StartCycleOnASilentApplianceGivesTheTimeoutOfTheRegulationsRead()
+        {
+            device.OnSend = null;
+
+            RevealAck ack = await nucleus.StartCycle(Node, (byte)ProductType.DishWasher, 0, 1);
+
+            Assert.Equal((RequestDataResult.TIMEOUT, (byte)11, (byte)4), (ack.RequestResult, ack.API, ack.Opcode));
+        }
+
+        [Fact]
         public async Task LliDataByGiIdGivesTheTimeoutOfTheGiConfiguration()
         {
             device.OnSend = null;
