@@ -190,8 +190,7 @@ namespace TALVONIA.Tests
 
             StreamAnalogDdata analog = await stream;
 
-            Assert.Contains(analog.StreamAnalogData, a => a.AnalogChannel == 1 && a.AnalogDataValue == 10);
-            Assert.Contains(analog.StreamAnalogData, a => a.AnalogChannel == 2 && a.AnalogDataValue == 20);
+            Assert.Equal(new[] { (1, 10), (2, 20) }, analog.StreamAnalogData.Select(a => ((int)a.AnalogChannel, a.AnalogDataValue)));
         }
 
         [Fact]

@@ -86,6 +86,9 @@ namespace TALVONIA.OpcodesResultData
 
         public bool ParseData(IEnumerable<RevealPacket> incomingMessages)
         {
+            // RevealHandler parses the received packets again after the wait, so the list is
+            // rebuilt on each call.
+            StreamAnalogData = new List<AnalogData>();
             foreach (var data in incomingMessages)
             {
                 // Steps in six-byte records, adding one entry per record; a 12-byte payload visits
