@@ -102,7 +102,7 @@ public sealed class ServiceHub : IDisposable
                 }
 
                 pipeSecurity.AddAccessRule(new PipeAccessRule(
-                    new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null),
                     PipeAccessRights.ReadWrite,
                     AccessControlType.Allow));
 
